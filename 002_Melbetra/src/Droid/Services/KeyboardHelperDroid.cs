@@ -1,0 +1,29 @@
+using Android.App;
+using Android.Content;
+using Android.Views.InputMethods;
+using Melbetra.Interfaces;
+
+namespace Melbetra.Droid.Services
+{
+    [Nostromo.Dependency]
+    public class KeyboardHelperDroid : IKeyboardHelper
+    {
+        /// <summary>
+        /// Acts only when Application.Context is an Activity. Otherwise nothing is hidden and focus
+        /// stays where it is.
+        /// </summary>
+        public void DismissKeyboard()
+        {
+            var context = Application.Context;
+            var inputMethodManager = context.GetSystemService(Context.InputMethodService) as InputMethodManager;
+            if (inputMethodManager != null && context is Activity)
+            {
+                var activity = context as Activity;
+                var token = activity.CurrentFocus?.WindowToken;
+                inputMethodManager.HideSoftInputFromWindow(token, HideSoftInputFlags.None);
+                // Clearing focus after hiding the keyboard leaves no view focused in the window.
+                activity.Window.DecorView.ClearFocus();
+            }
+        }
+    }
+}

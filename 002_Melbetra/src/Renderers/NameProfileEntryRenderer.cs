@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+
+namespace Melbetra.Renderers
+{
+    public class NameProfileEntryRenderer: Entry
+    {
+        public NameProfileEntryRenderer()
+        { }
+    }
+}

@@ -1,0 +1,89 @@
+using Melbetra.Components;
+using Melbetra.Resources.Localization;
+using Melbetra.ViewModels;
+using Nostromo;
+using Syncfusion.XForms.ComboBox;
+using Xamarin.Forms;
+
+namespace Melbetra.Views
+{
+    [ViewFor(typeof(CambiaStatusPageViewModel))]
+    public partial class CambiaStatusPage : BaseRegistrationPageNoScroll
+    {
+
+        private CloseTitleView closeTitleView;
+
+        public CambiaStatusPage()
+        {
+            InitializeComponent();
+
+            Xamarin.Forms.NavigationPage.SetHasBackButton(this, false);
+            closeTitleView = new CloseTitleView() { Title = this.Title };
+            Xamarin.Forms.NavigationPage.SetTitleView(this, closeTitleView);
+        }
+
+        private void cbStatus_SelectionChanged(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
+        {
+            // ViewModel is cast without a null check; this handler assumes the page is bound to a
+            // CambiaStatusPageViewModel, and e.Value must be non-null for ToString.
+            var vm = ViewModel as CambiaStatusPageViewModel;
+            vm.StatusScelto(e.Value.ToString());
+
+            // Steps are reset from last (Fatturato) to first (Prenotato), the reverse of the order
+            // used in OnAppearing.
+            this.stepFatturato.Status = Syncfusion.XForms.ProgressBar.StepStatus.NotStarted;
+            this.stepDaFatturare.Status = Syncfusion.XForms.ProgressBar.StepStatus.NotStarted;
+            this.stepConcluso.Status = Syncfusion.XForms.ProgressBar.StepStatus.NotStarted;
+            this.stepInCorso.Status = Syncfusion.XForms.ProgressBar.StepStatus.NotStarted;
+            this.stepAutistaConfermato.Status = Syncfusion.XForms.ProgressBar.StepStatus.NotStarted;
+            this.stepAssegnato.Status = Syncfusion.XForms.ProgressBar.StepStatus.NotStarted;
+            this.stepPrenotato.Status = Syncfusion.XForms.ProgressBar.StepStatus.NotStarted;
+
+            // Every step ends up Completed whatever status was picked, so the NotStarted pass
+            // above has no visible effect; to mark only the steps up to the chosen status, both
+            // passes must change together.
+            this.stepFatturato.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
+            this.stepDaFatturare.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
+            this.stepConcluso.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
+            this.stepInCorso.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
+            this.stepAutistaConfermato.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
+            this.stepAssegnato.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
+            this.stepPrenotato.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
+        }
+
+        private void StatusStepTapped(object sender, Syncfusion.XForms.ProgressBar.StepTappedEventArgs e)
+        {
+
+        }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            // Step states are pushed from the view model on every appearance rather than bound in
+            // XAML, so a selection made before the page reappears is replaced by the view model's
+            // values.
+            var vm = ViewModel as CambiaStatusPageViewModel;
+            this.stepPrenotato.Status = vm.Prenotato;
+            this.stepAssegnato.Status = vm.Assegnato;
+            this.stepAutistaConfermato.Status = vm.AutistaConfermato;
+            this.stepInCorso.Status = vm.InCorso;
+            this.stepConcluso.Status = vm.Concluso;
+            this.stepDaFatturare.Status = vm.DaFatturare;
+            this.stepFatturato.Status = vm.Fatturato;
+            // The close command is attached here, not in the constructor, because BindingContext
+            // is not yet set when the constructor runs.
+            closeTitleView.IconTapCommand = (BindingContext as BaseViewModel).CloseModalCommand;
+        }
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            // The binding context can change before the constructor creates closeTitleView, so
+            // both must be checked.
+            if (closeTitleView != null && BindingContext != null)
+            {
+                closeTitleView.Title = (BindingContext as BaseViewModel).Title;
+            }
+        }
+    }
+
+}
