@@ -3,8 +3,6 @@ using Melbetra.Authentication;
 using Melbetra.Handlers;
 using Melbetra.Interfaces;
 using Melbetra.Models;
-using Melbetra.Models.Configurations;
-using Melbetra.Popups.ViewModels;
 using Melbetra.Services;
 using Melbetra.ViewModels;
 using MvvmHelpers;

@@ -1,5 +1,4 @@
 using FFImageLoading.Svg.Forms;
-using Melbetra.DependencyInject;
 using Melbetra.Models;
 using System.Collections.Generic;
 using System.Windows.Input;

@@ -1,4 +1,3 @@
-using Melbetra.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

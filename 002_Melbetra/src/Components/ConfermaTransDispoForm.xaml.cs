@@ -1,5 +1,4 @@
 using Melbetra.Interfaces;
-using Melbetra.Stores;
 using Nostromo;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using Melbetra.Helper;
 using Melbetra.Models;
 using Melbetra.ViewModels;
 using Nostromo;

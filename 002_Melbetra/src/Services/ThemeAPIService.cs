@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using RestSharp;
-using Melbetra.Models.App;
 using RestSharp.Authenticators;
 using Newtonsoft.Json;
 using Melbetra.Interfaces;

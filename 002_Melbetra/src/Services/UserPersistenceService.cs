@@ -1,6 +1,5 @@
 using System;
 using Melbetra.Authentication;
-using Melbetra.Endpoints.Request.FlyingBlue;
 using Melbetra.Interfaces;
 using Melbetra.Models;
 using Newtonsoft.Json;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using Rg.Plugins.Popup.Services;
 using ReactiveUI;
-using static ReactiveUI.CommandHelper;
 using Nostromo;
 using Nostromo.Interfaces;
 using Nostromo.Navigation;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using ReactiveUI;
-using static ReactiveUI.CommandHelper;
 using Nostromo;
 using Nostromo.Interfaces;
 using Nostromo.Navigation;

@@ -2,7 +2,6 @@ using Melbetra.Authentication;
 using Melbetra.Helpers;
 using Melbetra.Interfaces;
 using Melbetra.Models;
-using Melbetra.UI.Views;
 using Melbetra.ViewModels;
 using RalneTra.Models;
 using Newtonsoft.Json;

@@ -10,9 +10,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Autofac;
 using GoogleApi.Entities.Common;
-using GoogleApi.Entities.Directions.Response.Leg;
-using Melbetra.Core.CrossCutting.FirebaseLog.Domain;
-using Melbetra.Core.Services;
 using Melbetra.Helpers;
 using Melbetra.Interfaces;
 using Melbetra.Models;
@@ -24,7 +21,6 @@ using ReactiveUI;
 using Nostromo.Interfaces;
 using Xamarin.Forms;
 using Acr.UserDialogs;
-using Melbetra.Interfaces.Services;
 
 namespace Melbetra.ViewModels
 {

@@ -7,7 +7,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Melbetra.Exceptions;
 using Melbetra.Interfaces;
 using Melbetra.Models;
 using Nostromo;

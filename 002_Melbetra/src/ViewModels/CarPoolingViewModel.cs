@@ -9,7 +9,6 @@ using Nostromo;
 using ReactiveUI;
 using System.Collections.ObjectModel;
 using DynamicData;
-using Melbetra.Pages;
 
 namespace Melbetra.ViewModels
 {

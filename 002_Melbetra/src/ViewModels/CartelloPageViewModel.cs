@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using ReactiveUI;
-using static ReactiveUI.CommandHelper;
 using Nostromo;
 using Nostromo.Interfaces;
 using Nostromo.Navigation;

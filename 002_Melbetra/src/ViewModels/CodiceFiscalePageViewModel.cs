@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
 using ReactiveUI;
 using MvvmHelpers;
-using static ReactiveUI.CommandHelper;
 using Nostromo;
 using Nostromo.Interfaces;
 using Nostromo.Navigation;

@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static Melbetra.Enum;
 
 namespace Melbetra.ViewModels
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
 using Melbetra.Models;
-using Melbetra.Pages;
 using ReactiveUI;
 
 namespace Melbetra.ViewModels

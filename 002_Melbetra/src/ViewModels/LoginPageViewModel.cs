@@ -32,7 +32,6 @@ using Nostromo.Attributes;
 using Syncfusion.SfListView.XForms;
 using Syncfusion.ListView.XForms;
 using Acr.UserDialogs;
-using Melbetra.Services.Models;
 using Melbetra.Interfaces;
 
 namespace Melbetra.ViewModels {

@@ -9,7 +9,6 @@ using DynamicData;
 using FFImageLoading.Forms;
 using Melbetra.Models;
 using Melbetra.Views;
-using Melbetra.Views.Convenzione;
 using Newtonsoft.Json;
 using Nostromo;
 using Nostromo.Interfaces;

@@ -4,7 +4,6 @@ using System;
 using System.Reactive;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Melbetra.Util;
 using Melbetra.Views;
 using Nostromo;
 using ReactiveUI;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Melbetra.Models;
 using Melbetra.Services;
-using Melbetra.Util;
 using Melbetra.Views;
 using MvvmHelpers;
 using Nostromo;
@@ -14,7 +13,6 @@ using ReactiveUI;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using PlataformDisplayInfoService = Melbetra.Util.PlataformDisplayInfoService;
 
 #endregion
 

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using FiscalCodeValidator;
 using Melbetra.Interfaces;
 using Melbetra.Models;
 using RalneTra.Models;

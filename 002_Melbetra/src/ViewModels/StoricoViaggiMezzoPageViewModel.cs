@@ -4,12 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Melbetra.Models;
-using Melbetra.Persistence;
-using Melbetra.Resources;
-using Melbetra.Service;
 using Nostromo;
 using Xamarin.Forms;
-using static Melbetra.Helpers.ViaggiStatusHelper;
+using static Melbetra.ViaggiStatusHelper;
 
 namespace Melbetra.ViewModels
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
-using Melbetra.Enums;
 using Melbetra.Interfaces;
 using Melbetra.Models;
 using Nostromo;

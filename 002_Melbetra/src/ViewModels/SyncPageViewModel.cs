@@ -28,9 +28,7 @@ using RestSharp;
 using Nostromo;
 using Nostromo.Attributes;
 using Acr.UserDialogs;
-using Melbetra.Utils;
 using System.Globalization;
-using Melbetra.Utils.Extensions;
 
 namespace Melbetra.ViewModels
 {

@@ -7,11 +7,8 @@ using Xamarin.Forms;
 using System.Reactive;
 using ReactiveUI;
 using Rg.Plugins.Popup.Services;
-using Melbetra.Resources;
 using Acr.UserDialogs;
 using Melbetra.Helpers;
-using Melbetra.Service;
-using Melbetra.Persistence;
 
 namespace Melbetra.ViewModels
 {

@@ -1,6 +1,5 @@
 using System;
 using Melbetra.Components;
-using Melbetra.Localization;
 using Melbetra.Views;
 using Nostromo;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using Melbetra.Components;
-using Melbetra.Resources.Localization;
 using Melbetra.ViewModels;
 using Nostromo;
 using Syncfusion.XForms.ComboBox;

@@ -1,5 +1,4 @@
 using FFImageLoading.Svg.Forms;
-using Melbetra.Android.Services;
 using Melbetra.ViewModels;
 using Nostromo;
 using Syncfusion.XForms.Buttons;

@@ -1,4 +1,3 @@
-using Melbetra.Resources;
 using Melbetra.ViewModels;
 using Nostromo;
 using Nostromo.ReactiveUI;

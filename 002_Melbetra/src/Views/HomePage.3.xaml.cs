@@ -1,8 +1,6 @@
 using System.Reactive.Linq;
 using Melbetra.Components;
 using Melbetra.Effects;
-using Melbetra.Utils;
-using Melbetra.Utils.Helpers;
 using Melbetra.ViewModels;
 using Nostromo;
 using Rg.Plugins.Popup.Extensions;

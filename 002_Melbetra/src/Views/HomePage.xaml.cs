@@ -1,6 +1,4 @@
-using Melbetra.Enums;
 using Melbetra.ViewModels;
-using Melbetra.Views.Templates;
 using Nostromo;
 using System;
 using System.CodeDom.Compiler;

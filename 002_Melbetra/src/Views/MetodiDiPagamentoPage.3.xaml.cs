@@ -1,6 +1,5 @@
 using Nostromo;
 using Melbetra.ViewModels;
-using Melbetra.ViewModels.Components;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,6 @@
 using System;
 using Melbetra.Components;
 using Melbetra.Models;
-using Melbetra.Resources.Localization;
 using Melbetra.ViewModels;
 using Nostromo;
 using Plugin.Media;

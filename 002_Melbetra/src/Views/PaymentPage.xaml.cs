@@ -1,5 +1,4 @@
 using Melbetra.Components;
-using Melbetra.Resx;
 using Nostromo;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,4 @@
 using Melbetra.Components;
-using Melbetra.Utils;
 using Melbetra.ViewModels;
 using Nostromo;
 using Xamarin.Forms;

@@ -17,15 +17,11 @@ namespace Melbetra.Views {
     using System.Runtime.CompilerServices;
     using System.Xml.Serialization;
     using Autofac;
-    using Common.Routers;
     using FFImageLoading.Forms;
     using Melbetra;
     using Melbetra.Components;
     using Melbetra.Services;
-    using Melbetra.Services.Traveller;
     using Melbetra.ViewModels;
-    using Melbetra.ViewModels.Flotta;
-    using Messages;
     using MvvmHelpers;
     using Nostromo;
     using Nostromo.Extensions;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Melbetra.Models;
-using Melbetra.ViewModels.Home;
 using Nostromo;
 using Nostromo.Navigation;
 using ReactiveUI;

@@ -8,7 +8,6 @@ using Acr.UserDialogs;
 using Melbetra.Models;
 using ReactiveUI;
 using Xamarin.Essentials;
-using MelbetraWS = Melbetra.Services.MelbetraWSService;
 
 namespace Melbetra.ViewModels.Volare
 {
