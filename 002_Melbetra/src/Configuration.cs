@@ -7,6 +7,13 @@ namespace Melbetra
         /// and live.
         /// </summary>
         public static bool IsStaging = false;
+
+        /// <summary>
+        /// The root of every server address when the environment variable MELBETRA_SERVER names
+        /// one (e.g. "http://127.0.0.1:5000/", a stand-in server); unset, the addresses below,
+        /// live or staging, are used.
+        /// </summary>
+        public static string ServerRoot => System.Environment.GetEnvironmentVariable("MELBETRA_SERVER");
         /// <summary>
         /// WS Path for mobile Api
         /// </summary>
@@ -14,7 +21,7 @@ namespace Melbetra
         { 
             get 
             { 
-                return IsStaging ? "https://staging.ridesglobal.example/" : "https://www.ridesweb.example/";
+                return ServerRoot ?? (IsStaging ? "https://staging.ridesglobal.example/" : "https://www.ridesweb.example/");
             } 
         } 
         /// <summary>
@@ -25,7 +32,7 @@ namespace Melbetra
         {
             get
             {
-                return IsStaging ? "https://staging.ridesglobal.example/MelbetraNewTest/MelbetraWS/" : "https://www.ridesweb.example/MelbetraNew/MelbetraWS/";
+                return ServerRoot != null ? ServerRoot + "MelbetraWS/" : IsStaging ? "https://staging.ridesglobal.example/MelbetraNewTest/MelbetraWS/" : "https://www.ridesweb.example/MelbetraNew/MelbetraWS/";
             }
         }
 
@@ -36,7 +43,7 @@ namespace Melbetra
         {
             get 
             { 
-                return IsStaging ? "https://staging.ridesglobal.example/MelbetraNewTest/CollaboraWS/" : "https://app.ridesglobal.example/MelbetraNew/CollaboraWS/"; 
+                return ServerRoot != null ? ServerRoot + "CollaboraWS/" : IsStaging ? "https://staging.ridesglobal.example/MelbetraNewTest/CollaboraWS/" : "https://app.ridesglobal.example/MelbetraNew/CollaboraWS/";
             } 
         }
 
@@ -49,7 +56,7 @@ namespace Melbetra
             {
                 // The live address uses http while staging uses https, so live requests here go
                 // unencrypted.
-                return IsStaging ? "https://staging.ridesglobal.example/MelbetraNewTest/" : "http://www.ridesweb.example/MelbetraNew/";
+                return ServerRoot ?? (IsStaging ? "https://staging.ridesglobal.example/MelbetraNewTest/" : "http://www.ridesweb.example/MelbetraNew/");
             } 
         }
 
@@ -62,7 +69,7 @@ namespace Melbetra
             {
                 // The staging path has no trailing "/" but the live one does; callers joining
                 // paths must handle both.
-                return IsStaging ? "https://staging.ridesglobal.example/MelbetraTest" : "http://www.ridesweb.example/MelbetraNew/";
+                return ServerRoot ?? (IsStaging ? "https://staging.ridesglobal.example/MelbetraTest" : "http://www.ridesweb.example/MelbetraNew/");
             } 
         }
     }

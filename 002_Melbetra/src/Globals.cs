@@ -27,16 +27,16 @@ namespace Melbetra
 		/// All five service URLs switch on IsStaging at read time, so changing the flag later
 		/// affects every subsequent call.
 		/// </summary>
-		public static string MelbetraRegistrationAPIUrl { get { return (IsStaging ? "https://api-dev.ridebooking.example" : "https://api-prod.ridebooking.example"); } }
-		public static string MelbetraPaymentAPIUrl { get { return (IsStaging ? "https://api-dev.ridebooking.example" : "https://api-prod.ridebooking.example"); } }
-		public static string MelbetraClientiAPIUrl { get { return (IsStaging ? "https://api-dev.ridebooking.example" : "https://api-prod.ridebooking.example"); } }
-		public static string MelbetraViaggiAPIUrl { get { return (IsStaging ? "https://api-dev.ridebooking.example" : "https://api-prod.ridebooking.example"); } }
-		public static string MelbetraThemeAPIUrl { get { return (IsStaging ? "https://api-dev.ridebooking.example" : "https://api-prod.ridebooking.example"); } }
+		public static string MelbetraRegistrationAPIUrl { get { return Configuration.ServerRoot?.TrimEnd('/') ?? (IsStaging ? "https://api-dev.ridebooking.example" : "https://api-prod.ridebooking.example"); } }
+		public static string MelbetraPaymentAPIUrl { get { return Configuration.ServerRoot?.TrimEnd('/') ?? (IsStaging ? "https://api-dev.ridebooking.example" : "https://api-prod.ridebooking.example"); } }
+		public static string MelbetraClientiAPIUrl { get { return Configuration.ServerRoot?.TrimEnd('/') ?? (IsStaging ? "https://api-dev.ridebooking.example" : "https://api-prod.ridebooking.example"); } }
+		public static string MelbetraViaggiAPIUrl { get { return Configuration.ServerRoot?.TrimEnd('/') ?? (IsStaging ? "https://api-dev.ridebooking.example" : "https://api-prod.ridebooking.example"); } }
+		public static string MelbetraThemeAPIUrl { get { return Configuration.ServerRoot?.TrimEnd('/') ?? (IsStaging ? "https://api-dev.ridebooking.example" : "https://api-prod.ridebooking.example"); } }
 
         /// <summary>
         /// The trailing "?" lets callers append the query string directly.
         /// </summary>
-        public static String BaseNexiUrl { get => IsStaging ? "https://int-ecommerce.nexi.it/ecomm/ecomm/DispatcherServlet?" : "https://ecommerce.nexi.it/ecomm/ecomm/DispatcherServlet?"; }
+        public static String BaseNexiUrl { get => Configuration.ServerRoot != null ? Configuration.ServerRoot + "nexi/DispatcherServlet?" : IsStaging ? "https://int-ecommerce.nexi.it/ecomm/ecomm/DispatcherServlet?" : "https://ecommerce.nexi.it/ecomm/ecomm/DispatcherServlet?"; }
 
         public static Location UserLastLocation = null;
 

@@ -17,7 +17,11 @@ namespace Melbetra.Services
         {
         }
 
-        private static readonly string StorageContainerCS = "DefaultEndpointsProtocol=https;AccountName=melbetraapp;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
+        /// <summary>
+        /// The environment variable MELBETRA_STORAGE, when set, gives another storage account (e.g. a
+        /// local storage emulator); unset, the app's own account is used.
+        /// </summary>
+        private static readonly string StorageContainerCS = System.Environment.GetEnvironmentVariable("MELBETRA_STORAGE") ?? "DefaultEndpointsProtocol=https;AccountName=melbetraapp;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
 
         private static readonly string StorageContainerName = "appdata";
 
