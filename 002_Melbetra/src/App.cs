@@ -24,7 +24,7 @@ namespace Melbetra
                     Melbetra.Interfaces.IMelbetraWS webService = Nostromo.Container.Default.Resolve<Melbetra.Interfaces.IMelbetraWS>();
                     Melbetra.Interfaces.IViaggioPersistence persistence = Nostromo.Container.Default.Resolve<Melbetra.Interfaces.IViaggioPersistence>();
                     Melbetra.Interfaces.IAppCatalog catalog = Nostromo.Container.Default.Resolve<Melbetra.Interfaces.IAppCatalog>();
-                    global::Melbetra.Models.ViaggiModel viaggioResult = null;
+                    global::Melbetra.ViaggiModel viaggioResult = null;
 
                     try
                     {
@@ -41,7 +41,7 @@ namespace Melbetra
                     {
                         try
                         {
-                            viaggioResult = await webService.GetViaggioEmilio(int.Parse(viaggioId));
+                            viaggioResult = await webService.GetViaggioPrisalix(int.Parse(viaggioId));
                         }
                         catch (System.Exception)
                         {
@@ -81,7 +81,7 @@ namespace Melbetra
                     Melbetra.Interfaces.IMelbetraViaggiAPI RalneTra = Nostromo.Container.Default.Resolve<Melbetra.Interfaces.IMelbetraViaggiAPI>();
                     Melbetra.Interfaces.IViaggioPersistence persistence = Nostromo.Container.Default.Resolve<Melbetra.Interfaces.IViaggioPersistence>();
                     Melbetra.Interfaces.IUserPersistence userPersistence = Nostromo.Container.Default.Resolve<Melbetra.Interfaces.IUserPersistence>();
-                    global::Melbetra.Models.ViaggiModel viaggioResult = null;
+                    global::Melbetra.ViaggiModel viaggioResult = null;
 
                     try
                     {

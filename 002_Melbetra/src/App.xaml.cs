@@ -96,69 +96,8 @@ namespace Melbetra {
 		/// <param name="viaggioId">Identificativo viaggio (default: vuoto).</param>
 		/// <param name="notificationSrc">Origine notifica (default: vuoto).</param>
 		/// <param name="redirectUrl">Redirect url (default: vuoto).</param>
-		public async void NavigateFromNotification(LandingPages landingchoice, string viaggioId = "", string notificationSrc = "", string redirectUrl = "") {
-			IConfigurationPersistence configurationPersistenceService = NostromoApp.Container.Resolve<IConfigurationPersistence>();
-
-			MelbetraConfigurationModel config = await configurationPersistenceService.Get();
-
-			NavigatorSettings settings = new NavigatorSettings(false, false);
-
-			switch (landingchoice) {
-
-				case LandingPages.ShowViaggio:
-
-					SchedulerPageViewModel schedulerVM = NostromoApp.Container.Resolve<SchedulerPageViewModel>();
-
-					SchedulerParameters parametri = new SchedulerParameters(config, schedulerVM, SchedulerOperationType.Show, viaggioId);
-
-					SchedulerPageViewModel vm = Nostromo.Build.ViewModelWithParameters<SchedulerPageViewModel>(parametri);
-
-					// This assumes MainPage is a NavigationPage whose current page implements
-					// IPageNavigator. Otherwise the cast yields null or throws before navigation
-					// happens.
-					await ((IPageNavigator)(MainPage as NavigationPage).CurrentPage).NavigateToAsync(vm, settings);
-
-					break;
-				case LandingPages.Messaggi:
-
-					MessaggiViewModel messaggiVM = new MessaggiViewModel(false);
-
-					IPageViewModel Messaggi_logged_landing = messaggiVM as IPageViewModel;
-
-					ModalNavigator messaggilanding = new ModalNavigator(Nostromo.Build.View<Page>(Messaggi_logged_landing));
-
-					// Messaggi replaces the whole main page with a ModalNavigator instead of
-					// pushing onto it. The private mainPage field is left unchanged.
-					MainPage = messaggilanding;
-
-					break;
-				case LandingPages.Bacheca:
-
-					string currentPageType = (NostromoApp.Container.Resolve<IPageNavigator>() as CustomNavigationPage).BindingContext.GetType().Name;
-
-					// The notice board is opened only when the current page's binding context is
-					// not already BachecaPageViewModel, so a repeated notification does not stack
-					// a second copy. The check compares the type name as a string.
-					if (currentPageType != "BachecaPageViewModel") {
-						BachecaPageViewModel bachecaVM = NostromoApp.Container.Resolve<BachecaPageViewModel>();
-
-						IPageViewModel Bacheca_logged_landing = bachecaVM as IPageViewModel;
-
-						ModalNavigator bachecalanding = new ModalNavigator(Nostromo.Build.View<Page>(Bacheca_logged_landing));
-
-						MainPage = bachecalanding;
-					}
-					break;
-				case LandingPages.DettaglioBacheca:
-					// DetailsOpen is set before the push, while the popup is still being built.
-					IPopupNavigation.DetailsOpen = true;
-
-					WebViewPopupPageViewModel landingDetailsPopup = new WebViewPopupPageViewModel(redirectUrl, Messaggio_Tipo.Bacheca);
-					
-					await NostromoApp.Container.Resolve<IPopupNavigation>().PopupPushAsync(landingDetailsPopup);
-
-					break;
-			}
+		public void NavigateFromNotification(LandingPages landingchoice, string viaggioId = "", string notificationSrc = "", string redirectUrl = "") {
+			SetLandingAsync(landingchoice, viaggioId, redirectUrl);
 		}
 
 		/// <summary>Costruttore App.</summary>

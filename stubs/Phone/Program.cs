@@ -53,9 +53,9 @@ namespace Phone
                 }) { IsBackground = true };
                 printer.Start();
 
+                // As MainActivity hands the tapped notification to the app right after loading it.
                 if (notification != null)
                 {
-                    phone.MainThread.WaitIdle(TimeSpan.FromSeconds(30));
                     phone.Notify(notification == "none" ? null : notification, viaggioId, url);
                 }
 

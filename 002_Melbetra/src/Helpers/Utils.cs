@@ -67,12 +67,12 @@ namespace Melbetra.Helpers
 
         public static ClientiModel CastObjToClientiModel(object obj)
         {
-            return (Models.ClientiModel)obj;
+            return (ClientiModel)obj;
         }
 
-        public static Models.AutistiModel CastObjToAutistiModel(object obj)
+        public static AutistiModel CastObjToAutistiModel(object obj)
         {
-            return (Models.AutistiModel)obj;
+            return (AutistiModel)obj;
         }
 
         /// <summary>
