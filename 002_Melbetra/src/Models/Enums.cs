@@ -92,7 +92,8 @@ namespace Melbetra.Interfaces
     }
 
     /// <summary>
-    /// Covers registration and login by SMS or email, plus driver login for a company user.
+    /// Covers registration and login by SMS or email, plus login of a company user, as a
+    /// customer or as a driver.
     /// </summary>
     public enum OTPMode
     {
@@ -100,7 +101,8 @@ namespace Melbetra.Interfaces
         UserLogin,
         UserLoginEmail,
         UserRegistrationEmail,
-        CompanyUserLoginAutista
+        CompanyUserLoginAutista,
+        CompanyUserLogin
     }
 
     /// <summary>
