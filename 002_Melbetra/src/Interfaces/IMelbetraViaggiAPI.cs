@@ -20,7 +20,7 @@ namespace Melbetra.Interfaces
         /// Both dates are optional. finished picks concluded or still-open trips.
         /// </summary>
         Task<System.Collections.Generic.List<ViaggiModel>> GetViaggiAdmin(string idAzienda, System.DateTime? dateFrom,
-            System.DateTime? dateTo, bool finished);
+            System.DateTime? dateTo = null, bool finished = false);
         /// <summary>
         /// Sends a ViaggiStatus value, and the codes skip 10.
         /// </summary>

@@ -119,10 +119,9 @@ namespace Melbetra.Interfaces
         string BaseWSPath { get ; set ; }
 
         /// <summary>
-        /// Returns the PDF stream together with its content type, so the caller does not have to
-        /// infer the file type.
+        /// Returns the PDF stream together with its file name from the Content-Disposition header.
         /// </summary>
-        Task<(Stream fileStream, string contentType)> GetInvoicePdfAsync(int invoiceId);
+        Task<(Stream Stream, string FileName)> GetInvoicePdfAsync(int invoiceId);
         /// <summary>
         /// When no company id is passed, it defaults to the string "1". The same default applies to
         /// the rental and car pooling calls.

@@ -8,6 +8,6 @@ namespace Melbetra.Interfaces
     /// </summary>
     public interface INotificationRegister
     {
-        Task RegisterDeviceOnServer(string regId, NotificationPlatform np, string installationID);
+        Task RegisterDeviceOnServer(string regId, NotificationPlatform np, string installationID = null);
     }
 }

@@ -66,7 +66,7 @@ namespace Melbetra.Interfaces
         /// </summary>
         Task<RegistrationResponse> RichiestaAssociazionePagamentiAziendali(bool melbetra = true);
 
-        Task<MasterInfo[]> SearchAziendaLimo(string ragsocOrPiva, CancellationToken ct);
+        Task<MasterInfo[]> SearchAziendaLimo(string ragsocOrPiva, CancellationToken ct = default);
         Task<RegistrationResponse> RichiestaAutoAssociazioneUtenteAziendale(string aziendaCode);
 
         Task<CreditResponse> GetCredito(CreditRequest request);

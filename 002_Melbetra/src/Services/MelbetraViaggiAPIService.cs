@@ -474,7 +474,7 @@ namespace Melbetra.Services
             try
             {
                 // The finshed flag picks between the finished and unfinished trip sets.
-                var status = finshed ? ViaggiAdminStatus.finished : ViaggiAdminStatus.unfinished;
+                var status = finshed ? ViaggiAdminStatus.Finished : ViaggiAdminStatus.Ongoing;
 
                 var adminRequest = new ViaggiAdminRequest
                 {
@@ -519,7 +519,7 @@ namespace Melbetra.Services
                     // The payload is one string of keys separated by "|". Empty entries are
                     // dropped, so "a||b|" gives ["a", "b"]. Any failure gives an empty array,
                     // never null.
-                    return response.Data.payload.ToString().Split("|", StringSplitOptions.RemoveEmptyEntries);
+                    return response.Data.payload.ToString().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
                 }
                 else
                 {

@@ -22,7 +22,7 @@ namespace Melbetra.Services
             var filepath = $"{FileSystem.CacheDirectory}/temp/{System.Environment.SpecialFolder.Personal}/{fileName}";
 
             // Reads the whole stream into memory first. A file with the same name is overwritten.
-            await File.WriteAllBytesAsync(filepath, StreamHelper.ReadFully(fileStream));
+            File.WriteAllBytes(filepath, StreamHelper.ReadFully(fileStream));
             await Launcher.OpenAsync(new OpenFileRequest
             {
                 File = new ReadOnlyFile(filepath)

@@ -1872,7 +1872,7 @@ namespace Melbetra.ViewModels
                 if (!String.IsNullOrEmpty(this.CurrentViaggio.Spieg_extra))
                 {
                     var matches = Regex.Matches(this.CurrentViaggio.Spieg_extra, "[0-9]+");
-                    if (matches != null && matches.Any())
+                    if (matches != null && matches.Count > 0)
                     {
                         this.NumeroBagagliStiva = matches[0].Value;
                         if (matches.Count > 1)

@@ -313,7 +313,7 @@ namespace Melbetra.ViewModels
             // current date from storage.
             CurrentViaggio.Data = BookingDate;
             ViaggioPersistence.SaveViaggio(CurrentViaggio);
-           await Navigator.PushModalAsync(Build.ViewModel<ListaPasseggeriPageViewModel>(() => new ListaPasseggeriPageViewModel(isAdmin: isAdmin, fromBookingWhen: true)), true);
+           await Navigator.PushModalAsync(Build.ViewModel<ListaPasseggeriPageViewModel>(() => new ListaPasseggeriPageViewModel(isAdmin: isAdmin, showBackIcon: true)), true);
         }
 
         private async Task navigateNext()

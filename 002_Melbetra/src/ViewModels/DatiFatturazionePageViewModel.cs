@@ -291,7 +291,7 @@ namespace Melbetra.ViewModels
                 return Nazione;
             }
 
-            var parts = currentCulture.Split("-", StringSplitOptions.RemoveEmptyEntries);
+            var parts = currentCulture.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
 
             // A culture name with no region part, such as the invariant culture, leaves a single
             // part and this index throws.

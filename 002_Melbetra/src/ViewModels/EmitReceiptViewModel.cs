@@ -43,7 +43,7 @@ namespace Melbetra.ViewModels
         public string EmitButtonText { get; set; }
         public string TitleText { get; set; }
 
-        public EmitReceiptViewModel(int idAzienda, int idViaggio, string sendEmail, Action endViewModelAction, bool alreadyEmitted)
+        public EmitReceiptViewModel(int idAzienda, int idViaggio, string sendEmail, Action endViewModelAction, bool alreadyEmitted = false)
         {
             this.idAzienda = idAzienda;
             this.idViaggio = idViaggio;

@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using SelectionMode = Melbetra.Models.SelectionMode;
 
 namespace Melbetra.ViewModels
 {

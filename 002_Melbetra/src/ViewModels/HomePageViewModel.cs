@@ -362,7 +362,7 @@ namespace Melbetra.ViewModels
             ShowHelper = false;
 
             // For users holding both grants, the last home they viewed decides the starting role.
-            // On the very first run (None) the default chosen above, autista, is stored so later
+            // On the very first run (Default) the default chosen above, autista, is stored so later
             // launches have a value to read.
             if (CurrentUser.lrm.Grants.Contains("autista") && CurrentUser.lrm.Grants.Contains("admin"))
             {
@@ -377,7 +377,7 @@ namespace Melbetra.ViewModels
                     IsAutista = true;
                     IsAdmin = false;
                 }
-                else if (lastHomeVisualized == HomeType.None)
+                else if (lastHomeVisualized == HomeType.Default)
                 {
                     ConfigurationPersistence.SaveLastHomeVisualized(IsAdmin ? HomeType.HomeAdmin : HomeType.HomeAutista);
                 }
@@ -694,7 +694,7 @@ namespace Melbetra.ViewModels
                 // splitting on "-" is taken as the currency name and trimmed before it is parsed.
                 token = this.WhenAnyValue(vm => vm.SelectedValuta).Subscribe((currency) =>
                 {
-                    string[] split = currency.Split("-", StringSplitOptions.RemoveEmptyEntries);
+                    string[] split = currency.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
 
                     if (!string.IsNullOrWhiteSpace(split.Last()))
                     {

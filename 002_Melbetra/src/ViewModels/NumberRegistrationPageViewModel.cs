@@ -105,7 +105,7 @@ namespace Melbetra.ViewModels
         private string GetCountryCode()
         {
             var culture = System.Globalization.CultureInfo.CurrentCulture.ToString();
-            var spliited = culture.Split("-", StringSplitOptions.RemoveEmptyEntries);
+            var spliited = culture.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
             return spliited.Length > 1 ? spliited[1] : string.Empty;
         }
 

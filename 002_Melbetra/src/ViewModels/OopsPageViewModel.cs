@@ -24,7 +24,7 @@ namespace Melbetra.ViewModels
 		public ICommand NavigateNextCommand { get; set; }
 		public bool IsOfflinePage;
 
-		public OopsPageViewModel(string title, string subtitle, string buttonlabel, Action buttonfunc, bool isofflinepage = false)
+		public OopsPageViewModel(string title, string subtitle, string buttonlabel = "", Action buttonfunc = null, bool isofflinepage = false)
 		{
 			IsOfflinePage = isofflinepage;
 			TitleFirstLine = title;

@@ -632,7 +632,7 @@ namespace Melbetra.ViewModels
 
                 // Subscribe fires at once with the current value. If SelectedValuta is null,
                 // currency.Split throws; with an empty value, Last() throws on the empty array.
-                var splittedCurrency = currency.Split("-", StringSplitOptions.RemoveEmptyEntries);
+                var splittedCurrency = currency.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
 
 
 
@@ -888,7 +888,7 @@ namespace Melbetra.ViewModels
 
                         // Takes the text after the last dot in the path; a path without a dot
                         // yields the whole path, because the whole path is then the only segment.
-                        var ext = video.Path.Split(".", StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
+                        var ext = video.Path.Split(new[] { "." }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
 
                         if (!string.IsNullOrWhiteSpace(ext))
 

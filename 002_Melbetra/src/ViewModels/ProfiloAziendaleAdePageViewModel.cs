@@ -58,10 +58,8 @@ namespace Melbetra.ViewModels
             // whitespace-only input counts as empty.
             SaveDatiAziendaliCommand = ReactiveCommand.CreateFromTask(SaveDatiAziendali,
                 this.WhenAnyValue(
-                    vm => vm.AdeUsername, n => !string.IsNullOrWhiteSpace(n),
-                    vm => vm.AdePassword, n => !string.IsNullOrWhiteSpace(n),
-                    vm => vm.AdePin, n => !string.IsNullOrWhiteSpace(n),
-                    (usernameNotEmpty, passwordNotEmpty, pinNotEmpty) => new { usernameNotEmpty, passwordNotEmpty, pinNotEmpty })
+                    vm => vm.AdeUsername, vm => vm.AdePassword, vm => vm.AdePin,
+                    (u, p, n) => new { usernameNotEmpty = !string.IsNullOrWhiteSpace(u), passwordNotEmpty = !string.IsNullOrWhiteSpace(p), pinNotEmpty = !string.IsNullOrWhiteSpace(n) })
                 .Select(x => x.usernameNotEmpty && x.passwordNotEmpty && x.pinNotEmpty));
         }
 

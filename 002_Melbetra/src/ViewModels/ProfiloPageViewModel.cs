@@ -415,7 +415,7 @@ namespace Melbetra.ViewModels
                       // Valute entries look like "symbol - CODE". For "€ - EUR", splitting on "-"
                       // and trimming the last piece gives "EUR", which is converted back to the
                       // enum.
-                      string[] splittedCurrency = currency.Split("-", StringSplitOptions.RemoveEmptyEntries);
+                      string[] splittedCurrency = currency.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
                       if (!string.IsNullOrWhiteSpace(splittedCurrency.Last()))
                       {
                           var valuta = CurrencyHelper.GetValutaFromString(splittedCurrency.Last().Trim());

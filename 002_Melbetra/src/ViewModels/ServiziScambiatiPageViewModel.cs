@@ -146,14 +146,13 @@ namespace Melbetra.ViewModels
             //COMANDO TASTO AVANTI
             NavigateNextCommand = ReactiveCommand.CreateFromTask(
                 () => DownloadReportServiziPdf(),
-                this.WhenAnyValue(vm => vm.SelectedAzienda, (azienda => azienda != null)));
+                this.WhenAnyValue(vm => vm.SelectedAzienda).Select(azienda => azienda != null));
 
             // Any change to either date reloads the list of partner firms. dateTimeIsNull always
             // returns false, so every change triggers a reload.
             this.WhenAnyValue(
-                vm => vm.DateTo, dt => !dateTimeIsNull(dt),
-                vm => vm.DateFrom, df => !dateTimeIsNull(df),
-                (dateToNotNull, dateFromNotNull) => new { dateToNotNull, dateFromNotNull })
+                vm => vm.DateTo, vm => vm.DateFrom,
+                (dt, df) => new { dateToNotNull = !dateTimeIsNull(dt), dateFromNotNull = !dateTimeIsNull(df) })
                 .Subscribe(async x => { if (x.dateToNotNull && x.dateFromNotNull) await LoadAziende(); });
         }
 
@@ -172,11 +171,11 @@ namespace Melbetra.ViewModels
                 var aziendaId = UserPersistence.GetStoredAzienda()?.Id ?? 1;
 
                 var result = await AziendeAPIService.DownloadPdfServiziScambiati(aziendaId, DateFrom, DateTo, SelectedAzienda.IDAzienda);
-                // A PDF is opened only when both a stream and a non-blank file name come back;
-                // anything else shows the error alert.
-                if (result.stream != null && !string.IsNullOrWhiteSpace(result.filename))
+                // A PDF is opened only when a file comes back, saved under a name made of the
+                // partner and the dates; anything else shows the error alert.
+                if (result.Content != null)
                 {
-                    await UserCommandService.SaveAndOpenFileAsync(result.stream, result.filename);
+                    await UserCommandService.SaveAndOpenFileAsync(result.Content, $"ServiziScambiati_{SelectedAzienda.IDAzienda}_{DateFrom:yyyyMMdd}_{DateTo:yyyyMMdd}.pdf");
                 }
                 else
                 {
@@ -195,7 +194,7 @@ namespace Melbetra.ViewModels
             // Single-choice search over the firms already loaded, matched by name; the choice
             // comes back through ConfirmAzienda.
             await Navigator.PushModalAsync(Build.ViewModel(() => new SearchListPageViewModel(typeof(AziendaModel), Catalog.GetValue("AziendeSearchTitle"), Aziende.Cast<object>().ToList(), Melbetra.Models.SelectionMode.Single, ConfirmAzienda,
-             new List<string> { "Nome" }, nameof(AziendaModel.IDAzienda), nameof(AziendaModel.Nome), forceSelectionMode: true)), forceActive: true);
+             new List<string> { "Nome" }, nameof(AziendaModel.IDAzienda), nameof(AziendaModel.Nome))));
         }
 
         internal void ActiveCalendar(bool isFrom)

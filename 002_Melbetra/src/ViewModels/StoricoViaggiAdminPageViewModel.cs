@@ -330,7 +330,7 @@ public class StoricoViaggiAdminPageViewModel : BaseViewModel
                 FullName = viaggio.Passeggero,
                 PassengersNumber = viaggio.NumeroPersone,
                 StatusString = Catalog.GetValue(viaggio.Stato),
-                Status = viaggio.GetStatusViaggioAdmin(),
+                Status = ViaggiStatusHelper.GetStatusViaggioAdmin(viaggio),
                 DateGroupKey = viaggio.Data.ToString("D", culture),
                 ComparerDate = viaggio.Data,
                 Avere = viaggio.DareAvere,

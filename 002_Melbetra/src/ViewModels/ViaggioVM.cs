@@ -560,7 +560,7 @@ namespace Melbetra.ViewModels
         /// Services come from the Nostromo container. ViaggioItem and Params are not set here, so
         /// the caller must assign them before Initialize.
         /// </summary>
-        public ViaggioVM(int ID_Viaggio)
+        public ViaggioVM(int ID_Viaggio = 0)
         {
             LWSm = (IMelbetraWS)Nostromo.Container.Default.Resolve(typeof(IMelbetraWS));
             UserPersistence = (IUserPersistence)Nostromo.Container.Default.Resolve(typeof(IUserPersistence));

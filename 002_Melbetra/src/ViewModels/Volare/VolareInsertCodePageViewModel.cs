@@ -84,7 +84,7 @@ namespace Melbetra.ViewModels.Volare
         {
                 // A configured marketing URL wins. Missing settings or an empty URL fall back to
                 // the fixed registration page.
-                string url = Melbetra.Services.SettingsPersistence.GetVolareSettings()?.VolareMarketingUrl ?? string.Empty;
+                string url = SettingsPersistence.GetVolareSettings()?.VolareMarketingUrl ?? string.Empty;
                 if (string.IsNullOrEmpty(url))
                 {
                     url =

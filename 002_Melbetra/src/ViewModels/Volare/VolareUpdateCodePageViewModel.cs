@@ -104,7 +104,7 @@ namespace Melbetra.ViewModels.Volare
                 await CheckAndUpdatePoints();
                 
                 // Text from settings wins. If it is missing or empty, the catalog text is used.
-                VolareUpdateCodePageSmallText = Melbetra.Services.SettingsPersistence.GetVolareSettings()?.VolareUpdateCodePageSmallText ?? string.Empty;
+                VolareUpdateCodePageSmallText = SettingsPersistence.GetVolareSettings()?.VolareUpdateCodePageSmallText ?? string.Empty;
                 if (string.IsNullOrEmpty(VolareUpdateCodePageSmallText))
                 {
                     VolareUpdateCodePageSmallText = Catalog.GetValue("VolareUpdateCodePageSmallText");
@@ -114,7 +114,7 @@ namespace Melbetra.ViewModels.Volare
         
         private async Task OpenVolarePage()
         {
-                string url = Melbetra.Services.SettingsPersistence.GetVolareSettings()?.VolareMarketingUrl ?? string.Empty;
+                string url = SettingsPersistence.GetVolareSettings()?.VolareMarketingUrl ?? string.Empty;
                 if (string.IsNullOrEmpty(url))
                 {
                     url =
