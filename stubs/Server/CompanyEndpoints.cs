@@ -123,7 +123,7 @@ namespace Server
             var ids = company.DirectPartners
                 .Concat(d.PartnerGroups.Where(g => g.IdAzienda == company.IDAzienda && !string.Equals(g.GroupType, "b", StringComparison.OrdinalIgnoreCase)).SelectMany(g => g.Members))
                 .Where(id => id != company.IDAzienda && !excluded.Contains(id)).Distinct();
-            return ids.Select(d.Company).Where(x => x != null && !x.Eliminato);
+            return ids.Select(id => d.Company(id)).Where(x => x != null && !x.Eliminato);
         }
 
         #endregion
@@ -226,7 +226,7 @@ namespace Server
             {
                 return Wire.Fail("AziendaNonTrovata");
             }
-            var list = own.DirectPartners.Select(c.Data.Company).Where(x => x != null && !x.Eliminato).Select(x => AziendaModel(c.Server, x));
+            var list = own.DirectPartners.Select(id => c.Data.Company(id)).Where(x => x != null && !x.Eliminato).Select(x => AziendaModel(c.Server, x));
             return Wire.Ok(new JArray(list));
         }
 
@@ -311,7 +311,7 @@ namespace Server
             {
                 return Wire.Fail("Error_group_not_found");
             }
-            var members = group.Members.Select(c.Data.Company).Where(x => x != null && !x.Eliminato).Select(x => AziendaModel(c.Server, x));
+            var members = group.Members.Select(id => c.Data.Company(id)).Where(x => x != null && !x.Eliminato).Select(x => AziendaModel(c.Server, x));
             return Wire.Ok(new JArray(members));
         }
 
@@ -513,7 +513,7 @@ namespace Server
                 return Wire.Fail(company == null ? "AziendaNonTrovata" : "ErroreDateServiziScambiatiPageText");
             }
             var partners = ExchangedTrips(c.Data, company.IDAzienda, range.Value.from, range.Value.to)
-                .Select(t => t.ID_Collaboratore.Value).Distinct().Select(c.Data.Company).Where(x => x != null)
+                .Select(t => t.ID_Collaboratore.Value).Distinct().Select(id => c.Data.Company(id)).Where(x => x != null)
                 .Select(x => AziendaModel(c.Server, x));
             return Wire.Ok(new JArray(partners));
         }

@@ -182,7 +182,7 @@ namespace Server
                 if (item["HoursFromNow"] != null)
                 {
                     when = now.AddDays(days).AddHours(item.Value<double>("HoursFromNow"));
-                    when = when.AddSeconds(-when.Second).AddMilliseconds(-when.Millisecond);
+                    when = new DateTime(when.Year, when.Month, when.Day, when.Hour, when.Minute, 0);
                 }
                 else
                 {

@@ -81,7 +81,7 @@ namespace Server
                     ["access_token"] = lrm,
                     ["IsHotel"] = (u.IsHotel || customer?.IsHotel == true) ? "True" : "False",
                 },
-                ["otp_validated"] = u.OtpValidated,
+                ["otp_validated"] = token != null && u.OtpValidated,
                 ["name"] = u.Name,
                 ["surname"] = u.Surname,
                 ["email"] = u.Email,

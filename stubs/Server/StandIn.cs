@@ -5,6 +5,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -45,6 +48,9 @@ namespace Server
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls(url);
             builder.Services.Configure<HostOptions>(o => o.ShutdownTimeout = TimeSpan.FromSeconds(2));
+            // The server may run inside another program (the phone stand-in, the tests): it leaves
+            // that program's Ctrl+C and termination signals alone.
+            builder.Services.AddSingleton<IHostLifetime, QuietLifetime>();
             builder.WebHost.ConfigureKestrel(o => o.Limits.MaxRequestBodySize = 32 * 1024 * 1024);
             WebApplication app = builder.Build();
 
@@ -143,6 +149,14 @@ namespace Server
         }
     }
 
+    /// <summary>A host lifetime that listens to no signal: whoever started the server stops it.</summary>
+    internal sealed class QuietLifetime : IHostLifetime
+    {
+        public Task WaitForStartAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+
+        public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+    }
+
     public static class Program
     {
         public static int Main(string[] args)
@@ -161,10 +175,11 @@ namespace Server
             }
             using StandIn server = StandIn.Start(url);
             Console.WriteLine($"[server] back-end stand-in listening on {server.BaseUrl} (set MELBETRA_SERVER={server.BaseUrl}); Ctrl+C stops it");
-            var done = new System.Threading.ManualResetEventSlim();
+            var done = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; done.Set(); };
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => done.Set();
+            using var term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => { context.Cancel = true; done.Set(); });
             done.Wait();
+            Console.WriteLine("[server] stopping");
             return 0;
         }
     }
