@@ -7,9 +7,9 @@ namespace Melbetra.Components
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ConfermaCarRentalForm : StackLayout
 	{
-        public static readonly BindableProperty PartenzaProperty = BindableProperty.Create(nameof(Partenza), typeof(string), typeof(ConfermaField));
-        public static readonly BindableProperty ArrivoProperty = BindableProperty.Create(nameof(Arrivo), typeof(string), typeof(ConfermaField));
-        public static readonly BindableProperty EditCommandProperty = BindableProperty.Create(nameof(EditCommand), typeof(ICommand), typeof(ConfermaField));
+        public static readonly BindableProperty PartenzaProperty = BindableProperty.Create(nameof(Partenza), typeof(string), typeof(ConfermaCarRentalForm));
+        public static readonly BindableProperty ArrivoProperty = BindableProperty.Create(nameof(Arrivo), typeof(string), typeof(ConfermaCarRentalForm));
+        public static readonly BindableProperty EditCommandProperty = BindableProperty.Create(nameof(EditCommand), typeof(ICommand), typeof(ConfermaCarRentalForm));
         public string Partenza
         {
             get { return (string)GetValue(PartenzaProperty); }
@@ -32,11 +32,11 @@ namespace Melbetra.Components
         /// Dates and times are plain strings, so any formatting has to happen before they are set
         /// here.
         /// </summary>
-        public static readonly BindableProperty DataPartenzaProperty = BindableProperty.Create(nameof(DataPartenza), typeof(string), typeof(ConfermaField));
-        public static readonly BindableProperty OraPartenzaProperty = BindableProperty.Create(nameof(OraPartenza), typeof(string), typeof(ConfermaField));
+        public static readonly BindableProperty DataPartenzaProperty = BindableProperty.Create(nameof(DataPartenza), typeof(string), typeof(ConfermaCarRentalForm));
+        public static readonly BindableProperty OraPartenzaProperty = BindableProperty.Create(nameof(OraPartenza), typeof(string), typeof(ConfermaCarRentalForm));
 
-        public static readonly BindableProperty DataArrivoProperty = BindableProperty.Create(nameof(DataArrivo), typeof(string), typeof(ConfermaField));
-        public static readonly BindableProperty OraArrivoProperty = BindableProperty.Create(nameof(OraArrivo), typeof(string), typeof(ConfermaField));
+        public static readonly BindableProperty DataArrivoProperty = BindableProperty.Create(nameof(DataArrivo), typeof(string), typeof(ConfermaCarRentalForm));
+        public static readonly BindableProperty OraArrivoProperty = BindableProperty.Create(nameof(OraArrivo), typeof(string), typeof(ConfermaCarRentalForm));
 
         public string DataPartenza
         {
