@@ -8,6 +8,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Melbetra.Components;
 
+[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class InformationStripe : StackLayout
 {
     public static readonly BindableProperty IconProperty =
