@@ -77,7 +77,7 @@ namespace Phone
             }
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStore();
 
         public void OpenUriAction(Uri uri) => Console.WriteLine($"[device] OpenUri {uri}");
 
@@ -98,6 +98,31 @@ namespace Phone
                 timer = new Timer(_ => mainThread.Post(__ => SendSignals(), null), null, 16, 16);
 
             protected override void DisableTimer() => timer?.Dispose();
+        }
+    }
+
+    /// <summary>The app's private storage, where Xamarin.Forms keeps the images it downloads: a folder of the app-data folder.</summary>
+    internal sealed class AppStore : IIsolatedStorageFile
+    {
+        private static string Root =>
+            Path.Combine(Environment.GetEnvironmentVariable("PHONE_APPDATA") ?? Path.GetTempPath(), "store");
+
+        private static string PathOf(string path) => Path.Combine(Root, path.TrimStart('/', '\\'));
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(PathOf(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(PathOf(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(PathOf(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(PathOf(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(PathOf(path)));
+            return Task.FromResult<Stream>(new FileStream(PathOf(path), mode, access, share));
         }
     }
 

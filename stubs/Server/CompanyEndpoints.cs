@@ -37,6 +37,7 @@ namespace Server
             Api.Map(app, s, "GET", "v2/partners/groups/aziende", c => GroupMembers(c));
             Api.Map(app, s, "POST", "v2/partners/groups/update", c => UpdateGroup(c));
             Api.Map(app, s, "GET", "v2/province/list", c => Provinces(c));
+            Api.MapWs(app, s, "POST", "GetProvinceDD", c => ProvincesDD(c));
 
             Api.Map(app, s, "POST", "v2/aziende/update", c => Update(c));
             Api.Map(app, s, "POST", "v2/aziende/logo", c => Logo(c));
@@ -337,6 +338,18 @@ namespace Server
             var all = c.Data.Provinces.Concat(c.Data.Companies.Where(x => !x.Eliminato).Select(x => x.Provincia))
                 .Where(p => !string.IsNullOrWhiteSpace(p)).Select(p => p.ToUpperInvariant()).Distinct().OrderBy(p => p);
             return Wire.Ok(new JArray(all.Select(p => new JObject { ["Provincia"] = p })));
+        }
+
+        private static IResult ProvincesDD(Call c)
+        {
+            string pattern = c.BStr("Pattern")?.Trim() ?? "";
+            int count = c.BInt("nItems") ?? 0;
+            var list = c.Data.Provinces.Where(p => pattern == "" || p.StartsWith(pattern, StringComparison.OrdinalIgnoreCase)).OrderBy(p => p).AsEnumerable();
+            if (count > 0)
+            {
+                list = list.Take(count);
+            }
+            return Wire.Json(new JArray(list.Select(p => new JObject { ["ID"] = p, ["Desc"] = p })));
         }
 
         #endregion

@@ -187,7 +187,9 @@ namespace Server
             }
             try
             {
-                JToken token = JsonConvert.DeserializeObject<JToken>(raw, new JsonSerializerSettings { DateParseHandling = DateParseHandling.DateTime, Culture = CultureInfo.InvariantCulture });
+                // Dates stay text here, so that no text that only looks like a date changes; Date()
+                // reads them where a date is meant.
+                JToken token = JsonConvert.DeserializeObject<JToken>(raw, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, Culture = CultureInfo.InvariantCulture });
                 if (token?.Type == JTokenType.String)
                 {
                     string inner = token.Value<string>().Trim();
@@ -244,7 +246,12 @@ namespace Server
 
         #region Reading loose values
 
-        public static string Str(JToken t) => t == null || t.Type == JTokenType.Null ? null : t.Type == JTokenType.String ? t.Value<string>() : t.ToString(Formatting.None);
+        public static string Str(JToken t) =>
+            t == null || t.Type == JTokenType.Null ? null
+            : t.Type == JTokenType.String ? t.Value<string>()
+            : t.Type == JTokenType.Date ? t.Value<DateTime>().ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture)
+            : t is JValue v ? Convert.ToString(v.Value, CultureInfo.InvariantCulture)
+            : t.ToString(Formatting.None);
 
         public static int? Int(JToken t)
         {

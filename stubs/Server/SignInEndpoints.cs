@@ -303,7 +303,8 @@ namespace Server
             }
             if (last.Code != otp)
             {
-                return Wire.Fail(codes.Any(x => x.Code == otp) ? "Error_otp_used" : "Error_otp_wrong");
+                // Only the last code sent counts; an earlier one that was used says so.
+                return Wire.Fail(codes.Any(x => x.Code == otp && x.Used) ? "Error_otp_used" : "Error_otp_wrong");
             }
             if (last.Used)
             {
@@ -559,8 +560,10 @@ namespace Server
 
         private static IResult ConfigurazioneCliente(Call c)
         {
+            // The customer's own company's configuration, also when a partner company asks about
+            // the customer of a trip it received.
             Customer customer = c.Data.Customer(c.QInt("idCliente"));
-            if (customer == null || (c.QInt("idAzienda") != null && customer.ID_Azienda != c.QInt("idAzienda")))
+            if (customer == null)
             {
                 return Wire.Json(new { ret = "Error", error = "Cliente non trovato" }, 404);
             }

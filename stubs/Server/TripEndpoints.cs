@@ -855,6 +855,7 @@ namespace Server
 
         private static void Restore(Trip trip, Trip before)
         {
+            trip.Extra.Clear();
             JsonConvert.PopulateObject(JsonConvert.SerializeObject(before, Wire.Settings), trip, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
         }
 
