@@ -11,11 +11,6 @@ namespace Melbetra.Components
 {
 	public partial class AdminViaggiListView : ContentView
 	{
-		public AdminViaggiListView()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Builds the group header row: a count badge, the group key, and an arrow that turns over
 		/// when the group is expanded.
@@ -87,7 +82,7 @@ namespace Melbetra.Components
 				expandIcon.SetDynamicResource(VisualElement.WidthRequestProperty, "rcm_AdminViaggiListIconSize");
 				// The source is set through CachedImage.SourceProperty with a converted string, so
 				// the SVG is loaded by the same path a XAML attribute would use.
-				expandIcon.SetValue(CachedImage.SourceProperty, new ImageSourceConverter().ConvertFromInvariantString("angle_down.svg"));
+				expandIcon.SetValue(CachedImage.SourceProperty, new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("angle_down.svg"));
 
 				// IsExpand reaches the trigger as a bool, and the trigger converts the string
 				// "True" to that type before comparing; when IsExpand turns false the setter is

@@ -13,6 +13,11 @@ namespace Melbetra.Components
 {
     public partial class AdminViaggiListView : ContentView
     {
+        private Grid tabDaAccettare;
+        private SfPullToRefresh pullToRefresh;
+        private SfListView adminList;
+        private SfListView adminListDaAccettare;
+
         private void InitializeComponent()
         {
             var mainGrid = new Grid();
@@ -241,19 +246,8 @@ namespace Melbetra.Components
             });
             adminList.SetValue(SfListView.DataSourceProperty, adminListDataSource);
 
-            var adminListItemTemplate = new DataTemplate();
-            var adminListItemLoader = new AdminListItemTemplate();
-            adminListItemLoader.parentValues = new object[] { adminListItemTemplate, adminList, pullToRefresh, mainGrid, this };
-            adminListItemLoader.root = this;
-            ((IDataTemplate)adminListItemTemplate).LoadTemplate = adminListItemLoader.LoadDataTemplate;
-            adminList.ItemTemplate = adminListItemTemplate;
-
-            var adminListGroupHeaderTemplate = new DataTemplate();
-            var adminListGroupHeaderLoader = new AdminListGroupHeaderTemplate();
-            adminListGroupHeaderLoader.parentValues = new object[] { adminListGroupHeaderTemplate, adminList, pullToRefresh, mainGrid, this };
-            adminListGroupHeaderLoader.root = this;
-            ((IDataTemplate)adminListGroupHeaderTemplate).LoadTemplate = adminListGroupHeaderLoader.LoadDataTemplate;
-            adminList.GroupHeaderTemplate = adminListGroupHeaderTemplate;
+            adminList.ItemTemplate = CreateItemTemplate();
+            adminList.GroupHeaderTemplate = CreateGroupHeaderTemplate();
 
             pullToRefresh.PullableContent = adminList;
             mainGrid.Children.Add(pullToRefresh);
@@ -276,19 +270,8 @@ namespace Melbetra.Components
             });
             adminListDaAccettare.SetValue(SfListView.DataSourceProperty, adminListDaAccettareDataSource);
 
-            var daAccettareItemTemplate = new DataTemplate();
-            var daAccettareItemLoader = new DaAccettareItemTemplate();
-            daAccettareItemLoader.parentValues = new object[] { daAccettareItemTemplate, adminListDaAccettare, mainGrid, this };
-            daAccettareItemLoader.root = this;
-            ((IDataTemplate)daAccettareItemTemplate).LoadTemplate = daAccettareItemLoader.LoadDataTemplate;
-            adminListDaAccettare.ItemTemplate = daAccettareItemTemplate;
-
-            var daAccettareGroupHeaderTemplate = new DataTemplate();
-            var daAccettareGroupHeaderLoader = new DaAccettareGroupHeaderTemplate();
-            daAccettareGroupHeaderLoader.parentValues = new object[] { daAccettareGroupHeaderTemplate, adminListDaAccettare, mainGrid, this };
-            daAccettareGroupHeaderLoader.root = this;
-            ((IDataTemplate)daAccettareGroupHeaderTemplate).LoadTemplate = daAccettareGroupHeaderLoader.LoadDataTemplate;
-            adminListDaAccettare.GroupHeaderTemplate = daAccettareGroupHeaderTemplate;
+            // The item template of this list is set by the constructor, after this method.
+            adminListDaAccettare.GroupHeaderTemplate = CreateGroupHeaderTemplate();
 
             mainGrid.Children.Add(adminListDaAccettare);
 

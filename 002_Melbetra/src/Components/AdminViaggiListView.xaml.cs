@@ -4,9 +4,12 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
 
 namespace Melbetra.Components
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AdminViaggiListView : ContentView
     {
         public static readonly BindableProperty TapItemCommandProperty =
@@ -27,6 +30,9 @@ namespace Melbetra.Components
             set => SetValue(IsViaggiRefreshingProperty, value);
         }
 
+        /// <summary>
+        /// Defaults to true, so the first button shows unless a binding sets false.
+        /// </summary>
         public static readonly BindableProperty ShowFirstButtonProperty =
             BindableProperty.Create(nameof(ShowFirstButton), typeof(bool), typeof(AdminViaggiListView), true);
 
@@ -36,6 +42,9 @@ namespace Melbetra.Components
             set => SetValue(ShowFirstButtonProperty, value);
         }
         
+        /// <summary>
+        /// Defaults to true, so the add control shows unless a binding sets false.
+        /// </summary>
         public static readonly BindableProperty ShowAddNuovoViaggioProperty =
             BindableProperty.Create(nameof(ShowAddNuovoViaggio), typeof(bool), typeof(AdminViaggiListView), true);
 
@@ -81,6 +90,10 @@ namespace Melbetra.Components
             set => SetValue(NuovoViaggioCommandProperty, value);
         }
         
+        /// <summary>
+        /// viaggiChanged runs only when a different list instance is assigned. Adding or removing
+        /// items in the same IList does not raise it.
+        /// </summary>
         public static readonly BindableProperty ViaggiProperty =
             BindableProperty.Create(nameof(Viaggi), typeof(IList<AdminViaggioModel>), typeof(AdminViaggiListView), null,
                 propertyChanged: viaggiChanged);
@@ -114,6 +127,10 @@ namespace Melbetra.Components
             view.pullToRefresh.EndRefreshing();
         }
 
+        /// <summary>
+        /// viaggiDaAccettareChanged, likewise, fires only on assignment of a new list instance, not
+        /// on item changes.
+        /// </summary>
         public static readonly BindableProperty ViaggiDaAccettareProperty =
             BindableProperty.Create(nameof(ViaggiDaAccettare), typeof(IList<AdminViaggioModel>), typeof(AdminViaggiListView), null,
                 propertyChanged: viaggiDaAccettareChanged);
@@ -183,6 +200,21 @@ namespace Melbetra.Components
             };
             
             InitializeComponent();
+
+            // The factory runs for each cell the list creates. Each AdminViaggiCell gets its own
+            // NameScope, so x:Name lookups inside one cell resolve within that cell and do not
+            // clash with identically named elements in other cells.
+            DataTemplate dataListDaAccettareTemplate = new DataTemplate(() =>
+            {
+                AdminViaggiCell viaggiCell = new AdminViaggiCell();
+                NameScope nameScope = new NameScope();
+                NameScope.SetNameScope(viaggiCell, nameScope);
+                return viaggiCell;
+            });
+
+            // Must come after InitializeComponent, which assigns adminListDaAccettare; before that
+            // call the field is null.
+            this.adminListDaAccettare.ItemTemplate = dataListDaAccettareTemplate;
         }
 
         /// <summary>
