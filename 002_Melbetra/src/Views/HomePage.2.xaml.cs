@@ -1,51 +1,16 @@
-using Melbetra.Model;
 using Melbetra.ViewModels;
 using System;
 using System.Collections.Generic;
 using Autofac;
 using Nostromo;
-using Melbetra.Model.Language;
 
 using Xamarin.Forms;
 using Syncfusion.ListView.XForms;
-using Nostromo.Extentions;
 
 namespace Melbetra.Views
 {
-    [ViewFor(typeof(HomePageViewModel))]
     public partial class HomePage : MasterDetailPage
     {
-        public HomePage()
-        {
-            Container.AttachExtendedTo(this);
-
-            InitializeComponent();
-        }
-
-        protected override void OnAppearing()
-        {
-            // One-shot flag: clearing it here means later appearances show the in-progress job
-            // label unless something sets it again.
-            if (App.resetRilPresenze)
-            {
-                App.resetRilPresenze = false;
-                rilPresenzeBtn.Text = "Ril. Presenze";
-                rilPresenzeBtn.BackgroundColor = Theme.Success;
-                rilPresenzeBtn.BorderColor = Theme.Success;
-                rilPresenzeBtn.TextColor = Theme.Secondary;
-            }
-            else
-            {
-                // Success and OnSuccess are swapped against the plain state, so the in-progress
-                // label looks visibly different.
-                rilPresenzeBtn.Text = "Ril. Presenze / " + Intervento.Instance.Id;
-                rilPresenzeBtn.BackgroundColor = Theme.OnSuccess;
-                rilPresenzeBtn.BorderColor = Theme.OnSuccess;
-                rilPresenzeBtn.TextColor = Theme.Success;
-            }
-
-        }
-
         /// <summary>
         /// Builds one menu row per item: the title, with the icon to its right.
         /// </summary>
@@ -105,11 +70,6 @@ namespace Melbetra.Views
 
                 return cell;
             });
-        }
-
-        private void ViewCell_Tapped(object sender, EventArgs e)
-        {
-            
         }
     }
 }

@@ -10,14 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Melbetra.Views
 {
-    [ViewFor(typeof(HomePageViewModel))]
     public partial class HomePage : MasterDetailPage
     {
-        public HomePage()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateHomeMenuItemTemplate()
         {
             return new DataTemplate(() =>

@@ -9,7 +9,7 @@ using Xamarin.Forms.Xaml;
 namespace Melbetra.Views
 {
     [ViewFor(typeof(HomePageViewModel))]
-    public partial class HomePage : MasterDetailPage
+    public partial class HomePage : Xamarin.Forms.MasterDetailPage
     {
         private HomePageViewModel homePageViewModel;
         private IDisposable token;
