@@ -2,6 +2,7 @@ using FFImageLoading.Svg.Forms;
 using Melbetra.ViewModels;
 using Nostromo;
 using Syncfusion.XForms.Buttons;
+using Syncfusion.XForms.ComboBox;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -9,17 +10,12 @@ using Xamarin.Forms.Xaml;
 
 namespace Melbetra.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [ViewForAttribute(typeof(MetodiDiPagamentoPageViewModel))]
     public partial class MetodiDiPagamentoPage : ViewPage
     {
         private Expander expander;
         private ListView listmetodi;
-
-        public MetodiDiPagamentoPage()
-        {
-            InitializeComponent();           
-        }
+        private SfComboBox cbCdc;
+        private SfComboBox cbCommessa;
 
         private static string Translate(string key)
         {
@@ -149,7 +145,7 @@ namespace Melbetra.Views
                 HasUnevenRows = true,
                 SelectionMode = ListViewSelectionMode.Single,
                 SeparatorVisibility = SeparatorVisibility.None,
-                ItemTemplate = new DataTemplate(CreateNexiPaymentCell)
+                ItemTemplate = new DataTemplate(() => new fv { parentValues = new object[] { this } }.LoadDataTemplate())
             };
             nexiList.SetBinding(ListView.ItemsSourceProperty, "PagamentiNexi");
             nexiList.ItemTapped += ListView_ItemTapped;
@@ -346,12 +342,61 @@ namespace Melbetra.Views
                 SelectionMode = ListViewSelectionMode.Single,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 SeparatorVisibility = SeparatorVisibility.None,
-                ItemTemplate = new DataTemplate(CreatePaymentMethodCell)
+                ItemTemplate = CreateMetodoDiPagamentoTemplate()
             };
             listmetodi.SetBinding(VisualElement.IsVisibleProperty, "ShowCompanyMethods");
             listmetodi.ItemSelected += ListView_ItemSelected;
             listmetodi.SetBinding(ListView.ItemsSourceProperty, "MetodiDiPagamento");
             container.Children.Add(listmetodi);
+
+            // Cost centre and job code of a company payment
+            var cdcLayout = new StackLayout();
+            cdcLayout.SetBinding(VisualElement.IsVisibleProperty, "ShowCDC");
+            var cdcLabel = new Label
+            {
+                FontFamily = "Montserrat",
+                TextColor = Resource<Color>("Primary")
+            };
+            cdcLabel.SetDynamicResource(Label.FontSizeProperty, "rcm_Font12");
+            cdcLabel.SetBinding(Label.TextProperty, "EtichettaCentroDiCosto");
+            cdcLayout.Children.Add(cdcLabel);
+            cbCdc = new SfComboBox
+            {
+                FontFamily = "Montserrat",
+                HeightRequest = 60
+            };
+            cbCdc.SetDynamicResource(SfComboBox.TextColorProperty, "PrimaryDarkScuro");
+            cbCdc.SetDynamicResource(SfComboBox.DropDownTextColorProperty, "PrimaryDarkScuro");
+            cbCdc.SetDynamicResource(SfComboBox.TextSizeProperty, "rcm_Font14");
+            cbCdc.SetBinding(SfComboBox.DataSourceProperty, "CentriDiCosto");
+            cbCdc.SetBinding(SfComboBox.TextProperty, "CentroDiCosto", BindingMode.OneWay);
+            cbCdc.SelectionChanged += cbCdc_SelectionChanged;
+            cdcLayout.Children.Add(cbCdc);
+            container.Children.Add(cdcLayout);
+
+            var commessaLayout = new StackLayout();
+            commessaLayout.SetBinding(VisualElement.IsVisibleProperty, "ShowCommessa");
+            var commessaLabel = new Label
+            {
+                FontFamily = "Montserrat",
+                TextColor = Resource<Color>("Primary")
+            };
+            commessaLabel.SetDynamicResource(Label.FontSizeProperty, "rcm_Font12");
+            commessaLabel.SetBinding(Label.TextProperty, "EtichettaCodiceCommessa");
+            commessaLayout.Children.Add(commessaLabel);
+            cbCommessa = new SfComboBox
+            {
+                FontFamily = "Montserrat",
+                HeightRequest = 60
+            };
+            cbCommessa.SetDynamicResource(SfComboBox.TextColorProperty, "PrimaryDarkScuro");
+            cbCommessa.SetDynamicResource(SfComboBox.DropDownTextColorProperty, "PrimaryDarkScuro");
+            cbCommessa.SetDynamicResource(SfComboBox.TextSizeProperty, "rcm_Font14");
+            cbCommessa.SetBinding(SfComboBox.DataSourceProperty, "CodiciCommessa");
+            cbCommessa.SetBinding(SfComboBox.TextProperty, "CodiceCommessa", BindingMode.OneWay);
+            cbCommessa.SelectionChanged += cbCommessa_SelectionChanged;
+            commessaLayout.Children.Add(cbCommessa);
+            container.Children.Add(commessaLayout);
 
             // Next step
             var nextButton = new SfButton
@@ -367,28 +412,6 @@ namespace Melbetra.Views
             container.Children.Add(nextButton);
 
             Content = container;
-        }
-
-        private void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            if(this.BindingContext is MetodiDiPagamentoPageViewModel vm)
-            {
-                // Collapses the saved-cards expander when a company method is chosen, so only one
-                // kind of payment stays open.
-                expander.IsExpanded = false;
-                vm.MetodoDiPagamentoSelezionatoCommand.Execute(e.SelectedItem);
-            }
-        }
-        private void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
-        {
-            if (this.BindingContext is MetodiDiPagamentoPageViewModel vm)
-            {
-                // Clears the company list's selection before running the card command, so picking
-                // a card drops any earlier company method and a later tap on that same method
-                // raises ItemSelected again.
-                listmetodi.SelectedItem = null;
-                vm.MetodoDiPagamentoNexiSelezionatoCommand.Execute(e.Item);
-            }
         }
     }
 }

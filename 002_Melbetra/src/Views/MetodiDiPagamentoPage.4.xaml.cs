@@ -7,12 +7,12 @@ using Xamarin.Forms.Xaml;
 
 namespace Melbetra.Views
 {
-	[ViewFor(typeof(ViewModels.MetodiDiPagamentoPageViewModel))]
-	[XamlFilePath("/Users/runner/work/1/s/Melbetra/Melbetra/Views/MetodiDiPagamentoPage.xaml")]
 	public partial class MetodiDiPagamentoPage : ViewPage
 	{
 		private sealed partial class fv
 		{
+			internal object[] parentValues;
+
 			/// <summary>
 			/// Builds one card row: a two-column, two-row grid whose text spans both rows on the
 			/// left, with the network logo top-right and the delete icon bottom-right.

@@ -2,7 +2,7 @@ namespace Melbetra.Views {
     using Xamarin.Forms;
     
     
-    public partial class MetodiDiPagamentoPage : global::Melbetra.Views.ViewPage {
+    public partial class MetodiDiPagamentoPage : global::Melbetra.ViewPage {
         /// <summary>
         /// The factory lambda runs once per realized item, so each payment method gets a fresh
         /// cell.
