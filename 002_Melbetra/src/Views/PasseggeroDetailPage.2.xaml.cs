@@ -10,6 +10,10 @@ using Xamarin.Forms.Xaml;
 namespace Melbetra.Views
 {
     public partial class PasseggeroDetailPage : ViewPage {
+        private Grid customGrid;
+        private SfPicker picker;
+        private SfTextInputLayout inputEmail;
+
         /// <summary>
         /// Builds the page in code; the transparent box over columns 0-2 catches taps on the flag
         /// and arrow, so it must be added after them to sit on top.

@@ -10,11 +10,6 @@ namespace Melbetra.Views
     [ViewFor(typeof(PasseggeroDetailPageViewModel))]
     public partial class PasseggeroDetailPage : ViewPage
     {
-        public PasseggeroDetailPage()
-        {
-            InitializeComponent();
-        }
-
 		private void EntryEmail_Focused(object sender, FocusEventArgs e)
 		{
 			// Hides a stale error while editing; it is re-checked on unfocus.
