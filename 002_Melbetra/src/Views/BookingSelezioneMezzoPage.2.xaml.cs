@@ -7,13 +7,9 @@ using Xamarin.Forms.Xaml;
 
 namespace Melbetra.Views
 {
-    [ViewFor(typeof(BookingSelezioneMezzoPageViewModel))]
     public partial class BookingSelezioneMezzoPage : ViewPage
     {
-        public BookingSelezioneMezzoPage()
-        {
-            InitializeComponent();
-        }
+        private ListView listview;
 
         /// <summary>
         /// Builds the page in code: the list and the bottom bar share grid row 1, and the bottom
@@ -22,7 +18,6 @@ namespace Melbetra.Views
         /// </summary>
         private void InitializeComponent()
         {
-            page = this;
             BackgroundColor = Color.White;
 
             var grid = new Grid();
@@ -50,14 +45,7 @@ namespace Melbetra.Views
             Grid.SetRow(listview, 1);
             listview.SetBinding(ListView.ItemsSourceProperty, "TipologiaMezzi");
 
-            var itemTemplate = new DataTemplate();
-            var itemTemplateLoader = new ItemTemplateLoader
-            {
-                parentValues = new object[] { itemTemplate, listview, grid, this },
-                root = this
-            };
-            ((IDataTemplate)itemTemplate).LoadTemplate = itemTemplateLoader.LoadDataTemplate;
-            listview.ItemTemplate = itemTemplate;
+            listview.ItemTemplate = new DataTemplate(CreateMezzoCell);
 
             var footer = new BoxView { BackgroundColor = Color.Transparent };
             footer.SetDynamicResource(VisualElement.HeightRequestProperty, "rcm_BookingSelezioneMezzoListViewFooterHeight");

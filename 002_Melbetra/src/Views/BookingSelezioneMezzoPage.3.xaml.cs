@@ -9,8 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Melbetra.Views
 {
-    [XamlFilePath("Views/BookingSelezioneMezzoPage.xaml")]
-    [ViewFor(typeof(BookingSelezioneMezzoPageViewModel))]
     public partial class BookingSelezioneMezzoPage : ViewPage
     {
         /// <summary>
@@ -273,13 +271,6 @@ namespace Melbetra.Views
         private static object SvgSource(string file)
         {
             return new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString(file);
-        }
-
-        private static string Translate(string key)
-        {
-            // ProvideValue is called with no service provider, so TranslateExtension must resolve
-            // the key without one.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
         }
 
         private static void RegisterCellName(INameScope nameScope, string name, Element element)
