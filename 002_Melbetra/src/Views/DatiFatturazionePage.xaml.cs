@@ -19,6 +19,7 @@ namespace Melbetra.Views
         public DatiFatturazionePage()
         {
             InitializeComponent();
+            picker.ItemTemplate = CreateItemTemplate();
             // Without the back button, the title view icon is the way to close.
             NavigationPage.SetHasBackButton(this, false);
 
