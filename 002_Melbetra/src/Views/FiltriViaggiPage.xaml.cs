@@ -28,6 +28,9 @@ namespace Melbetra.Views
 
         protected override void OnAppearing()
         {
+            // Puts the cursor in the destination entry every time the page appears, so typing can
+            // start at once.
+            entryDestinazione.Focus();
             base.OnAppearing();
             // BindingContext is not yet set in the constructor, so the title view is filled here,
             // on every appearance. A context that is not a BaseViewModel makes these lines throw.
