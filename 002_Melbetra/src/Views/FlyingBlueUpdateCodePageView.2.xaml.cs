@@ -11,8 +11,6 @@ using Expander = Xamarin.CommunityToolkit.UI.Views.Expander;
 
 namespace Melbetra.Views
 {
-    [XamlFilePath("Views/FlyingBlue/FlyingBlueUpdateCodePageView.xaml")]
-    [ViewFor(typeof(FlyingBlueUpdateCodePageViewModel))]
     public partial class FlyingBlueUpdateCodePageView : ViewPage
     {
         /// <summary>
@@ -236,7 +234,7 @@ namespace Melbetra.Views
                 SelectionMode = ListViewSelectionMode.None,
                 SeparatorVisibility = SeparatorVisibility.None,
                 BackgroundColor = Color.Transparent,
-                ItemTemplate = new DataTemplate(CreatePointLogCell)
+                ItemTemplate = new DataTemplate(LoadUpdateCodeItemTemplate)
             };
             pointLogs.SetBinding(ListView.ItemsSourceProperty, "PointLogs");
             pointLogs.SetDynamicResource(VisualElement.HeightRequestProperty, "rcm_FlyingBlueUpdatePageListPointsHeight");

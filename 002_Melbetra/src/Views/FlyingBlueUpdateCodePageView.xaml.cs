@@ -8,7 +8,7 @@ namespace Melbetra.Views
 	{
 		public FlyingBlueUpdateCodePageView()
 		{
-			// Builds the XAML layout; SummaryHeaderContainer stays null until this runs.
+			// Builds the layout in code; its views do not exist until this runs.
 			InitializeComponent();
 		}
 	}
