@@ -21,7 +21,7 @@ namespace Melbetra.Views
             BackgroundColor = Color.White;
 
             var grid = new Grid();
-            grid.SetDynamicResource(Layout.PaddingProperty, "rcm_th_BookingSelezioneMezzoGridContainerPadding");
+            grid.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "rcm_th_BookingSelezioneMezzoGridContainerPadding");
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
 

@@ -171,7 +171,7 @@ namespace Melbetra.Views
 
             var descriptionLayout = new StackLayout();
             descriptionLayout.SetDynamicResource(View.MarginProperty, "rcm_th_BookingSelezioneMezzoAddChildSeatsGridMargin");
-            descriptionLayout.SetDynamicResource(Layout.PaddingProperty, "rcm_th_BookingSelezioneMezzoAddChildSeatsGridPadding");
+            descriptionLayout.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "rcm_th_BookingSelezioneMezzoAddChildSeatsGridPadding");
             descriptionLayout.SetValue(BorderRadiusEffect.BackgroundColorProperty, Color.Transparent);
             descriptionLayout.SetDynamicResource(BorderRadiusEffect.BorderColorProperty, "PrimaryDark");
             descriptionLayout.SetValue(BorderRadiusEffect.BorderWidthProperty, 3d);

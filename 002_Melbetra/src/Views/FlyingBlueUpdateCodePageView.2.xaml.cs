@@ -176,7 +176,7 @@ namespace Melbetra.Views
             // Expandable points history
             var expander = new Expander { BackgroundColor = Color.FromHex("#4D3A3B89") };
             Grid.SetRow(expander, 4);
-            expander.SetDynamicResource(Layout.PaddingProperty, "rcm_th_FlyingBlueUpdatePageExpanderPadding");
+            expander.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "rcm_th_FlyingBlueUpdatePageExpanderPadding");
             expander.SetBinding(VisualElement.IsEnabledProperty, "HasPoints");
 
             var expanderHeader = new Grid

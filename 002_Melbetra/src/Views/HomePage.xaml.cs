@@ -3,6 +3,7 @@ using Nostromo;
 using System;
 using System.CodeDom.Compiler;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
@@ -21,9 +22,9 @@ namespace Melbetra.Views
             try
             {
                 InitializeComponent();
-                NavigationPage.SetHasNavigationBar(this, false);
-                this.On<iOS>().SetUseSafeArea(true);
-                NavigationPage.SetBackButtonTitle(this, string.Empty);
+                Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
+                ((Xamarin.Forms.Page)this).On<iOS>().SetUseSafeArea(true);
+                Xamarin.Forms.NavigationPage.SetBackButtonTitle(this, string.Empty);
             }
             catch (Exception)
             {
@@ -70,12 +71,12 @@ namespace Melbetra.Views
         /// </summary>
         void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            (sender as ListView).SelectedItem = null;
+            (sender as Xamarin.Forms.ListView).SelectedItem = null;
         }
 
         async void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            (sender as ListView).SelectedItem = null;
+            (sender as Xamarin.Forms.ListView).SelectedItem = null;
             var vm = this.BindingContext as HomePageViewModel;
             await vm.GoToRiepilogoviaggio((e.Item as Models.StoricoViaggioModel).Id);
         }

@@ -36,7 +36,7 @@ namespace Melbetra.Views
 
             var container = new StackLayout { BackgroundColor = Color.White };
             container.SetDynamicResource(View.MarginProperty, "rcm_th_defaultPageMargin");
-            container.SetDynamicResource(Layout.PaddingProperty, "rcm_th_MetodiPagamentoPageStackContainerPadding");
+            container.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "rcm_th_MetodiPagamentoPageStackContainerPadding");
 
             var refreshSwipe = new SwipeGestureRecognizer { Direction = SwipeDirection.Down };
             refreshSwipe.SetBinding(SwipeGestureRecognizer.CommandProperty, "RefreshDataCommand");

@@ -28,7 +28,7 @@ namespace Melbetra.Views
                 Orientation = StackOrientation.Vertical,
                 Spacing = 0
             };
-            contentview.SetDynamicResource(Layout.PaddingProperty, "rcm_th_DatiFatturazionePageStackPadding");
+            contentview.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "rcm_th_DatiFatturazionePageStackPadding");
 
             var title = new Label
             {
@@ -218,7 +218,7 @@ namespace Melbetra.Views
             };
             Grid.SetRow(noteFrame, 1);
             Grid.SetColumn(noteFrame, 0);
-            noteFrame.SetDynamicResource(Layout.PaddingProperty, "rcm_th_BookingConfermaPageDettaglioViaggioFrameEditorPadding");
+            noteFrame.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "rcm_th_BookingConfermaPageDettaglioViaggioFrameEditorPadding");
             noteFrame.SetDynamicResource(Frame.BorderColorProperty, "PrimaryDark");
 
             var editor = new Editor

@@ -8,7 +8,7 @@ namespace Melbetra.Views {
     ///</summary>
     [global::Nostromo.ViewForAttribute(typeof(global::Melbetra.ViewModels.ProfiloPageViewModel))]
     [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/ProfiloPage.xaml")]
-    public partial class ProfiloPage : global::Melbetra.Views.ViewPage {
+    public partial class ProfiloPage : global::Melbetra.ViewPage {
         
         private global::Melbetra.ViewModels.ProfiloPageViewModel ProfiloPageViewModel;
         
