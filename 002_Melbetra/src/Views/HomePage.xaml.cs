@@ -22,6 +22,10 @@ namespace Melbetra.Views
             try
             {
                 InitializeComponent();
+                menu.ItemTemplate = CreateMenuItemTemplate();
+                features.ItemTemplate = CreateHomeMenuItemTemplate();
+                listViaggiNonConclusi.ItemTemplate = CreateStoricoViaggioTemplate();
+                listViaggiConclusi.ItemTemplate = CreateStoricoViaggioTemplate();
                 Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
                 ((Xamarin.Forms.Page)this).On<iOS>().SetUseSafeArea(true);
                 Xamarin.Forms.NavigationPage.SetBackButtonTitle(this, string.Empty);
