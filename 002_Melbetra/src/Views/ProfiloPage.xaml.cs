@@ -1,5 +1,3 @@
-[assembly: global::Xamarin.Forms.Xaml.XamlResourceIdAttribute("Melbetra.Views.ProfiloPage.xaml", "Views/ProfiloPage.xaml", typeof(global::Melbetra.Views.ProfiloPage))]
-
 namespace Melbetra.Views {
     
     
@@ -7,22 +5,12 @@ namespace Melbetra.Views {
     ///The logic for the code-behind related to: <see cref = "Xamarin.Forms.ContentPage" />
     ///</summary>
     [global::Nostromo.ViewForAttribute(typeof(global::Melbetra.ViewModels.ProfiloPageViewModel))]
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/ProfiloPage.xaml")]
     public partial class ProfiloPage : global::Melbetra.ViewPage {
         
         private global::Melbetra.ViewModels.ProfiloPageViewModel ProfiloPageViewModel;
         
         private global::Melbetra.Components.CustomTitleView titleView;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.Image profileImage;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Melbetra.Renderers.NameProfileEntryRenderer entryName;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.Picker pickerValute;
-
         public ProfiloPage() {
             this.InitializeComponent();
             // The custom title view's icon closes the screen instead.
