@@ -62,13 +62,13 @@ namespace Melbetra.Views
             // XAML, so a selection made before the page reappears is replaced by the view model's
             // values.
             var vm = ViewModel as CambiaStatusPageViewModel;
-            this.stepPrenotato.Status = vm.Prenotato;
-            this.stepAssegnato.Status = vm.Assegnato;
-            this.stepAutistaConfermato.Status = vm.AutistaConfermato;
-            this.stepInCorso.Status = vm.InCorso;
-            this.stepConcluso.Status = vm.Concluso;
-            this.stepDaFatturare.Status = vm.DaFatturare;
-            this.stepFatturato.Status = vm.Fatturato;
+            this.stepPrenotato.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.Prenotato;
+            this.stepAssegnato.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.Assegnato;
+            this.stepAutistaConfermato.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.AutistaConfermato;
+            this.stepInCorso.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.InCorso;
+            this.stepConcluso.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.Concluso;
+            this.stepDaFatturare.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.DaFatturare;
+            this.stepFatturato.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.Fatturato;
             // The close command is attached here, not in the constructor, because BindingContext
             // is not yet set when the constructor runs.
             closeTitleView.IconTapCommand = (BindingContext as BaseViewModel).CloseModalCommand;
