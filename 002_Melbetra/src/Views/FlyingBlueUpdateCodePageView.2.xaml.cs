@@ -11,8 +11,6 @@ using Expander = Xamarin.CommunityToolkit.UI.Views.Expander;
 
 namespace Melbetra.Views
 {
-    [XamlFilePath("Views/FlyingBlue/FlyingBlueUpdateCodePageView.xaml")]
-    [ViewFor(typeof(FlyingBlueUpdateCodePageViewModel))]
     public partial class FlyingBlueUpdateCodePageView : ViewPage
     {
         /// <summary>
@@ -178,7 +176,7 @@ namespace Melbetra.Views
             // Expandable points history
             var expander = new Expander { BackgroundColor = Color.FromHex("#4D3A3B89") };
             Grid.SetRow(expander, 4);
-            expander.SetDynamicResource(Layout.PaddingProperty, "rcm_th_FlyingBlueUpdatePageExpanderPadding");
+            expander.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "rcm_th_FlyingBlueUpdatePageExpanderPadding");
             expander.SetBinding(VisualElement.IsEnabledProperty, "HasPoints");
 
             var expanderHeader = new Grid
@@ -236,7 +234,7 @@ namespace Melbetra.Views
                 SelectionMode = ListViewSelectionMode.None,
                 SeparatorVisibility = SeparatorVisibility.None,
                 BackgroundColor = Color.Transparent,
-                ItemTemplate = new DataTemplate(CreatePointLogCell)
+                ItemTemplate = new DataTemplate(LoadUpdateCodeItemTemplate)
             };
             pointLogs.SetBinding(ListView.ItemsSourceProperty, "PointLogs");
             pointLogs.SetDynamicResource(VisualElement.HeightRequestProperty, "rcm_FlyingBlueUpdatePageListPointsHeight");

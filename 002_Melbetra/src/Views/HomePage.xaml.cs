@@ -3,13 +3,14 @@ using Nostromo;
 using System;
 using System.CodeDom.Compiler;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace Melbetra.Views
 {
     [ViewFor(typeof(HomePageViewModel))]
-    public partial class HomePage : MasterDetailPage
+    public partial class HomePage : Xamarin.Forms.MasterDetailPage
     {
         private HomePageViewModel homePageViewModel;
         private IDisposable token;
@@ -21,9 +22,13 @@ namespace Melbetra.Views
             try
             {
                 InitializeComponent();
-                NavigationPage.SetHasNavigationBar(this, false);
-                this.On<iOS>().SetUseSafeArea(true);
-                NavigationPage.SetBackButtonTitle(this, string.Empty);
+                menu.ItemTemplate = CreateMenuItemTemplate();
+                features.ItemTemplate = CreateHomeMenuItemTemplate();
+                listViaggiNonConclusi.ItemTemplate = CreateStoricoViaggioTemplate();
+                listViaggiConclusi.ItemTemplate = CreateStoricoViaggioTemplate();
+                Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
+                ((Xamarin.Forms.Page)this).On<iOS>().SetUseSafeArea(true);
+                Xamarin.Forms.NavigationPage.SetBackButtonTitle(this, string.Empty);
             }
             catch (Exception)
             {
@@ -70,12 +75,12 @@ namespace Melbetra.Views
         /// </summary>
         void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            (sender as ListView).SelectedItem = null;
+            (sender as Xamarin.Forms.ListView).SelectedItem = null;
         }
 
         async void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            (sender as ListView).SelectedItem = null;
+            (sender as Xamarin.Forms.ListView).SelectedItem = null;
             var vm = this.BindingContext as HomePageViewModel;
             await vm.GoToRiepilogoviaggio((e.Item as Models.StoricoViaggioModel).Id);
         }

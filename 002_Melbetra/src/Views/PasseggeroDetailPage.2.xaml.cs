@@ -10,6 +10,10 @@ using Xamarin.Forms.Xaml;
 namespace Melbetra.Views
 {
     public partial class PasseggeroDetailPage : ViewPage {
+        private Grid customGrid;
+        private SfPicker picker;
+        private SfTextInputLayout inputEmail;
+
         /// <summary>
         /// Builds the page in code; the transparent box over columns 0-2 catches taps on the flag
         /// and arrow, so it must be added after them to sit on top.
@@ -24,7 +28,7 @@ namespace Melbetra.Views
                 Orientation = StackOrientation.Vertical,
                 Spacing = 0
             };
-            contentview.SetDynamicResource(Layout.PaddingProperty, "rcm_th_DatiFatturazionePageStackPadding");
+            contentview.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "rcm_th_DatiFatturazionePageStackPadding");
 
             var title = new Label
             {
@@ -214,7 +218,7 @@ namespace Melbetra.Views
             };
             Grid.SetRow(noteFrame, 1);
             Grid.SetColumn(noteFrame, 0);
-            noteFrame.SetDynamicResource(Layout.PaddingProperty, "rcm_th_BookingConfermaPageDettaglioViaggioFrameEditorPadding");
+            noteFrame.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "rcm_th_BookingConfermaPageDettaglioViaggioFrameEditorPadding");
             noteFrame.SetDynamicResource(Frame.BorderColorProperty, "PrimaryDark");
 
             var editor = new Editor
