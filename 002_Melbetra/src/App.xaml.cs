@@ -111,6 +111,9 @@ namespace Melbetra {
 
 			CalculateMeasure();
 
+			// The SVG icons' colour map (PrimaryColor): the theme's icon colour in place of "color_fill".
+			Resources["PrimaryColor"] = new Dictionary<string, string> { { "color_fill", GetColorIcon().ToHex() } };
+
 			// The Nostromo container has to be initialised with Init before the explicit
 			// registrations below are added and before any Resolve call.
 			NostromoSettings settings = NostromoApp.Setup()

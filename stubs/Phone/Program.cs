@@ -40,14 +40,25 @@ namespace Phone
             {
                 var screen = new Screen(phone);
                 var shown = new AutoResetEvent(false);
-                phone.PageShown += _ => shown.Set();
+                string printed = null;
+                phone.PageShown += page =>
+                {
+                    printed = Screen.Describe(page);
+                    Console.WriteLine(printed);
+                    shown.Set();
+                };
                 var printer = new Thread(() =>
                 {
                     while (true)
                     {
                         shown.WaitOne();
                         phone.MainThread.WaitIdle(TimeSpan.FromSeconds(30));
-                        Console.WriteLine(screen.Describe());
+                        string now = screen.Describe();
+                        if (now != printed)
+                        {
+                            printed = now;
+                            Console.WriteLine(now);
+                        }
                         Console.WriteLine($"> {Screen.Help}");
                     }
                 }) { IsBackground = true };
