@@ -33,10 +33,18 @@ namespace Phone
         /// <summary>The last error that escaped the app's code on the main thread.</summary>
         public Exception LastError { get; private set; }
 
+        /// <summary>Queues the work; once the phone is closed, work still arriving for it is dropped.</summary>
         public override void Post(SendOrPostCallback callback, object state)
         {
             Interlocked.Increment(ref busy);
-            queue.Add((callback, state));
+            try
+            {
+                queue.Add((callback, state));
+            }
+            catch (InvalidOperationException)
+            {
+                Interlocked.Decrement(ref busy);
+            }
         }
 
         public override void Send(SendOrPostCallback callback, object state)

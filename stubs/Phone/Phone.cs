@@ -4,7 +4,7 @@
 // disappears, loads the web views' pages, and lets the text screen and the tests act on what is
 // shown.
 using System;
-using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Threading;
@@ -34,6 +34,9 @@ namespace Phone
 
         /// <summary>The page on top of the screen: the current page of the top modal stack or of the main stack.</summary>
         public Page ShownPage { get; private set; }
+
+        /// <summary>The pages that came on top, in order.</summary>
+        public List<Page> History { get; } = new List<Page>();
 
         /// <summary>Raised on the main thread when another page comes on top.</summary>
         public event Action<Page> PageShown;
@@ -168,6 +171,7 @@ namespace Phone
             old?.SendDisappearing();
             if (shown != null)
             {
+                History.Add(shown);
                 WebViews.Load(shown);
                 shown.SendAppearing();
                 PageShown?.Invoke(shown);
