@@ -392,7 +392,7 @@ namespace Melbetra.Views
             cbCommessa.SetDynamicResource(SfComboBox.TextColorProperty, "PrimaryDarkScuro");
             cbCommessa.SetDynamicResource(SfComboBox.DropDownTextColorProperty, "PrimaryDarkScuro");
             cbCommessa.SetDynamicResource(SfComboBox.TextSizeProperty, "rcm_Font14");
-            cbCommessa.SetBinding(SfComboBox.DataSourceProperty, "CodiciCommessa");
+            cbCommessa.SetBinding(SfComboBox.DataSourceProperty, "Commesse");
             cbCommessa.SetBinding(SfComboBox.TextProperty, "CodiceCommessa", BindingMode.OneWay);
             cbCommessa.SelectionChanged += cbCommessa_SelectionChanged;
             commessaLayout.Children.Add(cbCommessa);
