@@ -74,13 +74,6 @@ namespace Nostromo
 
         public virtual System.Threading.Tasks.Task Disappearing() => System.Threading.Tasks.Task.CompletedTask;
     }
-
-    public static class MessagingExtensions
-    {
-        /// <summary>Calls back the subscriber with each message of that name sent with an argument of type T.</summary>
-        public static void Subscribe<T>(this object subscriber, object message, Action<T> callback) =>
-            MessagingCenter.Subscribe<object, T>(subscriber, message.ToString(), (sender, argument) => callback(argument));
-    }
 }
 
 namespace Nostromo.Data.Settings
