@@ -95,8 +95,8 @@ namespace Melbetra
                     }
 
                     // When the trip cannot be loaded, this falls back to home rather than showing
-                    // an error.
-                    if (viaggioResult == null)
+                    // an error. GetViaggio gives an empty trip (id 0) when it cannot load one.
+                    if (viaggioResult == null || viaggioResult.IDViaggio == 0)
                     {
                         landing = Nostromo.Build.ViewModel(new System.Func<global::Melbetra.ViewModels.HomePageViewModel>(() =>
                         {
