@@ -30,7 +30,10 @@ namespace Phone
 
         public MainThread MainThread { get; }
 
-        public App App { get; private set; }
+        /// <summary>The application the phone runs.</summary>
+        public Application Application { get; private set; }
+
+        public App App => Application as App;
 
         /// <summary>The page on top of the screen: the current page of the top modal stack or of the main stack.</summary>
         public Page ShownPage { get; private set; }
@@ -42,7 +45,18 @@ namespace Phone
         public event Action<Page> PageShown;
 
         /// <summary>Starts the app on a new phone, as MainActivity.OnCreate does.</summary>
-        public static Phone Start()
+        public static Phone Start() => Start(() =>
+        {
+            Syncfusion.Licensing.SyncfusionLicenseProvider.RegisterLicense(Globals.SyncfusionKey);
+            App.DisplayScreenWidth = ScreenWidth;
+            App.DisplayScreenHeight = ScreenHeight;
+            App.DisplayScaleFactor = ScaleFactor;
+            Globals.DeviceOs = "android";
+            return new App(typeof(Phone).Assembly);
+        });
+
+        /// <summary>Starts on a new phone the application that the function makes, once the platform is set up.</summary>
+        public static Phone Start(Func<Application> createApplication)
         {
             var phone = new Phone();
             phone.MainThread.Invoke(() =>
@@ -54,15 +68,9 @@ namespace Phone
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();
                 RxApp.MainThreadScheduler = new SynchronizationContextScheduler(phone.MainThread);
 
-                Syncfusion.Licensing.SyncfusionLicenseProvider.RegisterLicense(Globals.SyncfusionKey);
-                App.DisplayScreenWidth = ScreenWidth;
-                App.DisplayScreenHeight = ScreenHeight;
-                App.DisplayScaleFactor = ScaleFactor;
-                Globals.DeviceOs = "android";
-
-                phone.App = new App(typeof(Phone).Assembly);
-                phone.App.SendStart();
-                return phone.App;
+                phone.Application = createApplication();
+                phone.Application.SendStart();
+                return phone.Application;
             });
             return phone;
         }
@@ -130,7 +138,7 @@ namespace Phone
         {
             Run(() =>
             {
-                Page main = App.MainPage;
+                Page main = Application.MainPage;
                 Page top = main.Navigation.ModalStack.LastOrDefault() ?? main;
                 if (!top.SendBackButtonPressed() && top != main)
                 {
@@ -161,7 +169,7 @@ namespace Phone
 
         private void TrackShownPage()
         {
-            Page shown = TopPage(App?.MainPage);
+            Page shown = TopPage(Application?.MainPage);
             if (shown == ShownPage)
             {
                 return;
