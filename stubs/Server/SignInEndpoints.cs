@@ -261,7 +261,8 @@ namespace Server
             return Wire.Ok(Registration(c.Server, user, null));
         }
 
-        /// <summary>The user a code is for, by email when given, else by phone.</summary>
+        /// <summary>The user a code is for, by email when given, else by phone; the address is the
+        /// one its last code went to (the app sends both for a user that has both), else the one given.</summary>
         private static (User user, string address) Addressee(Call c)
         {
             string email = c.BStr("email");
@@ -272,7 +273,7 @@ namespace Server
             {
                 user = null;
             }
-            string address = user == null ? null : !string.IsNullOrWhiteSpace(email) ? user.Email : user.Phone;
+            string address = user == null ? null : c.Data.Codes.LastOrDefault(x => x.UserId == user.Id)?.Address ?? (!string.IsNullOrWhiteSpace(email) ? user.Email : user.Phone);
             return (user, address);
         }
 
