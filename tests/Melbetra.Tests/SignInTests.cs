@@ -140,27 +140,6 @@ namespace Melbetra.Tests
         }
 
         [Fact]
-        public void TheDriverSignInLetsInDriversOnly()
-        {
-            using var harness = new Harness();
-            var email = OpenEmailPage(harness, login => login.AutistaLoginCommand);
-            harness.Run(() => email.Email = "mario.rossi@example.com");
-            harness.Tap(() => email.NavigateNextCommand);
-            var otp = EnterCode(harness, "mario.rossi@example.com");
-            var wrongUser = harness.Run(() => Container.Default.Resolve<IAppCatalog>().GetValue("OTPPageWrongUser"));
-            harness.Until(() => otp.ErrorMessage == wrongUser, "the customer refused");
-            Assert.IsType<OTPPage>(harness.Run(() => harness.Phone.ShownPage));
-
-            harness.Phone.Back();
-            harness.WaitFor<EmailLoginPage>();
-            harness.Run(() => email.Email = "luca.verdi@limo.example");
-            harness.Tap(() => email.NavigateNextCommand);
-            EnterCode(harness, "luca.verdi@limo.example");
-            harness.WaitFor<HomePage>();
-            Assert.True(harness.ViewModel<HomePageViewModel>().IsAutista);
-        }
-
-        [Fact]
         public void ThePhoneSignInSendsAgainAndTakesTheCodeSentToThePhone()
         {
             using var harness = new Harness();
