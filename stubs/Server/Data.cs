@@ -323,7 +323,7 @@ namespace Server
         #region Trip helpers shared by the endpoint groups
 
         /// <summary>Fills what a trip shows from its ids: driver and vehicle names, customer,
-        /// category, service name and type flags.</summary>
+        /// category, service name, type flags and currency.</summary>
         public void Complete(Trip trip)
         {
             Driver driver = Driver(trip.ID_Autista);
@@ -361,6 +361,16 @@ namespace Server
             if (trip.Quantity <= 0)
             {
                 trip.Quantity = 1;
+            }
+            // The asked currency's name and rate follow from its id; a trip with none is in euro.
+            if (string.IsNullOrWhiteSpace(trip.ValutaRichiesta))
+            {
+                trip.IdValutaRichiesta = trip.IdValutaRichiesta is >= 1 and <= 4 ? trip.IdValutaRichiesta : 1;
+                trip.ValutaRichiesta = TripEndpoints.ValutaNames[trip.IdValutaRichiesta];
+            }
+            if (trip.CambioValutaDaEuro == 0)
+            {
+                trip.CambioValutaDaEuro = ExchangeRates.TryGetValue(trip.ValutaRichiesta, out decimal rate) ? rate : 1;
             }
             trip.Passeggeri ??= new List<TripPassenger>();
             if (trip.AliquotaIva == null)

@@ -27,7 +27,7 @@ namespace Server
             ["DataFine"] = "dtfine",
         };
 
-        private static readonly string[] ValutaNames = { "", "EUR", "GBP", "CHF", "USD" };
+        internal static readonly string[] ValutaNames = { "", "EUR", "GBP", "CHF", "USD" };
 
         public static void Map(WebApplication app, StandIn s)
         {
