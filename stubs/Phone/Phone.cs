@@ -5,6 +5,7 @@
 // shown.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Threading;
@@ -44,6 +45,11 @@ namespace Phone
         /// <summary>Starts the app on a new phone, as MainActivity.OnCreate does.</summary>
         public static Phone Start()
         {
+            // A phone's locale names a region: the host's, else en-US, as Android's default.
+            if (string.IsNullOrEmpty(CultureInfo.CurrentCulture.Name) || CultureInfo.CurrentCulture.IsNeutralCulture)
+            {
+                CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
+            }
             var phone = new Phone();
             phone.MainThread.Invoke(() =>
             {
