@@ -17,7 +17,7 @@ namespace Phone
     public sealed class Screen
     {
         public const string Help =
-            "set <Property> <value> | tap <Command> [argument] | pick <list> <index> | answer <text> | back | show | " +
+            "set <Property> <value> | tap <Command>|<list>.<index>.<Command> [argument] | type <field> <text> | pick <list> <index> | answer <text> | photo <file> | scan <code> | back | show | " +
             "notify <redirect|marketplace|tripdetail|generic|none> [trip id] [url] | quit";
 
         private readonly Phone phone;
@@ -50,11 +50,20 @@ namespace Phone
                     case "tap" when words.Length >= 2:
                         phone.Run(() => Tap(ViewModel(), words[1], words.Length == 3 ? words[2] : null));
                         break;
+                    case "type" when words.Length == 3:
+                        phone.Run(() => Type(words[1], words[2]));
+                        break;
                     case "pick" when words.Length == 3:
                         phone.Run(() => Pick(words[1], int.Parse(words[2], CultureInfo.InvariantCulture)));
                         break;
                     case "answer" when words.Length >= 2:
                         Acr.UserDialogs.DialogAnswers.Answer(line.Trim().Substring(words[0].Length).Trim());
+                        break;
+                    case "photo" when words.Length >= 2:
+                        Plugin.Media.MediaAnswers.Enqueue(line.Trim().Substring(words[0].Length).Trim());
+                        break;
+                    case "scan" when words.Length >= 2:
+                        ZXing.Mobile.ScanAnswers.Enqueue(line.Trim().Substring(words[0].Length).Trim());
                         break;
                     case "back":
                         phone.Back();
@@ -88,7 +97,14 @@ namespace Phone
 
         private static void Tap(object viewModel, string name, string argument)
         {
-            var command = viewModel.GetType().GetProperty(name)?.GetValue(viewModel) as ICommand ?? throw new InvalidOperationException($"no command {name}");
+            // A command of a list's item is named by its path: <list>.<index>.<Command>.
+            string[] path = name.Split('.');
+            object owner = viewModel;
+            foreach (string step in path.Take(path.Length - 1))
+            {
+                owner = int.TryParse(step, out int index) ? Items(owner).ElementAtOrDefault(index) : owner?.GetType().GetProperty(step)?.GetValue(owner);
+            }
+            var command = owner?.GetType().GetProperty(path.Last())?.GetValue(owner) as ICommand ?? throw new InvalidOperationException($"no command {name}");
             if (!command.CanExecute(argument))
             {
                 throw new InvalidOperationException($"{name} cannot run now");
@@ -96,12 +112,23 @@ namespace Phone
             command.Execute(argument);
         }
 
-        /// <summary>Taps the item at that index of the list with that name in the shown page.</summary>
+        /// <summary>Types into the field with that name in the shown page: it takes the focus, gets the text and leaves the focus.</summary>
+        private void Type(string fieldName, string text)
+        {
+            var field = phone.ShownPage.FindByName(fieldName) as InputView ?? throw new InvalidOperationException($"no field {fieldName}");
+            ((IElementController)field).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            field.Text = text;
+            ((IElementController)field).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+        }
+
+        /// <summary>Taps the item at that index of the list with that name, or showing the view-model's values of that name, in the shown page.</summary>
         private void Pick(string listName, int index)
         {
             Page page = phone.ShownPage;
+            object values = page.BindingContext?.GetType().GetProperty(listName)?.GetValue(page.BindingContext);
             object list = page.FindByName(listName) ?? ((IElementController)page).Descendants().OfType<Element>()
-                .FirstOrDefault(e => e.StyleId == listName) ?? throw new InvalidOperationException($"no list {listName}");
+                .FirstOrDefault(e => e.StyleId == listName || (values != null && e.GetType().GetProperty("ItemsSource")?.GetValue(e) == values))
+                ?? throw new InvalidOperationException($"no list {listName}");
             switch (list)
             {
                 case ListView listView:
