@@ -183,7 +183,7 @@ public class RichiestaUtenteAziendaleViewModel : BaseRegistrationViewModel
 
         try
         {
-            var vv = await Api.SearchAzienda(x, _idazienda, ct);
+            var vv = await APIService.SearchAzienda(x, _idazienda, ct);
             return vv;
         }
         catch (Exception e)
