@@ -131,6 +131,8 @@ namespace Melbetra.ViewModels
         public ProfiloPageViewModel()
         {
             supportedLanguages = new List<string>() { "it", "en", "fr" };
+            Languages = supportedLanguages.Select(code => new Language { code = code }).ToList();
+            SelectedLanguage = Languages.FirstOrDefault(l => l.code.Equals(Catalog.GetLanguage(), StringComparison.OrdinalIgnoreCase));
             CurrentUser = UserPersistence.GetStoredUser();
 
             IsAutistaMode = CurrentUser.lrm.Grants.Contains("autista");

@@ -194,12 +194,13 @@ namespace Melbetra.ViewModels
         }
 
         /// <summary>
-        /// Only English, Italian and French are supported; any other device language falls back to
-        /// "EN". The code is upper-cased first, so "it" becomes "IT".
+        /// The language chosen in the profile, else the device's. Only English, Italian and French
+        /// are supported; any other language falls back to "EN". The code is upper-cased first, so
+        /// "it" becomes "IT".
         /// </summary>
         private void SetLanguage()
         {
-            string deviceLanguage = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName.ToUpper();
+            string deviceLanguage = SettingsPersistence.GetLanguageSetting() ?? System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName.ToUpper();
 
             if (deviceLanguage.Equals("EN") || deviceLanguage.Equals("IT") || deviceLanguage.Equals("FR"))
             {

@@ -48,6 +48,8 @@ namespace Melbetra.Views {
         
         private void TapGestureRecognizer_Tapped_1(object sender, System.EventArgs e)
         {
+            // The language label opens the picker of the app's languages.
+            picker.IsOpen = true;
         }
         
         private void picker_Closed(object sender, System.EventArgs e)
