@@ -545,12 +545,12 @@ namespace Server
         private static IResult NotificationLanguage(Call c)
         {
             Customer customer = c.Data.Customer(c.BInt("idcliente"));
-            string language = c.BStr("language")?.Trim().ToLowerInvariant();
+            string language = c.BStr("language")?.Trim().ToUpperInvariant();
             if (!MayActFor(c, customer))
             {
                 return Wire.Fail("Error_customer_not_found");
             }
-            if (language == null || !Regex.IsMatch(language, "^[a-z]{2}$"))
+            if (language == null || !Regex.IsMatch(language, "^[A-Z]{2}$"))
             {
                 return Wire.Fail("Error_language_not_valid");
             }
