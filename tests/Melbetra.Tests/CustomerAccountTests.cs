@@ -32,6 +32,7 @@ namespace Melbetra.Tests
         public void TripHistoryListsBothTabsOpensATripAndTheInvoicePdf()
         {
             using var harness = Harness.SignedIn(Mario);
+            DeviceLog.Clear();
             OpenMenu(harness, MenuItem.StoricoViaggi);
             harness.WaitFor<StoricoViaggiPage>();
             var history = harness.ViewModel<StoricoViaggiPageViewModel>();
@@ -132,9 +133,7 @@ namespace Melbetra.Tests
         public void TheProfileSavesNamePhotoCurrencyAndNotificationLanguage()
         {
             using var harness = Harness.SignedIn(Mario);
-            CloudBlockBlob stored = PhotoContainer().GetBlockBlobReference("cliente_1_101.jpg");
-            PhotoContainer().CreateIfNotExistsAsync().GetAwaiter().GetResult();
-            stored.DeleteIfExistsAsync().GetAwaiter().GetResult();
+            CloudBlockBlob stored = NoPhoto("cliente_1_101.jpg");
             OpenMenu(harness, MenuItem.Profilo);
             ProfiloPage page = harness.WaitFor<ProfiloPage>();
             var profile = harness.ViewModel<ProfiloPageViewModel>();
@@ -152,13 +151,13 @@ namespace Melbetra.Tests
 
             string photo = Path.Combine(Path.GetTempPath(), $"melbetra-face-{Guid.NewGuid():N}.jpg");
             File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 });
+            MediaAnswers.Clear();
+            DialogAnswers.Clear();
             MediaAnswers.Enqueue(photo);
             DialogAnswers.Enqueue("1");
             harness.Tap(() => profile.TakePhotoCommand);
             harness.Until(() => profile.PhotoVisible, "the photo shown");
-            var bytes = new MemoryStream();
-            stored.DownloadToStreamAsync(bytes).GetAwaiter().GetResult();
-            Assert.Equal(File.ReadAllBytes(photo), bytes.ToArray());
+            Assert.Equal(File.ReadAllBytes(photo), Bytes(stored));
             File.Delete(photo);
 
             harness.Run(() => profile.SelectedValuta = "$ - USD");
@@ -187,6 +186,7 @@ namespace Melbetra.Tests
                 picker.SelectedItem = profile.Languages.Single(l => l.code == "it");
                 picker.IsOpen = false;
             });
+            DialogAnswers.Clear();
             DialogAnswers.Enqueue("ok");
             harness.Tap(() => profile.UpdateLanguageCommand);
             harness.WaitFor<HomePage>();
@@ -210,6 +210,7 @@ namespace Melbetra.Tests
             harness.WaitFor<ProfiloPage>();
             var profile = harness.ViewModel<ProfiloPageViewModel>();
             Assert.True(profile.ShowDeleteUserButton);
+            DialogAnswers.Clear();
             DialogAnswers.Enqueue("ok");
             harness.Tap(() => profile.DeleteUserCommand);
             harness.WaitFor<ScegliAziendaPage>();
@@ -251,6 +252,7 @@ namespace Melbetra.Tests
             harness.Idle();
             Assert.IsType<RichiestaUtenteAziendalePage>(harness.Run(() => harness.Phone.ShownPage));
 
+            ZXing.Mobile.ScanAnswers.Clear();
             ZXing.Mobile.ScanAnswers.Enqueue("ACME01");
             CrossConnectivity.Current.IsConnected = false;
             try
@@ -311,6 +313,7 @@ namespace Melbetra.Tests
             harness.WaitFor<VolareInsertCodePageView>();
             var volare = harness.ViewModel<VolareInsertCodePageViewModel>();
             harness.Run(() => volare.VolareCode = "12345678");
+            DialogAnswers.Clear();
             DialogAnswers.Enqueue("cancel");
             harness.Tap(() => volare.NavigateNextCommand);
             harness.Idle();
@@ -328,6 +331,7 @@ namespace Melbetra.Tests
         {
             using var harness = Harness.SignedIn(Mario);
             var company = harness.Server.Data.Company(1);
+            DeviceLog.Clear();
 
             OpenMenu(harness, MenuItem.Contattaci);
             harness.WaitFor<AskPage>();
@@ -370,8 +374,21 @@ namespace Melbetra.Tests
             ((IElementController)field).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
         }
 
-        /// <summary>The photos' container in the storage emulator; the phone stand-in's start makes it, the harness does not.</summary>
-        private static CloudBlobContainer PhotoContainer() =>
-            CloudStorageAccount.Parse(Environment.GetEnvironmentVariable("MELBETRA_STORAGE")).CreateCloudBlobClient().GetContainerReference("appdata");
+        /// <summary>A photo in the app's storage, removed if there; the phone stand-in's start makes the photos' container, the harness does not.</summary>
+        private static CloudBlockBlob NoPhoto(string name)
+        {
+            CloudBlobContainer container = CloudStorageAccount.Parse(Environment.GetEnvironmentVariable("MELBETRA_STORAGE")).CreateCloudBlobClient().GetContainerReference("appdata");
+            container.CreateIfNotExistsAsync().GetAwaiter().GetResult();
+            CloudBlockBlob photo = container.GetBlockBlobReference(name);
+            photo.DeleteIfExistsAsync().GetAwaiter().GetResult();
+            return photo;
+        }
+
+        private static byte[] Bytes(CloudBlockBlob blob)
+        {
+            var bytes = new MemoryStream();
+            blob.DownloadToStreamAsync(bytes).GetAwaiter().GetResult();
+            return bytes.ToArray();
+        }
     }
 }
