@@ -5,6 +5,7 @@
 // shown.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Threading;
@@ -58,6 +59,11 @@ namespace Phone
         /// <summary>Starts on a new phone the application that the function makes, once the platform is set up.</summary>
         public static Phone Start(Func<Application> createApplication)
         {
+            // A phone's locale names a region: the host's, else en-US, as Android's default.
+            if (string.IsNullOrEmpty(CultureInfo.CurrentCulture.Name) || CultureInfo.CurrentCulture.IsNeutralCulture)
+            {
+                CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
+            }
             var phone = new Phone();
             phone.MainThread.Invoke(() =>
             {
