@@ -26,10 +26,16 @@ namespace Phone
             {
                 Environment.SetEnvironmentVariable("MELBETRA_STORAGE", Emulator);
             }
+            CreateStorageContainer();
+            return server;
+        }
+
+        /// <summary>Makes the app's photo container in the storage MELBETRA_STORAGE names, when that storage answers.</summary>
+        public static void CreateStorageContainer()
+        {
             try
             {
-                CloudStorageAccount.Parse(Environment.GetEnvironmentVariable("MELBETRA_STORAGE"))
-                    .CreateCloudBlobClient().GetContainerReference("appdata")
+                CloudStorageAccount.Parse(Environment.GetEnvironmentVariable("MELBETRA_STORAGE")).CreateCloudBlobClient().GetContainerReference("appdata")
                     .CreateIfNotExistsAsync(new BlobRequestOptions { RetryPolicy = new NoRetry(), MaximumExecutionTime = TimeSpan.FromSeconds(5) }, null)
                     .GetAwaiter().GetResult();
             }
@@ -37,7 +43,6 @@ namespace Phone
             {
                 Console.WriteLine($"[storage] not reachable, photos will fail: {e.GetBaseException().Message}");
             }
-            return server;
         }
     }
 }

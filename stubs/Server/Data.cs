@@ -959,12 +959,11 @@ namespace Server
         public int IdAliquotaNazione { get; set; }
         public string DescrizioneAliquotaNazione { get; set; }
         public string NaturaAliquotaNazione { get; set; }
-        // A trip is priced and asked for in euro unless its booking says otherwise.
-        public int IdValutaRichiesta { get; set; } = 1;
-        public string ValutaRichiesta { get; set; } = "EUR";
-        public decimal CambioValutaDaEuro { get; set; } = 1;
-        public string ValutaListino { get; set; } = "EUR";
-        public decimal CambioValutaListino { get; set; } = 1;
+        public int IdValutaRichiesta { get; set; }
+        public string ValutaRichiesta { get; set; }
+        public decimal CambioValutaDaEuro { get; set; }
+        public string ValutaListino { get; set; }
+        public decimal CambioValutaListino { get; set; }
         public List<TripPassenger> Passeggeri { get; set; } = new List<TripPassenger>();
 
         // What the server keeps besides the app's fields.

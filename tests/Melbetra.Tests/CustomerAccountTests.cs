@@ -374,11 +374,10 @@ namespace Melbetra.Tests
             ((IElementController)field).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
         }
 
-        /// <summary>A photo in the app's storage, removed if there; the phone stand-in's start makes the photos' container, the harness does not.</summary>
+        /// <summary>A photo in the app's storage, removed if there.</summary>
         private static CloudBlockBlob NoPhoto(string name)
         {
             CloudBlobContainer container = CloudStorageAccount.Parse(Environment.GetEnvironmentVariable("MELBETRA_STORAGE")).CreateCloudBlobClient().GetContainerReference("appdata");
-            container.CreateIfNotExistsAsync().GetAwaiter().GetResult();
             CloudBlockBlob photo = container.GetBlockBlobReference(name);
             photo.DeleteIfExistsAsync().GetAwaiter().GetResult();
             return photo;

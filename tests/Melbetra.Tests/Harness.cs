@@ -28,6 +28,7 @@ namespace Melbetra.Tests
             Environment.SetEnvironmentVariable("MELBETRA_SERVER", Server.BaseUrl);
             Environment.SetEnvironmentVariable("MELBETRA_STORAGE", global::Phone.Backend.Emulator);
             Environment.SetEnvironmentVariable("PHONE_APPDATA", appData);
+            global::Phone.Backend.CreateStorageContainer();
             Phone = global::Phone.Phone.Start();
         }
 
