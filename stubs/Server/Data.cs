@@ -323,7 +323,7 @@ namespace Server
         #region Trip helpers shared by the endpoint groups
 
         /// <summary>Fills what a trip shows from its ids: driver and vehicle names, customer,
-        /// category, service name and type flags.</summary>
+        /// category, service name, type flags and currency.</summary>
         public void Complete(Trip trip)
         {
             Driver driver = Driver(trip.ID_Autista);
@@ -370,6 +370,17 @@ namespace Server
             if (trip.Importo != null && trip.AliquotaIva != null)
             {
                 trip.Imponibile = Math.Round(trip.Importo.Value, 2);
+            }
+            // The currency the trip was asked in (euro unless its id says otherwise) and its rate
+            // from the euro.
+            if (string.IsNullOrWhiteSpace(trip.ValutaRichiesta))
+            {
+                trip.IdValutaRichiesta = trip.IdValutaRichiesta is >= 1 and <= 4 ? trip.IdValutaRichiesta : 1;
+                trip.ValutaRichiesta = new[] { "", "EUR", "GBP", "CHF", "USD" }[trip.IdValutaRichiesta];
+            }
+            if (trip.CambioValutaDaEuro <= 0)
+            {
+                trip.CambioValutaDaEuro = ExchangeRates.TryGetValue(trip.ValutaRichiesta, out decimal rate) ? rate : 1;
             }
         }
 
