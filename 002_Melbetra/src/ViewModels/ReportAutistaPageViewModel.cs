@@ -314,6 +314,7 @@ namespace Melbetra.ViewModels
             MasterInfo masterInfo = UserPersistence.GetStoredAzienda();
             aziendaId = masterInfo.Id;
             SalvaCommand = ReactiveCommand.CreateFromTask(() => Salva());
+            PaymentAPIService = (IMelbetraPaymentAPI)Container.Default.Resolve(typeof(IMelbetraPaymentAPI));
             IsAdmin = isAdmin;
             this.autoCloseViaggio = autoCloseViaggio;
             OpenPickupTimeInfoCommand = ReactiveCommand.CreateFromTask(() => OpenPickupTimeInfo());
