@@ -278,7 +278,12 @@ namespace Server
                     trip.PickupTime ??= now;
                     return true;
                 case Status.Terminato:
-                    if (!hasDriver || trip.Concluso || !(trip.InCorso || trip.ViaggioConfermatoAutista))
+                    if (trip.Concluso)
+                    {
+                        // Ended already: the report saved again keeps it so.
+                        return hasDriver;
+                    }
+                    if (!hasDriver || !(trip.InCorso || trip.ViaggioConfermatoAutista))
                     {
                         return false;
                     }
