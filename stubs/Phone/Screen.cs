@@ -17,7 +17,7 @@ namespace Phone
     public sealed class Screen
     {
         public const string Help =
-            "set <Property> <value> | tap <Command> [argument] | pick <list> <index> | answer <text> | back | show | " +
+            "set <Property> <value> | tap <Command> [argument] | pick <list> <index> | answer <text> | photo <file> | back | show | " +
             "notify <redirect|marketplace|tripdetail|generic|none> [trip id] [url] | quit";
 
         private readonly Phone phone;
@@ -55,6 +55,9 @@ namespace Phone
                         break;
                     case "answer" when words.Length >= 2:
                         Acr.UserDialogs.DialogAnswers.Answer(line.Trim().Substring(words[0].Length).Trim());
+                        break;
+                    case "photo" when words.Length >= 2:
+                        Plugin.Media.MediaAnswers.Enqueue(line.Trim().Substring(words[0].Length).Trim());
                         break;
                     case "back":
                         phone.Back();
