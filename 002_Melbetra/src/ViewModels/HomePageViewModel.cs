@@ -606,7 +606,7 @@ namespace Melbetra.ViewModels
                             // other exception leaves it raised and propagates to the outer catch.
                             preventPermissionRequest = false;
                         }
-                        catch (FeatureNotEnabledException) { }
+                        catch (FeatureNotEnabledException) { preventPermissionRequest = false; }
                     }
                 }
                 else
@@ -625,7 +625,7 @@ namespace Melbetra.ViewModels
 
                         preventPermissionRequest = false;
                     }
-                    catch (FeatureNotEnabledException) { }
+                    catch (FeatureNotEnabledException) { preventPermissionRequest = false; }
 
                     await RefreshCliente();
 
