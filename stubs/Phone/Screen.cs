@@ -99,12 +99,13 @@ namespace Phone
             command.Execute(argument);
         }
 
-        /// <summary>Taps the item at that index of the list with that name in the shown page.</summary>
+        /// <summary>Taps the item at that index of the list with that name in the shown page, or, for a
+        /// list with no name, of the first list of that type (e.g. ListView).</summary>
         private void Pick(string listName, int index)
         {
             Page page = phone.ShownPage;
             object list = page.FindByName(listName) ?? ((IElementController)page).Descendants().OfType<Element>()
-                .FirstOrDefault(e => e.StyleId == listName) ?? throw new InvalidOperationException($"no list {listName}");
+                .FirstOrDefault(e => e.StyleId == listName || e.GetType().Name == listName) ?? throw new InvalidOperationException($"no list {listName}");
             switch (list)
             {
                 case ListView listView:
