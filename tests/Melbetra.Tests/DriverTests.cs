@@ -456,12 +456,7 @@ namespace Melbetra.Tests
                 string url = Read(harness, d => d.Driver(IdAutista).FotoPatente);
                 Assert.StartsWith("http://127.0.0.1:10000/devstoreaccount1/appdata/patente_8b0c2f3e-3c2e-4d1b-9a55-1f0e6a2b1101.jpg?time=", url);
                 Assert.Equal(url, harness.Run(() => media.FotoPatenteSource));
-                var blob = storage.GetBlockBlobReference("patente_8b0c2f3e-3c2e-4d1b-9a55-1f0e6a2b1101.jpg");
-                using (var stored = new MemoryStream())
-                {
-                    blob.DownloadToStreamAsync(stored).GetAwaiter().GetResult();
-                    Assert.Equal(File.ReadAllBytes(photo), stored.ToArray());
-                }
+                Assert.Equal(File.ReadAllBytes(photo), Stored(storage, "patente_8b0c2f3e-3c2e-4d1b-9a55-1f0e6a2b1101.jpg"));
 
                 DialogAnswers.Clear();
                 int positions = Read(harness, d => d.Positions.Count);
@@ -616,6 +611,13 @@ namespace Melbetra.Tests
             CloudBlobContainer container = CloudStorageAccount.Parse(global::Phone.Backend.Emulator).CreateCloudBlobClient().GetContainerReference("appdata");
             container.CreateIfNotExistsAsync().GetAwaiter().GetResult();
             return container;
+        }
+
+        private static byte[] Stored(CloudBlobContainer storage, string name)
+        {
+            using var stored = new MemoryStream();
+            storage.GetBlockBlobReference(name).DownloadToStreamAsync(stored).GetAwaiter().GetResult();
+            return stored.ToArray();
         }
 
         /// <summary>A one-pixel PNG picture in a file of the test's own.</summary>
