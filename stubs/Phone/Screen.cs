@@ -121,13 +121,14 @@ namespace Phone
             ((IElementController)field).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
         }
 
-        /// <summary>Taps the item at that index of the list with that name, or showing the view-model's values of that name, in the shown page.</summary>
+        /// <summary>Taps the item at that index of the list with that name in the shown page, showing the view-model's values of that name,
+        /// or, for a list with no name, of the first list of that type (e.g. ListView).</summary>
         private void Pick(string listName, int index)
         {
             Page page = phone.ShownPage;
             object values = page.BindingContext?.GetType().GetProperty(listName)?.GetValue(page.BindingContext);
             object list = page.FindByName(listName) ?? ((IElementController)page).Descendants().OfType<Element>()
-                .FirstOrDefault(e => e.StyleId == listName || (values != null && e.GetType().GetProperty("ItemsSource")?.GetValue(e) == values))
+                .FirstOrDefault(e => e.StyleId == listName || e.GetType().Name == listName || (values != null && e.GetType().GetProperty("ItemsSource")?.GetValue(e) == values))
                 ?? throw new InvalidOperationException($"no list {listName}");
             switch (list)
             {
