@@ -363,6 +363,18 @@ namespace Server
                 trip.Quantity = 1;
             }
             trip.Passeggeri ??= new List<TripPassenger>();
+            // A trip stored without a currency (the seed's) is priced in euro, at rate 1.
+            if (string.IsNullOrWhiteSpace(trip.ValutaRichiesta))
+            {
+                trip.IdValutaRichiesta = 1;
+                trip.ValutaRichiesta = "EUR";
+                trip.CambioValutaDaEuro = 1;
+            }
+            if (string.IsNullOrWhiteSpace(trip.ValutaListino))
+            {
+                trip.ValutaListino = "EUR";
+                trip.CambioValutaListino = 1;
+            }
             if (trip.AliquotaIva == null)
             {
                 trip.AliquotaIva = Company(trip.ID_Azienda)?.AliquotaIva ?? 10;
