@@ -363,18 +363,6 @@ namespace Server
                 trip.Quantity = 1;
             }
             trip.Passeggeri ??= new List<TripPassenger>();
-            // A trip stored without a currency (the seed's) is priced in euro, at rate 1.
-            if (string.IsNullOrWhiteSpace(trip.ValutaRichiesta))
-            {
-                trip.IdValutaRichiesta = 1;
-                trip.ValutaRichiesta = "EUR";
-                trip.CambioValutaDaEuro = 1;
-            }
-            if (string.IsNullOrWhiteSpace(trip.ValutaListino))
-            {
-                trip.ValutaListino = "EUR";
-                trip.CambioValutaListino = 1;
-            }
             if (trip.AliquotaIva == null)
             {
                 trip.AliquotaIva = Company(trip.ID_Azienda)?.AliquotaIva ?? 10;
@@ -961,11 +949,12 @@ namespace Server
         public int IdAliquotaNazione { get; set; }
         public string DescrizioneAliquotaNazione { get; set; }
         public string NaturaAliquotaNazione { get; set; }
-        public int IdValutaRichiesta { get; set; }
-        public string ValutaRichiesta { get; set; }
-        public decimal CambioValutaDaEuro { get; set; }
-        public string ValutaListino { get; set; }
-        public decimal CambioValutaListino { get; set; }
+        // A trip is priced and asked for in euro unless its booking says otherwise.
+        public int IdValutaRichiesta { get; set; } = 1;
+        public string ValutaRichiesta { get; set; } = "EUR";
+        public decimal CambioValutaDaEuro { get; set; } = 1;
+        public string ValutaListino { get; set; } = "EUR";
+        public decimal CambioValutaListino { get; set; } = 1;
         public List<TripPassenger> Passeggeri { get; set; } = new List<TripPassenger>();
 
         // What the server keeps besides the app's fields.
