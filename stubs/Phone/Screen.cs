@@ -17,7 +17,7 @@ namespace Phone
     public sealed class Screen
     {
         public const string Help =
-            "set <Property> <value> | tap <Command> [argument] | pick <list> <index> | answer <text> | back | show | " +
+            "set <Property> <value> | tap <Command|List[i].Command> [argument|List[i]] | pick <list> <index> | answer <text> | back | show | " +
             "notify <redirect|marketplace|tripdetail|generic|none> [trip id] [url] | quit";
 
         private readonly Phone phone;
@@ -88,12 +88,30 @@ namespace Phone
 
         private static void Tap(object viewModel, string name, string argument)
         {
-            var command = viewModel.GetType().GetProperty(name)?.GetValue(viewModel) as ICommand ?? throw new InvalidOperationException($"no command {name}");
-            if (!command.CanExecute(argument))
+            var command = Path(viewModel, name) as ICommand ?? throw new InvalidOperationException($"no command {name}");
+            // An argument List[i] is that item of the view-model's list, as a tapped row hands its item on.
+            object parameter = argument != null && argument.EndsWith("]") ? Path(viewModel, argument) : argument;
+            if (!command.CanExecute(parameter))
             {
                 throw new InvalidOperationException($"{name} cannot run now");
             }
-            command.Execute(argument);
+            command.Execute(parameter);
+        }
+
+        /// <summary>A value of the view-model by name, or by a path through an item of a list (Features[1].Command), as a
+        /// tap on a row's own control runs that item's command.</summary>
+        private static object Path(object value, string path)
+        {
+            foreach (string part in path.Split('.'))
+            {
+                string[] name = part.TrimEnd(']').Split('[');
+                value = value?.GetType().GetProperty(name[0])?.GetValue(value);
+                if (name.Length == 2)
+                {
+                    value = Items(value).ElementAtOrDefault(int.Parse(name[1], CultureInfo.InvariantCulture));
+                }
+            }
+            return value;
         }
 
         /// <summary>Taps the item at that index of the list with that name in the shown page.</summary>
