@@ -17,7 +17,7 @@ namespace Phone
     public sealed class Screen
     {
         public const string Help =
-            "set <Property> <value> | tap <Command|List[i].Command> [argument|List[i]] | pick <list> <index> | answer <text> | back | show | " +
+            "set <Property> <value> | tap <Command|List[i].Command> [argument|List[i]] | pick <list> <index> | touch <handler> | answer <text> | back | show | " +
             "notify <redirect|marketplace|tripdetail|generic|none> [trip id] [url] | quit";
 
         private readonly Phone phone;
@@ -52,6 +52,10 @@ namespace Phone
                         break;
                     case "pick" when words.Length == 3:
                         phone.Run(() => Pick(words[1], int.Parse(words[2], CultureInfo.InvariantCulture)));
+                        break;
+                    case "touch" when words.Length == 2:
+                        phone.Run(() => (Touchable(phone.ShownPage).FirstOrDefault(t => t.Handler == words[1]).Raise
+                            ?? throw new InvalidOperationException($"no handler {words[1]}"))());
                         break;
                     case "answer" when words.Length >= 2:
                         Acr.UserDialogs.DialogAnswers.Answer(line.Trim().Substring(words[0].Length).Trim());
@@ -132,6 +136,37 @@ namespace Phone
             }
         }
 
+        /// <summary>The page's own handlers of a tap or of a field taking the focus (its code-behind's methods), each
+        /// with what raises it as a finger does: a tap on the view, or the focus given and taken back.</summary>
+        public static IEnumerable<(string Handler, Action Raise)> Touchable(Page page)
+        {
+            FieldInfo tapped = typeof(TapGestureRecognizer).GetField("Tapped", BindingFlags.Instance | BindingFlags.NonPublic);
+            FieldInfo focused = typeof(VisualElement).GetField("Focused", BindingFlags.Instance | BindingFlags.NonPublic);
+            var focusKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey").GetValue(null);
+            IEnumerable<Element> elements = page == null ? Enumerable.Empty<Element>() : ((IElementController)page).Descendants().OfType<Element>();
+            // A finger reaches only what is shown: the view and all that holds it visible.
+            static bool Shown(Element e) => e == null || ((e as VisualElement)?.IsVisible != false && Shown(e.Parent));
+            foreach (View view in elements.OfType<View>().Where(Shown))
+            {
+                foreach (TapGestureRecognizer tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                {
+                    foreach (Delegate handler in (tapped.GetValue(tap) as Delegate)?.GetInvocationList() ?? Array.Empty<Delegate>())
+                    {
+                        yield return (handler.Method.Name, () => tap.SendTapped(view));
+                    }
+                }
+                foreach (Delegate handler in (focused.GetValue(view) as Delegate)?.GetInvocationList() ?? Array.Empty<Delegate>())
+                {
+                    IElementController field = view;
+                    yield return (handler.Method.Name, () =>
+                    {
+                        field.SetValueFromRenderer(focusKey, true);
+                        field.SetValueFromRenderer(focusKey, false);
+                    });
+                }
+            }
+        }
+
         private static object Convert(string text, Type type)
         {
             Type target = Nullable.GetUnderlyingType(type) ?? type;
@@ -205,6 +240,11 @@ namespace Phone
                 }
             }
             text.AppendLine($"   commands: {string.Join(", ", commands)}");
+            string[] touchable = Touchable(page).Select(t => t.Handler).Distinct().ToArray();
+            if (touchable.Length > 0)
+            {
+                text.AppendLine($"   touch: {string.Join(", ", touchable)}");
+            }
             return text.ToString().TrimEnd();
         }
 
