@@ -963,11 +963,8 @@ namespace Melbetra.ViewModels
                 }
 
                 // Raises the warning toast when at least one trip is shared and not yet received
-                // (TrasferitoPending) and its start is less than four whole hours ahead. Only the
-                // Hours component of the difference is compared: a trip 2h40m ahead gives Hours =
-                // 2 and qualifies, and one 30 minutes in the past gives Hours = 0 and qualifies
-                // too.
-                if (ViaggiNonConclusiAdmin?.Any(v => v.TrasferitoPending == true && v.ComparerDate.Subtract(DateTime.Now).Hours >= 0 && v.ComparerDate.Subtract(DateTime.Now).Hours < 4) == true)
+                // (TrasferitoPending) and its start is less than four hours ahead.
+                if (ViaggiNonConclusiAdmin?.Any(v => v.TrasferitoPending == true && v.ComparerDate.Subtract(DateTime.Now).TotalHours >= 0 && v.ComparerDate.Subtract(DateTime.Now).TotalHours < 4) == true)
                 {
                     UserDialogs.Instance.Toast(new ToastConfig(Catalog.GetValue("WarningViaggiInScadenzaToastMessage"))
                     { BackgroundColor = System.Drawing.Color.Yellow, MessageTextColor = System.Drawing.Color.Black });
