@@ -82,6 +82,12 @@ namespace Server
         internal static JObject TripJson(StandInData d, Trip t)
         {
             JObject o = JObject.FromObject(t, JsonSerializer.Create(Wire.Settings));
+            // The app reads a stored trip's amount with VAT and takes the VAT out again before it
+            // saves; the stand-in keeps it without VAT (as its receipts, invoices and points do).
+            if (t.Importo != null)
+            {
+                o["Importo"] = Math.Round(t.Importo.Value * (100 + (t.AliquotaIva ?? 10)) / 100, 2);
+            }
             if (t.PuntoPartenzaLat != 0 || t.PuntoPartenzaLong != 0)
             {
                 o["Origin"] = new JObject { ["lat"] = (double)t.PuntoPartenzaLat, ["lng"] = (double)t.PuntoPartenzaLong };
