@@ -1529,6 +1529,7 @@ namespace Melbetra.ViewModels
 
         private async Task saveViaggioAndReloadInfo()
         {
+            var importoConIva = CurrentViaggio.Importo;
             var importo = scorporoIva(CurrentViaggio.Importo.Value, CurrentViaggio.AliquotaIva);
 
             CurrentViaggio.Importo = CurrencyHelper.CheckAndExchangeImportoEuro(importo, CurrentViaggio.ValutaRichiesta, CurrentViaggio.CambioValutaListino, CurrentViaggio.ValutaListino, CurrentViaggio.CambioValutaDaEuro);
@@ -1536,6 +1537,9 @@ namespace Melbetra.ViewModels
             await vm.Initialize();
             vm.ViaggioItem = this.CurrentViaggio;
             await vm.SaveViaggioAdmin();
+            // The trip shown keeps its amount with VAT, so a second change of status takes the VAT
+            // out once only.
+            CurrentViaggio.Importo = importoConIva;
         }
 
         private async Task NexiPayment()
