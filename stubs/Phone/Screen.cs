@@ -17,7 +17,8 @@ namespace Phone
     public sealed class Screen
     {
         public const string Help =
-            "set <Property> <value> | tap <Command>|<list>.<index>.<Command> [argument] | type <field> <text> | pick <list> <index> | answer <text> | photo <file> | scan <code> | back | show | " +
+            "set <Property> <value> | tap <Command|List[i].Command> [argument|List[i]] | type <field> <text> | pick <list> <index> | touch <handler> | " +
+            "answer <text> | photo <file> | scan <code> | back | show | " +
             "notify <redirect|marketplace|tripdetail|generic|none> [trip id] [url] | quit";
 
         private readonly Phone phone;
@@ -55,6 +56,10 @@ namespace Phone
                         break;
                     case "pick" when words.Length == 3:
                         phone.Run(() => Pick(words[1], int.Parse(words[2], CultureInfo.InvariantCulture)));
+                        break;
+                    case "touch" when words.Length == 2:
+                        phone.Run(() => (Touchable(phone.ShownPage).FirstOrDefault(t => t.Handler == words[1]).Raise
+                            ?? throw new InvalidOperationException($"no handler {words[1]}"))());
                         break;
                     case "answer" when words.Length >= 2:
                         Acr.UserDialogs.DialogAnswers.Answer(line.Trim().Substring(words[0].Length).Trim());
@@ -97,19 +102,30 @@ namespace Phone
 
         private static void Tap(object viewModel, string name, string argument)
         {
-            // A command of a list's item is named by its path: <list>.<index>.<Command>.
-            string[] path = name.Split('.');
-            object owner = viewModel;
-            foreach (string step in path.Take(path.Length - 1))
-            {
-                owner = int.TryParse(step, out int index) ? Items(owner).ElementAtOrDefault(index) : owner?.GetType().GetProperty(step)?.GetValue(owner);
-            }
-            var command = owner?.GetType().GetProperty(path.Last())?.GetValue(owner) as ICommand ?? throw new InvalidOperationException($"no command {name}");
-            if (!command.CanExecute(argument))
+            var command = Path(viewModel, name) as ICommand ?? throw new InvalidOperationException($"no command {name}");
+            // An argument List[i] is that item of the view-model's list, as a tapped row hands its item on.
+            object parameter = argument != null && argument.EndsWith("]") ? Path(viewModel, argument) : argument;
+            if (!command.CanExecute(parameter))
             {
                 throw new InvalidOperationException($"{name} cannot run now");
             }
-            command.Execute(argument);
+            command.Execute(parameter);
+        }
+
+        /// <summary>A value of the view-model by name, or by a path through an item of a list (Features[1].Command), as a
+        /// tap on a row's own control runs that item's command.</summary>
+        private static object Path(object value, string path)
+        {
+            foreach (string part in path.Split('.'))
+            {
+                string[] name = part.TrimEnd(']').Split('[');
+                value = value?.GetType().GetProperty(name[0])?.GetValue(value);
+                if (name.Length == 2)
+                {
+                    value = Items(value).ElementAtOrDefault(int.Parse(name[1], CultureInfo.InvariantCulture));
+                }
+            }
+            return value;
         }
 
         /// <summary>Types into the field with that name in the shown page: it takes the focus, gets the text and leaves the focus.</summary>
@@ -139,6 +155,37 @@ namespace Phone
                     object item = Items(list.GetType().GetProperty("ItemsSource")?.GetValue(list)).ElementAt(index);
                     list.GetType().GetMethod("RaiseItemTapped")?.Invoke(list, new[] { item });
                     break;
+            }
+        }
+
+        /// <summary>The page's own handlers of a tap or of a field taking the focus (its code-behind's methods), each
+        /// with what raises it as a finger does: a tap on the view, or the focus given and taken back.</summary>
+        public static IEnumerable<(string Handler, Action Raise)> Touchable(Page page)
+        {
+            FieldInfo tapped = typeof(TapGestureRecognizer).GetField("Tapped", BindingFlags.Instance | BindingFlags.NonPublic);
+            FieldInfo focused = typeof(VisualElement).GetField("Focused", BindingFlags.Instance | BindingFlags.NonPublic);
+            var focusKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey").GetValue(null);
+            IEnumerable<Element> elements = page == null ? Enumerable.Empty<Element>() : ((IElementController)page).Descendants().OfType<Element>();
+            // A finger reaches only what is shown: the view and all that holds it visible.
+            static bool Shown(Element e) => e == null || ((e as VisualElement)?.IsVisible != false && Shown(e.Parent));
+            foreach (View view in elements.OfType<View>().Where(Shown))
+            {
+                foreach (TapGestureRecognizer tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                {
+                    foreach (Delegate handler in (tapped.GetValue(tap) as Delegate)?.GetInvocationList() ?? Array.Empty<Delegate>())
+                    {
+                        yield return (handler.Method.Name, () => tap.SendTapped(view));
+                    }
+                }
+                foreach (Delegate handler in (focused.GetValue(view) as Delegate)?.GetInvocationList() ?? Array.Empty<Delegate>())
+                {
+                    IElementController field = view;
+                    yield return (handler.Method.Name, () =>
+                    {
+                        field.SetValueFromRenderer(focusKey, true);
+                        field.SetValueFromRenderer(focusKey, false);
+                    });
+                }
             }
         }
 
@@ -215,6 +262,11 @@ namespace Phone
                 }
             }
             text.AppendLine($"   commands: {string.Join(", ", commands)}");
+            string[] touchable = Touchable(page).Select(t => t.Handler).Distinct().ToArray();
+            if (touchable.Length > 0)
+            {
+                text.AppendLine($"   touch: {string.Join(", ", touchable)}");
+            }
             return text.ToString().TrimEnd();
         }
 
