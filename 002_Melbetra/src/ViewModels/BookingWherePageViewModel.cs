@@ -615,7 +615,7 @@ namespace Melbetra.ViewModels
 			string isoCountryName = "IT";
 			IEnumerable<RegionInfo> regions =
 			from culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures)
-			select new RegionInfo(culture.LCID);
+			select new RegionInfo(culture.Name);
 
 			var res = regions.FirstOrDefault(region =>
 				region.EnglishName.Contains(countryName) || region.Name.Contains(countryName) || region.CurrencyNativeName.Contains(countryName) || region.NativeName.Contains(countryName));
@@ -824,6 +824,8 @@ namespace Melbetra.ViewModels
 					UpdateMap();
 				});
 			GoogleApi.Entities.Common.Coordinate location = null;
+			// The trip is read from storage again, as the passenger list may have changed it.
+			CurrentViaggio = ViaggioPersistence.GetStoredViaggio();
 			if (CurrentViaggio != null){
 				// Except for shared rides, the stored trip's flags override the mode passed to the
 				// constructor, but the entry setup from the constructor is left as it was.
