@@ -179,6 +179,13 @@ namespace Melbetra.ViewModels
             set => this.RaiseAndSetIfChanged(ref codiceCommessa, value);
         }
 
+        /// <summary>
+        /// The labels of the cost centre and job code, as on the booking summary.
+        /// </summary>
+        public string EtichettaCentroDiCosto => Catalog.GetValue("BookingConfermaHintTextCdc");
+
+        public string EtichettaCodiceCommessa => Catalog.GetValue("BookingConfermaHintTextCommessa");
+
         public ICommand AddCard { get; set; }
         public ICommand NavigateStep2Command { get; set; }
         public ICommand RefreshDataCommand { get; set; }
