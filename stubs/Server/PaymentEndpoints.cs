@@ -94,7 +94,7 @@ namespace Server
             JObject card = c.B("ccdata") as JObject;
             string holder = Wire.Str(card?.GetValue("intestatario", StringComparison.OrdinalIgnoreCase))?.Trim();
             string number = StandInData.Digits(Wire.Str(card?.GetValue("numero", StringComparison.OrdinalIgnoreCase)));
-            string expiry = Wire.Str(card?.GetValue("scadenza", StringComparison.OrdinalIgnoreCase))?.Trim() ?? "";
+            string expiry = Wire.Str(card?.GetValue("scadenza", StringComparison.OrdinalIgnoreCase))?.Replace(" ", "") ?? "";
             string ccv = Wire.Str(card?.GetValue("ccv", StringComparison.OrdinalIgnoreCase))?.Trim() ?? "";
             if (string.IsNullOrEmpty(holder))
             {
