@@ -280,6 +280,12 @@ namespace Server
                 DateTime start = When(item);
                 item["Data"] = start;
                 item["dtfine"] = start.AddMinutes(minutes);
+                // Priced in euro at the rate of 1, as the app stores what the price list gives.
+                item["ValutaRichiesta"] ??= "1";
+                item["IdValutaRichiesta"] ??= 1;
+                item["CambioValutaDaEuro"] ??= 1;
+                item["ValutaListino"] ??= "1";
+                item["CambioValutaListino"] ??= 1;
                 if (pickupAgo != null)
                 {
                     item["PickupTime"] = DateTime.SpecifyKind(now.AddMinutes(-pickupAgo.Value), DateTimeKind.Unspecified);
