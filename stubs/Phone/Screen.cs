@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Input;
 using Newtonsoft.Json;
 using Xamarin.Forms;
@@ -17,7 +18,7 @@ namespace Phone
     public sealed class Screen
     {
         public const string Help =
-            "set <Property> <value> | tap <Command> [argument] | pick <list> <index> | answer <text> | back | show | " +
+            "set <Property> <value> | tap <Command>|<list>[<index>].<Command> [argument] | pick <list> <index> | answer <text> | back | show | " +
             "notify <redirect|marketplace|tripdetail|generic|none> [trip id] [url] | quit";
 
         private readonly Phone phone;
@@ -88,6 +89,13 @@ namespace Phone
 
         private static void Tap(object viewModel, string name, string argument)
         {
+            // A command of an item of a list, as a row's own button: <list>[<index>].<Command>
+            Match item = Regex.Match(name, @"^(\w+)\[(\d+)\]\.(\w+)$");
+            if (item.Success)
+            {
+                viewModel = Items(viewModel.GetType().GetProperty(item.Groups[1].Value)?.GetValue(viewModel)).ElementAt(int.Parse(item.Groups[2].Value, CultureInfo.InvariantCulture));
+                name = item.Groups[3].Value;
+            }
             var command = viewModel.GetType().GetProperty(name)?.GetValue(viewModel) as ICommand ?? throw new InvalidOperationException($"no command {name}");
             if (!command.CanExecute(argument))
             {
@@ -96,12 +104,15 @@ namespace Phone
             command.Execute(argument);
         }
 
-        /// <summary>Taps the item at that index of the list with that name in the shown page.</summary>
+        /// <summary>
+        /// Taps the item at that index of the list with that name in the shown page, or else of the
+        /// visible list that shows the items of the view-model's property of that name.
+        /// </summary>
         private void Pick(string listName, int index)
         {
             Page page = phone.ShownPage;
             object list = page.FindByName(listName) ?? ((IElementController)page).Descendants().OfType<Element>()
-                .FirstOrDefault(e => e.StyleId == listName) ?? throw new InvalidOperationException($"no list {listName}");
+                .FirstOrDefault(e => e.StyleId == listName) ?? ListShowing(page, listName) ?? throw new InvalidOperationException($"no list {listName}");
             switch (list)
             {
                 case ListView listView:
@@ -112,6 +123,25 @@ namespace Phone
                     list.GetType().GetMethod("RaiseItemTapped")?.Invoke(list, new[] { item });
                     break;
             }
+        }
+
+        private static Element ListShowing(Page page, string property)
+        {
+            object items = page.BindingContext?.GetType().GetProperty(property)?.GetValue(page.BindingContext);
+            return items == null ? null : ((IElementController)page).Descendants().OfType<Element>().FirstOrDefault(e =>
+                ReferenceEquals(e.GetType().GetProperties().FirstOrDefault(p => p.Name == "ItemsSource")?.GetValue(e), items) && IsShown(e));
+        }
+
+        private static bool IsShown(Element element)
+        {
+            for (; element != null; element = element.Parent)
+            {
+                if (element is VisualElement view && !view.IsVisible)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         private static object Convert(string text, Type type)
