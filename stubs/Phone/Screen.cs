@@ -144,7 +144,7 @@ namespace Phone
             Page page = phone.ShownPage;
             object values = page.BindingContext?.GetType().GetProperty(listName)?.GetValue(page.BindingContext);
             object list = page.FindByName(listName) ?? ((IElementController)page).Descendants().OfType<Element>()
-                .FirstOrDefault(e => e.StyleId == listName || e.GetType().Name == listName || (values != null && e.GetType().GetProperty("ItemsSource")?.GetValue(e) == values))
+                .FirstOrDefault(e => e.StyleId == listName || e.GetType().Name == listName || (values != null && e.GetType().GetProperty("ItemsSource")?.GetValue(e) == values && IsShown(e)))
                 ?? throw new InvalidOperationException($"no list {listName}");
             switch (list)
             {
@@ -166,9 +166,7 @@ namespace Phone
             FieldInfo focused = typeof(VisualElement).GetField("Focused", BindingFlags.Instance | BindingFlags.NonPublic);
             var focusKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey").GetValue(null);
             IEnumerable<Element> elements = page == null ? Enumerable.Empty<Element>() : ((IElementController)page).Descendants().OfType<Element>();
-            // A finger reaches only what is shown: the view and all that holds it visible.
-            static bool Shown(Element e) => e == null || ((e as VisualElement)?.IsVisible != false && Shown(e.Parent));
-            foreach (View view in elements.OfType<View>().Where(Shown))
+            foreach (View view in elements.OfType<View>().Where(IsShown))
             {
                 foreach (TapGestureRecognizer tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
                 {
@@ -188,6 +186,9 @@ namespace Phone
                 }
             }
         }
+
+        /// <summary>A finger reaches only what is shown: the element and all that holds it visible.</summary>
+        private static bool IsShown(Element element) => element == null || ((element as VisualElement)?.IsVisible != false && IsShown(element.Parent));
 
         private static object Convert(string text, Type type)
         {

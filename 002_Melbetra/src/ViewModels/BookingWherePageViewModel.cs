@@ -824,6 +824,8 @@ namespace Melbetra.ViewModels
 					UpdateMap();
 				});
 			GoogleApi.Entities.Common.Coordinate location = null;
+			// The trip is read from storage again, as the passenger list may have changed it.
+			CurrentViaggio = ViaggioPersistence.GetStoredViaggio();
 			if (CurrentViaggio != null){
 				// Except for shared rides, the stored trip's flags override the mode passed to the
 				// constructor, but the entry setup from the constructor is left as it was.
