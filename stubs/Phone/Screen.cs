@@ -96,22 +96,50 @@ namespace Phone
             command.Execute(argument);
         }
 
-        /// <summary>Taps the item at that index of the list with that name in the shown page.</summary>
+        /// <summary>Taps the item at that index of the list with that name in the shown page, or of the list
+        /// that shows the view-model's property of that name.</summary>
         private void Pick(string listName, int index)
         {
             Page page = phone.ShownPage;
-            object list = page.FindByName(listName) ?? ((IElementController)page).Descendants().OfType<Element>()
-                .FirstOrDefault(e => e.StyleId == listName) ?? throw new InvalidOperationException($"no list {listName}");
+            IEnumerable<Element> elements = ((IElementController)page).Descendants().OfType<Element>();
+            object shown = page.BindingContext?.GetType().GetProperty(listName)?.GetValue(page.BindingContext);
+            object list = page.FindByName(listName) ?? elements.FirstOrDefault(e => e.StyleId == listName)
+                ?? elements.Where(e => shown != null && Source(e) == shown).OrderBy(e => !Visible(e)).FirstOrDefault() ?? throw new InvalidOperationException($"no list {listName}");
             switch (list)
             {
                 case ListView listView:
-                    listView.NotifyRowTapped(index, null);
+                    if (!TapCell(listView, Items(listView.ItemsSource).ElementAt(index)))
+                    {
+                        listView.NotifyRowTapped(index, null);
+                    }
                     break;
                 default:
-                    object item = Items(list.GetType().GetProperty("ItemsSource")?.GetValue(list)).ElementAt(index);
-                    list.GetType().GetMethod("RaiseItemTapped")?.Invoke(list, new[] { item });
+                    object item = Items(Source(list)).ElementAt(index);
+                    (list.GetType().GetMethod("RaiseItemTapped") ?? list.GetType().GetMethod("RaiseSelectionChanged"))?.Invoke(list, new[] { item });
                     break;
             }
+        }
+
+        /// <summary>The items a list shows: its ItemsSource, or the DataSource of a combo box or auto-complete.</summary>
+        private static object Source(object list) =>
+            (list.GetType().GetProperty("ItemsSource") ?? list.GetType().GetProperty("DataSource"))?.GetValue(list);
+
+        private static bool Visible(Element element) =>
+            element == null || element is Page || (!(element is VisualElement v) || v.IsVisible) && Visible(element.Parent);
+
+        /// <summary>A finger on a row whose cell holds a tap gesture: the gesture takes the tap, as on the phone.</summary>
+        private static bool TapCell(ListView listView, object item)
+        {
+            DataTemplate template = listView.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, listView) : listView.ItemTemplate;
+            if (!(template?.CreateContent() is ViewCell cell))
+            {
+                return false;
+            }
+            cell.BindingContext = item;
+            View view = cell.View;
+            TapGestureRecognizer tap = view?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+            tap?.SendTapped(view);
+            return tap != null;
         }
 
         private static object Convert(string text, Type type)
