@@ -615,7 +615,7 @@ namespace Melbetra.ViewModels
 			string isoCountryName = "IT";
 			IEnumerable<RegionInfo> regions =
 			from culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures)
-			select new RegionInfo(culture.LCID);
+			select new RegionInfo(culture.Name);
 
 			var res = regions.FirstOrDefault(region =>
 				region.EnglishName.Contains(countryName) || region.Name.Contains(countryName) || region.CurrencyNativeName.Contains(countryName) || region.NativeName.Contains(countryName));
