@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Input;
 using System.Threading.Tasks;
 using Melbetra.Interfaces;
+using Melbetra.Models;
 using RalneTra.Models;
 using Nostromo;
 using ReactiveUI;
@@ -59,7 +60,10 @@ namespace Melbetra.ViewModels
             // null check.
             if (CurrentViaggio == null)
             {
-                CurrentViaggio = new ViaggiModel();
+                // The booking steps that follow take the type, company and customer from this
+                // trip, as they do from the trip a booking from home starts with.
+                Registration user = UserPersistence.GetStoredUser();
+                CurrentViaggio = new ViaggiModel() { TD = (int)BookingMode.CarPooling, ID_Azienda = user.cliente.ID_Azienda, ID_Cliente = user.cliente.IDCliente, Passeggero = user.name + " " + user.surname };
                 ViaggioPersistence.SaveViaggio(CurrentViaggio);
             }
         }
@@ -69,6 +73,8 @@ namespace Melbetra.ViewModels
             await base.Appearing();
             ObservableCollection<CarPooling_Viaggio> carpooling = await MelbetraWS.GetCarPoolingViaggi(AppSettings.ID_Azienda);
             CompleteCarPoolingList = carpooling.ToList();
+            // The filters page saves its choices to the stored trip, so they are read back here.
+            CurrentViaggio = ViaggioPersistence.GetStoredViaggio();
             updateList();
         }
         
