@@ -650,9 +650,9 @@ namespace Melbetra.ViewModels
 		private async Task getDropdownRentalItems(int direzione)
 		{
 			try {
-				// The company id passed here is fixed, so the rental stations are the same for
-				// every user and for both the start and the arrival field. direzione is not used.
-				ObservableCollection<TipoServizi> res_rental = await MelbetraWS.GetRentalStationPerAzienda("481");
+				// The stations are those of the trip's company, the same for both the start and the
+				// arrival field. direzione is not used.
+				ObservableCollection<TipoServizi> res_rental = await MelbetraWS.GetRentalStationPerAzienda(CurrentViaggio.ID_Azienda.ToString());
 				DropDownMenuItems = res_rental?.ToList() ?? new List<TipoServizi>(); ;
 			} catch (Exception ex) {
 				Console.WriteLine(ex.Message);
