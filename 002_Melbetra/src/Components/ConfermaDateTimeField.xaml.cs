@@ -8,8 +8,7 @@ namespace Melbetra.Components
     /// <summary>
     /// The date and time of a trip summary, each with its icon and hint. Inline puts the time
     /// beside the date, otherwise it goes below. Tapping an editable field runs EditViaggioCommand
-    /// with ReturnRental as its parameter, so the command can tell the return of a rental from its
-    /// start.
+    /// with "1", the summary's edit of the "when" step, which for a rental goes on to its return.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConfermaDateTimeField : Grid
@@ -90,9 +89,9 @@ namespace Melbetra.Components
 
         void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
-            if (IsEditable && EditViaggioCommand?.CanExecute(ReturnRental) == true)
+            if (IsEditable && EditViaggioCommand?.CanExecute("1") == true)
             {
-                EditViaggioCommand.Execute(ReturnRental);
+                EditViaggioCommand.Execute("1");
             }
         }
 

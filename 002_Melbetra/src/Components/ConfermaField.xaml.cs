@@ -7,7 +7,8 @@ namespace Melbetra.Components
 {
     /// <summary>
     /// One line of a trip summary: an icon, a small hint above the value and, when the value may
-    /// be changed, an arrow. Tapping an editable field runs EditViaggioCommand.
+    /// be changed, an arrow. Tapping an editable field runs EditViaggioCommand with "0", the
+    /// summary's edit of the "where" step.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConfermaField : Grid
@@ -57,9 +58,9 @@ namespace Melbetra.Components
         {
             // A field that is not editable ignores the tap, and so does a missing command or one
             // that cannot execute.
-            if (IsEditable && EditViaggioCommand?.CanExecute(null) == true)
+            if (IsEditable && EditViaggioCommand?.CanExecute("0") == true)
             {
-                EditViaggioCommand.Execute(null);
+                EditViaggioCommand.Execute("0");
             }
         }
 
