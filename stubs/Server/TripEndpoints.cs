@@ -211,7 +211,9 @@ namespace Server
                     hours = Wire.Dec(trip.GetValue("Tot_H", StringComparison.OrdinalIgnoreCase)) ?? 0;
                     if (hours <= 0)
                     {
-                        Tour tour = c.Data.Tours.Where(t => t.IDAzienda == company.IDAzienda && from != null && t.Lat != null)
+                        int? booked = Wire.Int(trip.GetValue("ID_Tipo_Servizio", StringComparison.OrdinalIgnoreCase));
+                        Tour tour = c.Data.Tours.FirstOrDefault(t => t.IDAzienda == company.IDAzienda && t.Id == booked)
+                            ?? c.Data.Tours.Where(t => t.IDAzienda == company.IDAzienda && from != null && t.Lat != null)
                             .OrderBy(t => Geo.Km(from.Value.lat, from.Value.lng, t.Lat.Value, t.Lng.Value)).FirstOrDefault();
                         hours = tour?.Ore ?? 4;
                     }
