@@ -7,8 +7,8 @@ namespace Melbetra.Helpers
     {
         public static string GetCurrencySymbol(string currency)
         {
-            // A null or unknown code falls through to the euro symbol.
-            switch (currency?.ToUpper())
+            // A null currency throws; unknown codes fall through to the euro symbol.
+            switch (currency.ToUpper())
             {
                 case "GBP": return "£";
                 case "CHF": return "₣";
