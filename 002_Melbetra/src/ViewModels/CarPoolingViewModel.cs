@@ -61,9 +61,18 @@ namespace Melbetra.ViewModels
             if (CurrentViaggio == null)
             {
                 // The booking steps that follow take the type, company and customer from this
-                // trip, as they do from the trip a booking from home starts with.
+                // trip, as they do from the trip a booking from home starts with. A shared ride
+                // skips the vehicle step, which sets the currency: its fares are in euros.
                 Registration user = UserPersistence.GetStoredUser();
-                CurrentViaggio = new ViaggiModel() { TD = (int)BookingMode.CarPooling, ID_Azienda = user.cliente.ID_Azienda, ID_Cliente = user.cliente.IDCliente, Passeggero = user.name + " " + user.surname };
+                CurrentViaggio = new ViaggiModel()
+                {
+                    TD = (int)BookingMode.CarPooling,
+                    ID_Azienda = user.cliente.ID_Azienda,
+                    ID_Cliente = user.cliente.IDCliente,
+                    Passeggero = user.name + " " + user.surname,
+                    ValutaRichiesta = "EUR",
+                    CambioValutaDaEuro = 1
+                };
                 ViaggioPersistence.SaveViaggio(CurrentViaggio);
             }
         }
