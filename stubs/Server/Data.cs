@@ -323,7 +323,7 @@ namespace Server
         #region Trip helpers shared by the endpoint groups
 
         /// <summary>Fills what a trip shows from its ids: driver and vehicle names, customer,
-        /// category, service name and type flags.</summary>
+        /// category, service name and type flags; a trip with no currency is in euros.</summary>
         public void Complete(Trip trip)
         {
             Driver driver = Driver(trip.ID_Autista);
@@ -361,6 +361,14 @@ namespace Server
             if (trip.Quantity <= 0)
             {
                 trip.Quantity = 1;
+            }
+            if (string.IsNullOrWhiteSpace(trip.ValutaRichiesta))
+            {
+                trip.ValutaRichiesta = "EUR";
+            }
+            if (trip.CambioValutaDaEuro == 0)
+            {
+                trip.CambioValutaDaEuro = 1;
             }
             trip.Passeggeri ??= new List<TripPassenger>();
             if (trip.AliquotaIva == null)
