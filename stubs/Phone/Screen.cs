@@ -137,23 +137,27 @@ namespace Phone
             ((IElementController)field).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
         }
 
-        /// <summary>Taps the item at that index of the list with that name in the shown page, showing the view-model's values of that name,
-        /// or, for a list with no name, of the first list of that type (e.g. ListView).</summary>
+        /// <summary>Taps the item at that index of the list with that name in the shown page, of the list (shown ones
+        /// first) that shows the view-model's property of that name, or, for a list with no name, of the first list of
+        /// that type (e.g. ListView).</summary>
         private void Pick(string listName, int index)
         {
             Page page = phone.ShownPage;
-            object values = page.BindingContext?.GetType().GetProperty(listName)?.GetValue(page.BindingContext);
-            object list = page.FindByName(listName) ?? ((IElementController)page).Descendants().OfType<Element>()
-                .FirstOrDefault(e => e.StyleId == listName || e.GetType().Name == listName || (values != null && e.GetType().GetProperty("ItemsSource")?.GetValue(e) == values && IsShown(e)))
-                ?? throw new InvalidOperationException($"no list {listName}");
+            IEnumerable<Element> elements = ((IElementController)page).Descendants().OfType<Element>();
+            object shown = page.BindingContext?.GetType().GetProperty(listName)?.GetValue(page.BindingContext);
+            object list = page.FindByName(listName) ?? elements.FirstOrDefault(e => e.StyleId == listName || e.GetType().Name == listName)
+                ?? elements.Where(e => shown != null && Source(e) == shown).OrderBy(e => !IsShown(e)).FirstOrDefault() ?? throw new InvalidOperationException($"no list {listName}");
             switch (list)
             {
                 case ListView listView:
-                    listView.NotifyRowTapped(index, null);
+                    if (!TapCell(listView, Items(listView.ItemsSource).ElementAt(index)))
+                    {
+                        listView.NotifyRowTapped(index, null);
+                    }
                     break;
                 default:
-                    object item = Items(list.GetType().GetProperty("ItemsSource")?.GetValue(list)).ElementAt(index);
-                    list.GetType().GetMethod("RaiseItemTapped")?.Invoke(list, new[] { item });
+                    object item = Items(Source(list)).ElementAt(index);
+                    (list.GetType().GetMethod("RaiseItemTapped") ?? list.GetType().GetMethod("RaiseSelectionChanged"))?.Invoke(list, new[] { item });
                     break;
             }
         }
@@ -189,6 +193,25 @@ namespace Phone
 
         /// <summary>A finger reaches only what is shown: the element and all that holds it visible.</summary>
         private static bool IsShown(Element element) => element == null || ((element as VisualElement)?.IsVisible != false && IsShown(element.Parent));
+
+        /// <summary>The items a list shows: its ItemsSource, or the DataSource of a combo box or auto-complete.</summary>
+        private static object Source(object list) =>
+            (list.GetType().GetProperty("ItemsSource") ?? list.GetType().GetProperty("DataSource"))?.GetValue(list);
+
+        /// <summary>A finger on a row whose cell holds a tap gesture: the gesture takes the tap, as on the phone.</summary>
+        private static bool TapCell(ListView listView, object item)
+        {
+            DataTemplate template = listView.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, listView) : listView.ItemTemplate;
+            if (!(template?.CreateContent() is ViewCell cell))
+            {
+                return false;
+            }
+            cell.BindingContext = item;
+            View view = cell.View;
+            TapGestureRecognizer tap = view?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+            tap?.SendTapped(view);
+            return tap != null;
+        }
 
         private static object Convert(string text, Type type)
         {

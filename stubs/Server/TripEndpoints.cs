@@ -217,7 +217,9 @@ namespace Server
                     hours = Wire.Dec(trip.GetValue("Tot_H", StringComparison.OrdinalIgnoreCase)) ?? 0;
                     if (hours <= 0)
                     {
-                        Tour tour = c.Data.Tours.Where(t => t.IDAzienda == company.IDAzienda && from != null && t.Lat != null)
+                        int? booked = Wire.Int(trip.GetValue("ID_Tipo_Servizio", StringComparison.OrdinalIgnoreCase));
+                        Tour tour = c.Data.Tours.FirstOrDefault(t => t.IDAzienda == company.IDAzienda && t.Id == booked)
+                            ?? c.Data.Tours.Where(t => t.IDAzienda == company.IDAzienda && from != null && t.Lat != null)
                             .OrderBy(t => Geo.Km(from.Value.lat, from.Value.lng, t.Lat.Value, t.Lng.Value)).FirstOrDefault();
                         hours = tour?.Ore ?? 4;
                     }
@@ -492,14 +494,15 @@ namespace Server
 
         private static IResult Favourites(Call c)
         {
-            Company company = c.Data.Company(c.QInt("idazienda"));
-            if (company == null)
+            // The stations of the rental company asked for (the app names the rental partner by its id).
+            int? company = c.QInt("idazienda");
+            if (company == null || !c.Data.RentalStations.Any(x => x.IDAzienda == company))
             {
                 return Wire.Json(new JObject { ["Success"] = false, ["Payload"] = null });
             }
             string type = c.Q("type") ?? "noleggio";
             var list = type.Equals("noleggio", StringComparison.OrdinalIgnoreCase)
-                ? c.Data.RentalStations.Where(x => x.IDAzienda == company.IDAzienda)
+                ? c.Data.RentalStations.Where(x => x.IDAzienda == company)
                 : Enumerable.Empty<RentalStation>();
             var payload = new JArray(list.Select(x => new JObject
             {

@@ -8,7 +8,7 @@ namespace Melbetra.Components
     /// <summary>
     /// One line of a trip summary: an icon, a small hint above the value and, when the value may
     /// be changed, an arrow. Tapping an editable field runs EditViaggioCommand with "0", the
-    /// summary's step for the addresses, the only fields of this kind.
+    /// summary's edit of the "where" step.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConfermaField : Grid
