@@ -82,17 +82,23 @@ namespace Melbetra.ViewModels
         }
 
         /// <summary>
-        /// This is a switch on the server, not a set: calling it twice restores the previous state,
-        /// so the local flag must match what the server holds.
+        /// This is a switch on the server, not a set: it is turned over only when the server holds
+        /// another state than the switch shows, as the switch also reports the state loaded into it.
         /// </summary>
-        public async Task EnableDisableMailNotifications()
+        public async Task EnableDisableMailNotifications(bool enabled)
         {
-            await AziendeAPIService.SwitchAbilitazioneNotificheEmail(aziendaId);
+            if (await AziendeAPIService.CheckNotificheEmailAbilitate(aziendaId) != enabled)
+            {
+                await AziendeAPIService.SwitchAbilitazioneNotificheEmail(aziendaId);
+            }
         }
 
-        public async Task EnableDisablePushNotifications()
+        public async Task EnableDisablePushNotifications(bool enabled)
         {
-            await AziendeAPIService.SwitchAbilitazioneNotifichePush(aziendaId);
+            if (await AziendeAPIService.CheckNotifichePushAbilitate(aziendaId) != enabled)
+            {
+                await AziendeAPIService.SwitchAbilitazioneNotifichePush(aziendaId);
+            }
         }
 
         public async Task UpdateGroupNotifications(PartnerGroupModel gruppo)

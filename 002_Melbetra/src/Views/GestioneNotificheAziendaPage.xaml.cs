@@ -45,12 +45,12 @@ namespace Melbetra.Views
 
         private async void SfSwitchMail_StateChanged(object sender, SwitchStateChangedEventArgs e)
         {
-            await GestioneNotificheAziendaPageViewModel.EnableDisableMailNotifications();
+            await GestioneNotificheAziendaPageViewModel.EnableDisableMailNotifications(e.NewValue == true);
         }
 
         private async void SfSwitchPush_StateChanged(object sender, SwitchStateChangedEventArgs e)
         {
-            await GestioneNotificheAziendaPageViewModel.EnableDisablePushNotifications();
+            await GestioneNotificheAziendaPageViewModel.EnableDisablePushNotifications(e.NewValue == true);
         }
 
         private async void SfSwitch_Group_StateChanged(object sender, SwitchStateChangedEventArgs e)
