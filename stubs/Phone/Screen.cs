@@ -1,5 +1,6 @@
 // Phone stand-in (stubs/Phone): a plain text stand-in for the phone's screen. It prints each page as
-// it opens (the page, its title, its view-model's values and command names) and acts on typed lines.
+// it opens (the page, its title, its view-model's values and command names) and acts on typed lines;
+// a file given by `media` is the next photo or video the user takes or picks.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,7 +18,7 @@ namespace Phone
     public sealed class Screen
     {
         public const string Help =
-            "set <Property> <value> | tap <Command> [argument] | pick <list> <index> | answer <text> | back | show | " +
+            "set <Property> <value> | tap <Command> [argument] | pick <list> <index> | answer <text> | media <file> | back | show | " +
             "notify <redirect|marketplace|tripdetail|generic|none> [trip id] [url] | quit";
 
         private readonly Phone phone;
@@ -55,6 +56,9 @@ namespace Phone
                         break;
                     case "answer" when words.Length >= 2:
                         Acr.UserDialogs.DialogAnswers.Answer(line.Trim().Substring(words[0].Length).Trim());
+                        break;
+                    case "media" when words.Length >= 2:
+                        Plugin.Media.MediaAnswers.Enqueue(line.Trim().Substring(words[0].Length).Trim());
                         break;
                     case "back":
                         phone.Back();
