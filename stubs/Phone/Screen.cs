@@ -1,5 +1,6 @@
 // Phone stand-in (stubs/Phone): a plain text stand-in for the phone's screen. It prints each page as
-// it opens (the page, its title, its view-model's values and command names) and acts on typed lines.
+// it opens (the page, its title, its view-model's values and command names) and acts on typed lines;
+// a file given by `media` is the next photo or video the user takes or picks.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -37,7 +37,7 @@ namespace Melbetra.Tests
             harness.WaitFor<StoricoViaggiPage>();
             var history = harness.ViewModel<StoricoViaggiPageViewModel>();
             Assert.Equal(new[] { 1002, 1001 }, harness.Run(() => history.ViaggiConclusi.Select(v => v.Id).ToArray()));
-            Assert.Equal(new[] { 1006, 1003, 1010 }, harness.Run(() => history.ViaggiNonConclusi.Select(v => v.Id).ToArray()));
+            Assert.Equal(new[] { 1006, 1003, 1058, 1010 }, harness.Run(() => history.ViaggiNonConclusi.Select(v => v.Id).ToArray()));
 
             harness.Tap(() => history.SelectViaggiConclusiCommand);
             TapItem(harness, history.ViaggiConclusi, 1);
