@@ -754,6 +754,10 @@ namespace Server
             c.Data.Number(trip);
             c.Data.Trips.Add(trip);
             c.Data.EnsureNexiRecord(trip);
+            if (trip.Credito > 0)
+            {
+                customer.Credito -= Math.Min(customer.Credito, trip.Credito.Value);
+            }
             return Wire.Text(trip.IDViaggio.ToString(CultureInfo.InvariantCulture));
         }
 

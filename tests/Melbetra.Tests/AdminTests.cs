@@ -92,49 +92,7 @@ namespace Melbetra.Tests
             Assert.Equal(102, customer.SelectedAssociato.IdCliente);
             harness.Tap(() => customer.NavigateNextCommand);
 
-            harness.WaitFor<BookingSelezioneServizioPage>();
-            harness.Tap(() => harness.ViewModel<BookingSelezioneServizioPageViewModel>().Features.Single(f => f.Type == "Transfer").Command);
-            harness.WaitFor<BookingWherePage>();
-            var where = harness.ViewModel<BookingWherePageViewModel>();
-            harness.Tap(() => where.ArrivalAddressEntryFocusedCommand);
-            harness.Tap(() => where.ArrivalAddressEntryTextChangedCommand, "Linate");
-            harness.Until(() => where.Suggestions.Any(), "the suggestions");
-            harness.Tap(() => where.ArrivalAddressSuggestionsItemTappedCommand, where.Suggestions.First());
-
-            harness.WaitFor<BookingWhenPage>();
-            var when = harness.ViewModel<BookingWhenPageViewModel>();
-            DateTime tomorrow = DateTime.Today.AddDays(1);
-            harness.Run(() =>
-            {
-                when.BookingDate = tomorrow;
-                when.BookingHour = new TimeSpan(10, 0, 0);
-            });
-            harness.Tap(() => when.NavigateNextCommand);
-
-            harness.WaitFor<BookingSelezioneMezzoPage>();
-            var mezzo = harness.ViewModel<BookingSelezioneMezzoPageViewModel>();
-            harness.Until(() => mezzo.TipologiaMezzi?.Any() == true, "the priced vehicles");
-            harness.Tap(() => mezzo.SelectMezzoCommand, mezzo.TipologiaMezzi.First(m => m.Image == "s.png"));
-            harness.Tap(() => mezzo.NavigateNextCommand);
-
-            harness.WaitFor<BookingConfermaPage>();
-            var summary = harness.ViewModel<BookingConfermaViewModel>();
-            Assert.False(summary.AdminMode);
-            harness.Run(() => summary.NumeroPersone = "2");
-            Press(harness, "ConfermaButtonSaveViaggioText");
-
-            harness.WaitFor<MetodiDiPagamentoPage>();
-            var payment = harness.ViewModel<MetodiDiPagamentoPageViewModel>();
-            harness.Until(() => payment.MetodiDiPagamento?.Any() == true, "the company's payment methods");
-            harness.Tap(() => payment.MetodoDiPagamentoSelezionatoCommand, payment.MetodiDiPagamento.Single(m => m.Description == "Conto aziendale"));
-            harness.Tap(() => payment.NavigateStep2Command);
-
-            harness.WaitFor<DettagliFatturazioneAdminPage>();
-            var billing = harness.ViewModel<DettagliFatturazioneAdminPageViewModel>();
-            harness.Until(() => billing.AliquotaIVA != null, "the VAT rate");
-            harness.Tap(() => billing.SalvaViaggioCommand);
-
-            harness.WaitFor<ViaggioConfermatoPage>();
+            DateTime tomorrow = BookTransfer(harness);
             var saved = harness.Run(() => harness.Server.Data.Trips.Single(t => t.IDViaggio > 3000));
             Assert.Equal(102, saved.ID_Cliente);
             Assert.Equal(1, saved.ID_Azienda);
@@ -174,6 +132,9 @@ namespace Melbetra.Tests
             Assert.Equal(1, created.ID_Azienda);
             Assert.Equal("Studio Ferri", harness.ViewModel<BookingSelezioneServizioPageViewModel>().CurrentPasseggero);
             Assert.Equal(created.IDCliente, harness.Run(() => Nostromo.Container.Default.Resolve<Interfaces.IViaggioPersistence>().GetStoredViaggio().ID_Cliente));
+            // With no e-mail, the trip is still booked and stored for the new customer.
+            BookTransfer(harness);
+            Assert.Equal(created.IDCliente, harness.Run(() => harness.Server.Data.Trips.Single(t => t.IDViaggio > 3000)).ID_Cliente);
 
             // A company that is not certified gets the Oops page instead.
             harness.Run(() =>
@@ -207,6 +168,17 @@ namespace Melbetra.Tests
             harness.WaitFor<StoricoViaggiAdminPage>();
             Assert.Equal(new[] { 1011 }, history.ViaggiNonConclusi.Select(v => v.Id));
             Assert.True(history.ShowResetViaggiButton);
+
+            // From yesterday to yesterday: the trip at 19:00 that day is kept.
+            harness.Tap(() => history.CercaViaggiCommand);
+            harness.WaitFor<FiltriViaggiPage>();
+            filters = harness.ViewModel<FiltriViaggiPageViewModel>();
+            harness.Run(() => filters.DateFrom = filters.DateTo = DateTime.Today.AddDays(-1));
+            harness.Tap(() => filters.OnOkFromButtonClickedCommand);
+            harness.Tap(() => filters.OnOkToButtonClickedCommand);
+            harness.Tap(() => filters.FiltraViaggiCommand);
+            harness.WaitFor<StoricoViaggiAdminPage>();
+            harness.Until(() => history.ViaggiNonConclusi.Select(v => v.Id).SequenceEqual(new[] { 1011 }), "yesterday's trip");
 
             harness.Tap(() => history.NavigateToRiepilogoViaggioCommand, 1011);
             harness.WaitFor<BookingConfermaPage>();
@@ -347,6 +319,56 @@ namespace Melbetra.Tests
             Assert.True(assigned.notifica);
             Assert.Equal(60m, assigned.Importo);
             Assert.True(harness.Run(() => harness.Server.Data.NexiPayments.Single(n => n.IdViaggio == 1003).AllowDriverTransaction));
+        }
+
+        /// <summary>From the service page: a transfer to Linate tomorrow at 10:00 in a Luxury Class car, for two,
+        /// on the company account, saved from the billing page to the confirmation. Gives back the day.</summary>
+        private static DateTime BookTransfer(Harness harness)
+        {
+            DateTime tomorrow = DateTime.Today.AddDays(1);
+            harness.WaitFor<BookingSelezioneServizioPage>();
+            harness.Tap(() => harness.ViewModel<BookingSelezioneServizioPageViewModel>().Features.Single(f => f.Type == "Transfer").Command);
+            harness.WaitFor<BookingWherePage>();
+            var where = harness.ViewModel<BookingWherePageViewModel>();
+            harness.Tap(() => where.ArrivalAddressEntryFocusedCommand);
+            harness.Tap(() => where.ArrivalAddressEntryTextChangedCommand, "Linate");
+            harness.Until(() => where.Suggestions.Any(), "the suggestions");
+            harness.Tap(() => where.ArrivalAddressSuggestionsItemTappedCommand, where.Suggestions.First());
+
+            harness.WaitFor<BookingWhenPage>();
+            var when = harness.ViewModel<BookingWhenPageViewModel>();
+            harness.Run(() =>
+            {
+                when.BookingDate = tomorrow;
+                when.BookingHour = new TimeSpan(10, 0, 0);
+            });
+            harness.Tap(() => when.NavigateNextCommand);
+
+            harness.WaitFor<BookingSelezioneMezzoPage>();
+            var mezzo = harness.ViewModel<BookingSelezioneMezzoPageViewModel>();
+            harness.Until(() => mezzo.TipologiaMezzi?.Any() == true, "the priced vehicles");
+            harness.Tap(() => mezzo.SelectMezzoCommand, mezzo.TipologiaMezzi.First(m => m.Image == "s.png"));
+            harness.Tap(() => mezzo.NavigateNextCommand);
+
+            harness.WaitFor<BookingConfermaPage>();
+            var summary = harness.ViewModel<BookingConfermaViewModel>();
+            Assert.False(summary.AdminMode);
+            harness.Run(() => summary.NumeroPersone = "2");
+            Press(harness, "ConfermaButtonSaveViaggioText");
+
+            harness.WaitFor<MetodiDiPagamentoPage>();
+            var payment = harness.ViewModel<MetodiDiPagamentoPageViewModel>();
+            harness.Until(() => payment.MetodiDiPagamento?.Any() == true, "the company's payment methods");
+            harness.Tap(() => payment.MetodoDiPagamentoSelezionatoCommand, payment.MetodiDiPagamento.Single(m => m.Description == "Conto aziendale"));
+            harness.Tap(() => payment.NavigateStep2Command);
+
+            harness.WaitFor<DettagliFatturazioneAdminPage>();
+            var billing = harness.ViewModel<DettagliFatturazioneAdminPageViewModel>();
+            harness.Until(() => billing.AliquotaIVA != null, "the VAT rate");
+            harness.Tap(() => billing.SalvaViaggioCommand);
+
+            harness.WaitFor<ViaggioConfermatoPage>();
+            return tomorrow;
         }
 
         /// <summary>The admin's home once its board is loaded.</summary>

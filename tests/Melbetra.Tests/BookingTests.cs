@@ -63,6 +63,15 @@ namespace Melbetra.Tests
             Assert.Equal(Math.Round((price - 25m) * 100 / 110, 2), Math.Round(trip.Importo.Value, 2));
             Assert.Contains("\"legs\"", trip.Route);
             Assert.DoesNotContain(trip.IDViaggio, harness.Server.Data.NexiPaidTrips);
+
+            // The credit used is taken off the balance: the next summary offers none.
+            Assert.Equal(25m, trip.Credito);
+            Assert.Equal(0m, harness.Server.Data.Customer(101).Credito);
+            harness.Tap(() => harness.ViewModel<ViaggioConfermatoPageViewModel>().ReturnToHomeCommand);
+            harness.WaitFor<HomePage>();
+            summary = ToSummary(harness, ToWhen(harness, "Linate"));
+            harness.Idle();
+            Assert.False(summary.HasCredito);
         }
 
         [Fact]

@@ -54,26 +54,78 @@ namespace Melbetra.Tests
         }
 
         [Fact]
-        public void ARentalIsReachedOnlyFromTheHistoryAndItsPickUpMovesToAnotherRentalStation()
+        public void ARentalFromItsTileGoesThroughTheStationsTheDatesAndAVehicleToATripInTheHistory()
         {
             using var harness = SignInFromStart("mario.rossi@example.com");
             var home = harness.ViewModel<HomePageViewModel>();
-            int shown = harness.Run(() => harness.Phone.History.Count);
             harness.Tap(() => home.Features.Single(f => f.Type == "CarRental").Command);
-            harness.Idle();
-            Assert.Equal(shown, harness.Run(() => harness.Phone.History.Count));
+            harness.WaitFor<BookingWherePage>();
+            var where = harness.ViewModel<BookingWherePageViewModel>();
+            PickStation(harness, where, where.StartCarRentalAddressFocusedCommand, "Stazione di Milano Centrale");
+            PickStation(harness, where, where.ArrivalCarRentalAddressFocusedCommand, "Aeroporto di Milano Linate");
+            harness.Tap(() => where.NavigateNextCommand);
 
+            harness.WaitFor<BookingWhenPage>();
+            var start = harness.ViewModel<BookingWhenPageViewModel>();
+            harness.Until(() => start.IsCarRental, "the rental's start");
+            DateTime day = DateTime.Today.AddDays(7);
+            harness.Run(() =>
+            {
+                start.BookingDate = day;
+                start.BookingHour = new TimeSpan(10, 0, 0);
+            });
+            harness.Tap(() => start.NavigateNextCommand);
+            harness.Until(() => harness.Phone.ShownPage.BindingContext != start, "the return page");
+            var back = harness.ViewModel<BookingWhenPageViewModel>();
+            harness.Until(() => back.IsCarRental, "the rental's return");
+            harness.Run(() =>
+            {
+                back.BookingDate = day.AddDays(3);
+                back.BookingHour = new TimeSpan(10, 0, 0);
+            });
+            harness.Tap(() => back.NavigateNextCommand);
+
+            harness.WaitFor<BookingSelezioneMezzoPage>();
+            var mezzi = harness.ViewModel<BookingSelezioneMezzoPageViewModel>();
+            harness.Until(() => mezzi.TipologiaMezzi.Count > 0, "the priced vehicles");
+            // Three days of a Business Class car at 180 a day.
+            Assert.Equal(540m, mezzi.TipologiaMezzi.Single(m => m.Image == "e.png").BasePrice);
+            harness.Tap(() => mezzi.SelectMezzoCommand, mezzi.TipologiaMezzi.Single(m => m.Image == "e.png"));
+            harness.Tap(() => mezzi.NavigateNextCommand);
+
+            harness.WaitFor<BookingConfermaPage>();
+            var summary = harness.ViewModel<BookingConfermaViewModel>();
+            Assert.True(summary.IsCarRental);
+            harness.Tap(() => summary.EditViaggioCommand, "4");
+            harness.WaitFor<MetodiDiPagamentoPage>();
+            var payment = harness.ViewModel<MetodiDiPagamentoPageViewModel>();
+            harness.Until(() => payment.MetodiDiPagamento?.Any() == true, "the payment methods");
+            harness.Tap(() => payment.MetodoDiPagamentoSelezionatoCommand, payment.MetodiDiPagamento.Single(m => m.Description == "Contanti"));
+            harness.Tap(() => payment.NavigateStep2Command);
+
+            harness.WaitFor<ViaggioConfermatoPage>();
+            var trip = harness.Run(() => harness.Server.Data.Trips.Single(t => t.IDViaggio > 3000));
+            Assert.Equal((58, "Stazione di Milano Centrale", "Aeroporto di Milano Linate"), (trip.TD, trip.Partenza, trip.Destinazione));
+            Assert.Equal((day.AddHours(10), day.AddDays(3).AddHours(10)), (trip.Data, trip.dtfine));
+            harness.Tap(() => harness.ViewModel<ViaggioConfermatoPageViewModel>().ReturnToHomeCommand);
+            harness.WaitFor<HomePage>();
+            OpenHistory(harness);
+            var history = harness.ViewModel<StoricoViaggiPageViewModel>();
+            harness.Until(() => history.ViaggiNonConclusi?.Any(v => v.Id == trip.IDViaggio) == true, "the rental among the trips to come");
+        }
+
+        [Fact]
+        public void ARentalReachedFromTheHistoryMovesItsPickUpToAnotherRentalStation()
+        {
+            using var harness = SignInFromStart("mario.rossi@example.com");
             BookingConfermaViewModel summary = OpenRental(harness);
             Assert.Equal("1800", summary.KmInclusi);
             TapField<ConfermaField>(harness, 0);
 
             harness.WaitFor<BookingWherePage>();
             var where = harness.ViewModel<BookingWherePageViewModel>();
-            harness.Tap(() => where.StartCarRentalAddressFocusedCommand);
-            harness.Until(() => where.DropDownMenuItems.Count == 3, "the three rental stations");
-            harness.Tap(() => where.DropDownItemTappedCommand, where.DropDownMenuItems.Single(s => s.Name == "Aeroporto di Milano Linate"));
-            harness.Until(() => where.Origin?.Latitude == 45.4451, "the station's position");
-            harness.Tap(() => where.OkButtonClickedCommand);
+            PickStation(harness, where, where.StartCarRentalAddressFocusedCommand, "Aeroporto di Milano Linate");
+            Assert.Equal(45.4451, where.Origin?.Latitude);
             harness.Tap(() => where.NavigateNextCommand);
 
             harness.WaitFor<BookingConfermaPage>();
@@ -117,6 +169,7 @@ namespace Melbetra.Tests
             ViaggiModel trip = StoredTrip();
             Assert.Equal(day.AddHours(10), trip.Data);
             Assert.Equal(day.AddDays(2).AddHours(9), trip.DataFine);
+
         }
 
         [Fact]
@@ -221,12 +274,28 @@ namespace Melbetra.Tests
             harness.Tap(() => where.StartAddressSuggestionsItemTappedCommand, where.Suggestions.First());
         }
 
-        /// <summary>The menu's trip history, then the rental among the trips to come.</summary>
-        private static BookingConfermaViewModel OpenRental(Harness harness)
+        /// <summary>Opens the rental stations of a field, taps the one with that name and confirms it.</summary>
+        private static void PickStation(Harness harness, BookingWherePageViewModel where, System.Windows.Input.ICommand field, string name)
+        {
+            harness.Tap(() => field);
+            harness.Until(() => where.DropDownMenuItems.Count == 3, "the three rental stations");
+            harness.Tap(() => where.DropDownItemTappedCommand, where.DropDownMenuItems.Single(s => s.Name == name));
+            harness.Until(() => where.DropDownItemTappedCommand.CanExecute(null), "the station's position");
+            harness.Tap(() => where.OkButtonClickedCommand);
+        }
+
+        /// <summary>The menu's trip history.</summary>
+        private static void OpenHistory(Harness harness)
         {
             var home = harness.ViewModel<HomePageViewModel>();
             TapRow(harness, home.MenuItems, home.MenuItems.Single(m => m.Section == Models.MenuItem.StoricoViaggi));
             harness.WaitFor<StoricoViaggiPage>();
+        }
+
+        /// <summary>The menu's trip history, then the rental among the trips to come.</summary>
+        private static BookingConfermaViewModel OpenRental(Harness harness)
+        {
+            OpenHistory(harness);
             var history = harness.ViewModel<StoricoViaggiPageViewModel>();
             harness.Until(() => history.ViaggiNonConclusi?.Any(v => v.Id == 1058) == true, "the rental among the trips to come");
             TapRow(harness, history.ViaggiNonConclusi, history.ViaggiNonConclusi.Single(v => v.Id == 1058));

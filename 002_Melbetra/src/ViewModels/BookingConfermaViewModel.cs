@@ -1095,7 +1095,7 @@ namespace Melbetra.ViewModels
 
             var flyingBlueCode = ConfigurationPersistence.GetConfigurationValue("FlyingBlueCode");
             var milleMigliaCode = ConfigurationPersistence.GetConfigurationValue("MilleMigliaCode");
-            var volareCode = ConfigurationPersistence.GetConfigurationValue("VolareCode");
+            var volareCode = ConfigurationPersistence.GetConfigurationValue("VolareMembershipNumber");
             PartnerName = "Partner";
             if (!string.IsNullOrEmpty(flyingBlueCode))
             {
@@ -2258,7 +2258,7 @@ namespace Melbetra.ViewModels
                 this.CurrentViaggio.Nome_Cognome = Passeggero;
             }
             this.CurrentViaggio.IndicazioneVolo = Regex.Replace(NumeroTrenoVolo?.Replace(Environment.NewLine, " <br>") ?? String.Empty, "<.*?>", String.Empty);
-            this.CurrentViaggio.Cliente = this.CurrentViaggio.Cliente ?? this.CurrentUser.cliente.Utente;
+            this.CurrentViaggio.Cliente = this.CurrentViaggio.Cliente ?? this.CurrentUser.cliente?.Utente;
             if (CurrentViaggio.NumSeggiolini.GetValueOrDefault() > 0)
             {
                 this.CurrentViaggio.Note = Catalog.GetValue("WarningRichiestaSeggiolino");
@@ -2315,7 +2315,7 @@ namespace Melbetra.ViewModels
             this.CurrentViaggio.CellularePasseggero = CellularePasseggero;
             this.CurrentViaggio.Nome_Cognome = Passeggero;
             this.CurrentViaggio.IndicazioneVolo = NumeroTrenoVolo?.Replace(Environment.NewLine, " <br>");
-            this.CurrentViaggio.Cliente = this.CurrentViaggio.Cliente ?? this.CurrentUser.cliente.Utente;
+            this.CurrentViaggio.Cliente = this.CurrentViaggio.Cliente ?? this.CurrentUser.cliente?.Utente;
             this.CurrentViaggio.ImportoFissato = ImportoFissato;
             IProgressDialog loader = null;
             try

@@ -1591,6 +1591,10 @@ namespace Melbetra.ViewModels
                     await Navigator.PushAsync(Build.ViewModel<BookingWherePageViewModel>(() => new BookingWherePageViewModel(bookingMode, false)), true);
                 }
             }
+            else if (bookingMode == BookingMode.CarRental)
+            {
+                await Navigator.PushAsync(Build.ViewModel<BookingWherePageViewModel>(() => new BookingWherePageViewModel(bookingMode, false)), true);
+            }
         }
 
         /// <summary>

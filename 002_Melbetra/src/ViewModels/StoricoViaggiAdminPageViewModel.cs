@@ -265,9 +265,8 @@ public class StoricoViaggiAdminPageViewModel : BaseViewModel
                         if (!string.IsNullOrWhiteSpace(filter.DateTo))
                         {
                             DateTime dateTo = DateTime.ParseExact(filter.DateTo, "d", culture);
-                            // Data is compared with midnight of the date typed in. A trip on the
-                            // same day with a time component after midnight is left out.
-                            viaggi = viaggi.Where(v => v.Data <= dateTo);
+                            // The whole day typed in is included.
+                            viaggi = viaggi.Where(v => v.Data < dateTo.AddDays(1));
                             ShowResetViaggiButton = true;
                         }
 

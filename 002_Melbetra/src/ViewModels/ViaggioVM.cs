@@ -1822,6 +1822,7 @@ namespace Melbetra.ViewModels
                     values.Add("ViaggioConfermatoAutista", false);
                     values.Add("ID_Azienda", ViaggioItem.ID_Azienda.ToString());
                     values.Add("AliquotaIva", ViaggioItem.AliquotaIva);
+                    values.Add("Credito", ViaggioItem.Credito);
                     // Source, Version and Platform are sent only for inserts not made on behalf of
                     // a driver.
                     if (!autistaIsSaving)
