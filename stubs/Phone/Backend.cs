@@ -2,7 +2,7 @@
 // server, the back-end stand-in (stubs/Server) starts in this program on a free loopback port and
 // MELBETRA_SERVER points the app at it. MELBETRA_STORAGE points the app's photo storage at the local
 // storage emulator (Azurite, started apart) unless it is set already; the app's container is made
-// there when the emulator answers.
+// there when the emulator answers, its files readable by their address as the app's storage is.
 using System;
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Blob;
@@ -36,7 +36,7 @@ namespace Phone
             try
             {
                 CloudStorageAccount.Parse(Environment.GetEnvironmentVariable("MELBETRA_STORAGE")).CreateCloudBlobClient().GetContainerReference("appdata")
-                    .CreateIfNotExistsAsync(new BlobRequestOptions { RetryPolicy = new NoRetry(), MaximumExecutionTime = TimeSpan.FromSeconds(5) }, null)
+                    .CreateIfNotExistsAsync(BlobContainerPublicAccessType.Blob, new BlobRequestOptions { RetryPolicy = new NoRetry(), MaximumExecutionTime = TimeSpan.FromSeconds(5) }, null)
                     .GetAwaiter().GetResult();
             }
             catch (Exception e)

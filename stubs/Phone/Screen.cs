@@ -156,19 +156,25 @@ namespace Phone
                         listView.NotifyRowTapped(index, null);
                     }
                     break;
+                case Picker picker:
+                    picker.SelectedIndex = index;
+                    break;
                 default:
+                    // An auto-complete or a combo box takes the tapped item; an SfPicker's dialog closes on it.
                     object item = Items(Source(list)).ElementAt(index);
-                    (list.GetType().GetMethod("RaiseItemTapped") ?? list.GetType().GetMethod("RaiseSelectionChanged"))?.Invoke(list, new[] { item });
+                    (list.GetType().GetMethod("RaiseItemTapped") ?? list.GetType().GetMethod("RaiseSelectionChanged")
+                        ?? list.GetType().GetMethod("RaiseClosed", new[] { typeof(object) }))?.Invoke(list, new[] { item });
                     break;
             }
         }
 
-        /// <summary>The page's own handlers of a tap or of a field taking the focus (its code-behind's methods), each
-        /// with what raises it as a finger does: a tap on the view, or the focus given and taken back.</summary>
+        /// <summary>The page's own handlers of a tap or of a field taking or leaving the focus (its code-behind's methods),
+        /// each with what raises it as a finger does: a tap on the view, or the focus given and taken back.</summary>
         public static IEnumerable<(string Handler, Action Raise)> Touchable(Page page)
         {
             FieldInfo tapped = typeof(TapGestureRecognizer).GetField("Tapped", BindingFlags.Instance | BindingFlags.NonPublic);
-            FieldInfo focused = typeof(VisualElement).GetField("Focused", BindingFlags.Instance | BindingFlags.NonPublic);
+            FieldInfo[] focus = { typeof(VisualElement).GetField("Focused", BindingFlags.Instance | BindingFlags.NonPublic),
+                typeof(VisualElement).GetField("Unfocused", BindingFlags.Instance | BindingFlags.NonPublic) };
             var focusKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey").GetValue(null);
             IEnumerable<Element> elements = page == null ? Enumerable.Empty<Element>() : ((IElementController)page).Descendants().OfType<Element>();
             foreach (View view in elements.OfType<View>().Where(IsShown))
@@ -180,7 +186,7 @@ namespace Phone
                         yield return (handler.Method.Name, () => tap.SendTapped(view));
                     }
                 }
-                foreach (Delegate handler in (focused.GetValue(view) as Delegate)?.GetInvocationList() ?? Array.Empty<Delegate>())
+                foreach (Delegate handler in focus.SelectMany(f => (f.GetValue(view) as Delegate)?.GetInvocationList() ?? Array.Empty<Delegate>()))
                 {
                     IElementController field = view;
                     yield return (handler.Method.Name, () =>

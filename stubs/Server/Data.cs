@@ -392,7 +392,8 @@ namespace Server
             trip.NumeroProgressivo = $"{trip.Data.Year}/{next:0000}";
         }
 
-        /// <summary>A trip paid by card, whose customer has a Nexi card, gets its Nexi payment record.</summary>
+        /// <summary>A trip paid by card, whose customer has a Nexi card, gets its Nexi payment record, on the card
+        /// the app sent (IdPagamentoNexi), else on the customer's first.</summary>
         public NexiTripPayment EnsureNexiRecord(Trip trip)
         {
             NexiTripPayment record = NexiPayments.FirstOrDefault(n => n.IdViaggio == trip.IDViaggio);
@@ -401,8 +402,9 @@ namespace Server
                 return record;
             }
             bool byNexi = PaymentMethod(trip.ModalitaPagamento)?.Nexi == true;
-            bool hasCard = NexiCards.Any(c => c.IdCliente == trip.ID_Cliente && c.IdAzienda == trip.ID_Azienda);
-            if (!byNexi || !hasCard)
+            int? sent = trip.Extra.TryGetValue("IdPagamentoNexi", out JToken id) ? Wire.Int(id) : null;
+            NexiCard card = NexiCards.FirstOrDefault(c => c.IdCliente == trip.ID_Cliente && c.IdAzienda == trip.ID_Azienda && (sent == null || c.ID == sent));
+            if (!byNexi || card == null)
             {
                 return null;
             }
@@ -412,6 +414,7 @@ namespace Server
                 IdViaggio = trip.IDViaggio,
                 IdAzienda = trip.ID_Azienda,
                 IdCliente = trip.ID_Cliente,
+                IdPagamentoNexi = card.ID,
                 Importo = trip.Importo ?? 0,
             };
             NexiPayments.Add(record);
@@ -1078,6 +1081,8 @@ namespace Server
         public int IdViaggio { get; set; }
         public int IdAzienda { get; set; }
         public int IdCliente { get; set; }
+        /// <summary>The customer's Nexi card that pays the trip.</summary>
+        public int IdPagamentoNexi { get; set; }
         public decimal Importo { get; set; }
         public bool? AllowDriverTransaction { get; set; }
     }

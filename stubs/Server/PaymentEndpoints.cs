@@ -98,25 +98,25 @@ namespace Server
             string ccv = Wire.Str(card?.GetValue("ccv", StringComparison.OrdinalIgnoreCase))?.Trim() ?? "";
             if (string.IsNullOrEmpty(holder))
             {
-                return Wire.Fail("Error_card_holder");
+                return Wire.Fail("Enter the card holder");
             }
             if (number.Length < 13 || number.Length > 19 || !Luhn(number))
             {
-                return Wire.Fail("Error_card_number");
+                return Wire.Fail("The card number is not valid");
             }
             var m = Regex.Match(expiry, @"^(\d{2})/(\d{2})$");
             if (!m.Success || int.Parse(m.Groups[1].Value) is < 1 or > 12)
             {
-                return Wire.Fail("Error_card_expiry");
+                return Wire.Fail("The expiry date is not valid");
             }
             var lastDay = new DateTime(2000 + int.Parse(m.Groups[2].Value), int.Parse(m.Groups[1].Value), 1).AddMonths(1);
             if (lastDay <= DateTime.Today)
             {
-                return Wire.Fail("Error_card_expired");
+                return Wire.Fail("The card has expired");
             }
             if (!Regex.IsMatch(ccv, @"^\d{3,4}$"))
             {
-                return Wire.Fail("Error_card_ccv");
+                return Wire.Fail("The security code is not valid");
             }
             customer.CcNumbers = number.Substring(number.Length - 4);
             return Wire.Ok(customer.CcNumbers);

@@ -701,10 +701,12 @@ namespace Server
 
         private static IResult AskAssociation(Call c, string kind)
         {
+            // The app shows the answer to a user's request as it comes, and looks up the one to a payments' request.
+            IResult Fail(string key, string sentence) => Wire.Fail(kind == "utente" ? sentence : key);
             Customer customer = c.UserCustomer;
             if (customer == null || (c.BInt("idcliente") != null && c.BInt("idcliente") != customer.IDCliente))
             {
-                return Wire.Fail("Error_customer_not_found");
+                return Fail("Error_customer_not_found", "Customer not found");
             }
             Customer master = null;
             if (kind == "utente")
@@ -712,11 +714,11 @@ namespace Server
                 master = c.Data.Customer(Wire.Int((c.B("master") as JObject)?.GetValue("Id", StringComparison.OrdinalIgnoreCase)));
                 if (master == null || !master.IsMaster || master.ID_Azienda != customer.ID_Azienda)
                 {
-                    return Wire.Fail("Error_company_not_found");
+                    return Wire.Fail("Company not found");
                 }
                 if (customer.IdClienteMaster == master.IDCliente)
                 {
-                    return Wire.Fail("Error_already_associated");
+                    return Wire.Fail("You are already linked to this company");
                 }
             }
             else
@@ -725,7 +727,7 @@ namespace Server
             }
             if (c.Data.AssociationRequests.Any(r => r.UserId == c.User.Id && r.Kind == kind && r.IdMaster == master?.IDCliente && r.Stato == "pending"))
             {
-                return Wire.Fail("Error_request_already_sent");
+                return Fail("Error_request_already_sent", "The request has already been sent");
             }
             c.Data.AssociationRequests.Add(new AssociationRequest
             {

@@ -194,6 +194,19 @@ namespace Server
             {
                 return Wire.Fail("Viaggio mancante");
             }
+            var asked = (c.B("preventivo") as JArray)?.OfType<JObject>().Select(p => (
+                id: Wire.Str((p.GetValue("tipomezzo", StringComparison.OrdinalIgnoreCase) as JObject)?.GetValue("id", StringComparison.OrdinalIgnoreCase)),
+                quantity: Math.Max(1, Wire.Int(p.GetValue("quantity", StringComparison.OrdinalIgnoreCase)) ?? 1),
+                seats: Math.Max(0, Wire.Int(p.GetValue("childseat", StringComparison.OrdinalIgnoreCase)) ?? 0))).ToList();
+            (JArray prices, string problem) = Prices(c.Data, company, trip, asked, Currency(c.B("currency")),
+                c.BStr("nazionePickup") ?? Wire.Str(trip.GetValue("NazionePickup", StringComparison.OrdinalIgnoreCase)));
+            return problem == null ? Wire.Ok(prices) : Wire.Fail(problem);
+        }
+
+        /// <summary>The prices of the asked categories (all, when none is asked) of a trip, or what
+        /// keeps it from being priced.</summary>
+        private static (JArray prices, string problem) Prices(StandInData d, Company company, JObject trip, List<(string id, int quantity, int seats)> asked, int currency, string pickupCountry)
+        {
             int td = Wire.Int(trip.GetValue("TD", StringComparison.OrdinalIgnoreCase)) ?? 57;
             var from = Point(trip, "PuntoPartenzaLat", "PuntoPartenzaLong", "Origin");
             var to = Point(trip, "PuntoDestinazioneLat", "PuntoDestinazioneLong", "Destination");
@@ -206,11 +219,11 @@ namespace Server
             switch (td)
             {
                 case 2:
-                    ServiceType service = c.Data.Service(Wire.Int(trip.GetValue("ID_Tipo_Servizio", StringComparison.OrdinalIgnoreCase)));
+                    ServiceType service = d.Service(Wire.Int(trip.GetValue("ID_Tipo_Servizio", StringComparison.OrdinalIgnoreCase)));
                     hours = service?.Ore ?? Wire.Dec(trip.GetValue("Tot_H", StringComparison.OrdinalIgnoreCase)) ?? 0;
                     if (hours <= 0)
                     {
-                        return Wire.Fail("Durata della disposizione mancante");
+                        return (null, "Durata della disposizione mancante");
                     }
                     break;
                 case 3:
@@ -218,8 +231,8 @@ namespace Server
                     if (hours <= 0)
                     {
                         int? booked = Wire.Int(trip.GetValue("ID_Tipo_Servizio", StringComparison.OrdinalIgnoreCase));
-                        Tour tour = c.Data.Tours.FirstOrDefault(t => t.IDAzienda == company.IDAzienda && t.Id == booked)
-                            ?? c.Data.Tours.Where(t => t.IDAzienda == company.IDAzienda && from != null && t.Lat != null)
+                        Tour tour = d.Tours.FirstOrDefault(t => t.IDAzienda == company.IDAzienda && t.Id == booked)
+                            ?? d.Tours.Where(t => t.IDAzienda == company.IDAzienda && from != null && t.Lat != null)
                             .OrderBy(t => Geo.Km(from.Value.lat, from.Value.lng, t.Lat.Value, t.Lng.Value)).FirstOrDefault();
                         hours = tour?.Ore ?? 4;
                     }
@@ -233,32 +246,26 @@ namespace Server
                 default:
                     if (from == null || to == null)
                     {
-                        return Wire.Fail("Partenza o destinazione senza coordinate");
+                        return (null, "Partenza o destinazione senza coordinate");
                     }
                     km = Geo.RoadKm(from.Value.lat, from.Value.lng, to.Value.lat, to.Value.lng);
                     break;
             }
 
-            int currency = Currency(c.B("currency"));
-            decimal rate = c.Data.ExchangeRates.TryGetValue(ValutaNames[currency], out decimal r) ? r : 1;
-            string pickupCountry = c.BStr("nazionePickup") ?? Wire.Str(trip.GetValue("NazionePickup", StringComparison.OrdinalIgnoreCase));
+            decimal rate = d.ExchangeRates.TryGetValue(ValutaNames[currency], out decimal r) ? r : 1;
             bool abroad = !string.IsNullOrWhiteSpace(pickupCountry) && !pickupCountry.Trim().Equals("IT", StringComparison.OrdinalIgnoreCase) && !pickupCountry.Trim().Equals("Italia", StringComparison.OrdinalIgnoreCase);
             decimal vat = abroad ? 0 : company.AliquotaIva;
             bool night = AtNight(company, when);
 
-            var asked = (c.B("preventivo") as JArray)?.OfType<JObject>().Select(p => (
-                id: Wire.Str((p.GetValue("tipomezzo", StringComparison.OrdinalIgnoreCase) as JObject)?.GetValue("id", StringComparison.OrdinalIgnoreCase)),
-                quantity: Math.Max(1, Wire.Int(p.GetValue("quantity", StringComparison.OrdinalIgnoreCase)) ?? 1),
-                seats: Math.Max(0, Wire.Int(p.GetValue("childseat", StringComparison.OrdinalIgnoreCase)) ?? 0))).ToList();
             if (asked == null || asked.Count == 0)
             {
-                asked = c.Data.Categories.Select(x => (id: x.Id, quantity: 1, seats: 0)).ToList();
+                asked = d.Categories.Select(x => (id: x.Id, quantity: 1, seats: 0)).ToList();
             }
 
             var prices = new JArray();
             foreach (var item in asked)
             {
-                Category category = c.Data.Category(item.id) ?? c.Data.Category(item.id + ".png");
+                Category category = d.Category(item.id) ?? d.Category(item.id + ".png");
                 if (category == null)
                 {
                     continue;
@@ -282,7 +289,7 @@ namespace Server
                 }
                 prices.Add(Preventivo(category, total, item.quantity, item.seats, vat, currency, rate, abroad ? "N2" : "", abroad ? "Non imponibile" : null));
             }
-            return Wire.Ok(prices);
+            return (prices, null);
         }
 
         private static string Normal(string text) =>
@@ -859,9 +866,28 @@ namespace Server
                 trip.notifica = false;
                 trip.ViaggioConfermatoAutista = false;
             }
+            if (byCustomer)
+            {
+                Reprice(c.Data, trip);
+            }
             c.Data.Complete(trip);
             AfterChange(c.Data, before, trip);
             return Wire.Text("1");
+        }
+
+        /// <summary>A customer's changed trip, whose amount the app does not send, priced as a new one:
+        /// one vehicle of its category at the company's tariff, with VAT, less the trip's credit; kept without VAT.</summary>
+        private static void Reprice(StandInData d, Trip trip)
+        {
+            var asked = new List<(string id, int quantity, int seats)> { (trip.Categoria, Math.Max(1, trip.Quantity), trip.NumSeggiolini ?? 0) };
+            JObject price = Prices(d, d.Company(trip.ID_Azienda), JObject.FromObject(trip, JsonSerializer.Create(Wire.Settings)), asked, 1, trip.NazionePickup)
+                .prices?.OfType<JObject>().FirstOrDefault();
+            if (price != null)
+            {
+                decimal vat = trip.AliquotaIva ?? price.Value<decimal>("AliquotaIva");
+                decimal withVat = price.Value<decimal>("totale") / Math.Max(1, trip.Quantity) * (100 + vat) / 100 - (trip.Credito ?? 0);
+                trip.Importo = Math.Round(Math.Max(0, withVat) * 100 / (100 + vat), 2);
+            }
         }
 
         private static Trip Copy(Trip trip) => JsonConvert.DeserializeObject<Trip>(JsonConvert.SerializeObject(trip, Wire.Settings), Wire.Settings);

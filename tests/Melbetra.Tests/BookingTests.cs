@@ -25,6 +25,7 @@ namespace Melbetra.Tests
         public void J4_ACustomerBooksATransferWithCreditAndACardAndTheTripIsStored()
         {
             using var harness = Harness.SignedIn(Mario);
+            harness.Server.Data.NexiCards.Add(new global::Server.NexiCard { ID = 702, IdCliente = 101, IdAzienda = 1, NumeriCartaDiCredito = "************5555", Scadenza = "01/29", Circuito = "mastercard" });
             var when = ToWhen(harness, "Linate");
             // The route comes from the map page's script, which the phone computes from the map's points.
             Assert.Matches(@"^[1-9][0-9.]* Km$", harness.Run(() => when.Distanza));
@@ -50,8 +51,8 @@ namespace Melbetra.Tests
             Press(harness, "ConfermaButtonSaveViaggioText");
             harness.WaitFor<MetodiDiPagamentoPage>();
             var payment = harness.ViewModel<MetodiDiPagamentoPageViewModel>();
-            harness.Until(() => payment.PagamentiNexi.Any(c => c.ID == 701), "the customer's Nexi card");
-            harness.Run(() => payment.SelectNexiPayment(701));
+            harness.Until(() => payment.PagamentiNexi.Any(c => c.ID == 702), "the customer's second Nexi card");
+            harness.Run(() => payment.SelectNexiPayment(702));
             harness.Tap(() => payment.NavigateStep2Command);
             harness.WaitFor<ViaggioConfermatoPage>();
 
@@ -63,6 +64,7 @@ namespace Melbetra.Tests
             Assert.Equal(Math.Round((price - 25m) * 100 / 110, 2), Math.Round(trip.Importo.Value, 2));
             Assert.Contains("\"legs\"", trip.Route);
             Assert.DoesNotContain(trip.IDViaggio, harness.Server.Data.NexiPaidTrips);
+            Assert.Equal(702, harness.Server.Data.NexiPayments.Single(n => n.IdViaggio == trip.IDViaggio).IdPagamentoNexi);
 
             // The credit used is taken off the balance: the next summary offers none.
             Assert.Equal(25m, trip.Credito);
@@ -259,8 +261,15 @@ namespace Melbetra.Tests
             harness.Run(() =>
             {
                 card.Intestatario = "Mario Rossi";
-                card.Numero = "4111 1111 1111 1111";
+                card.Numero = "4111 1111 1111 1112";
                 card.Ccv = "123";
+                card.Scadenza = "11 / 29";
+            });
+            harness.Tap(() => card.NavigateNextCommand);
+            harness.Until(() => card.ErrorMessage == "The card number is not valid", "the server's sentence");
+            harness.Run(() =>
+            {
+                card.Numero = "4111 1111 1111 1111";
                 card.Scadenza = "01 / 20";
             });
             harness.Idle();
@@ -294,7 +303,7 @@ namespace Melbetra.Tests
             Assert.True(methods.IsUtenteAziendale);
 
             // Cost centre and job code go with a method billed to the company, not with one paid directly.
-            harness.Run(() => methods.SelectPaymentMethod(methods.MetodiDiPagamento.Single(m => m.Description == "Carta di Credito")));
+            harness.Run(() => methods.SelectPaymentMethod(methods.MetodiDiPagamento.Single(m => m.Description == "Carta Di Credito")));
             Assert.False(methods.ShowCDC || methods.ShowCommessa);
             harness.Run(() => methods.SelectPaymentMethod(methods.MetodiDiPagamento.Single(m => m.Description == "Conto aziendale")));
             Assert.True(methods.ShowCDC && methods.ShowCommessa);

@@ -238,6 +238,18 @@ namespace Melbetra.Tests
             harness.Tap(() => link.NavigateNextCommand);
             harness.WaitFor<ConfermaPage>();
             Assert.Contains(harness.Server.Data.AssociationRequests, r => r.IdCliente == 101 && r.IdMaster == 100 && r.Kind == "utente" && r.Stato == "pending");
+
+            // Asked again: the server's sentence is shown as it comes.
+            harness.Tap(() => harness.ViewModel<ConfermaPageViewModel>().ReturnToHomeCommand);
+            harness.WaitFor<HomePage>();
+            OpenMenu(harness, MenuItem.UtenteAzienda);
+            harness.WaitFor<RichiestaUtenteAziendalePage>();
+            link = harness.ViewModel<RichiestaUtenteAziendaleViewModel>();
+            harness.Run(() => link.PartitaIvaOrRagioneSociale = "ACM");
+            harness.Until(() => link.AnyHint, "the companies found");
+            TapItem(harness, link.Hints, 0);
+            harness.Tap(() => link.NavigateNextCommand);
+            harness.Until(() => link.ErrorMessage == "The request has already been sent", "the request refused");
         }
 
         [Fact]

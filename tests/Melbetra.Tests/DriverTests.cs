@@ -154,7 +154,7 @@ namespace Melbetra.Tests
             Arrange(harness, d =>
             {
                 Trip t = d.Trip(1006);
-                t.ModalitaPagamento = "Carta di Credito";
+                t.ModalitaPagamento = "Carta Di Credito";
                 t.Concluso = true;
                 d.EnsureNexiRecord(t).AllowDriverTransaction = true;
             });
@@ -187,6 +187,7 @@ namespace Melbetra.Tests
                 Trip t = d.Trip(1006);
                 t.InCorso = true;
                 t.PickupTime = t.Data.AddMinutes(12);
+                t.ModalitaPagamento = d.PaymentMethod("2").Name;
             });
             var trip = OpenTrip(harness, 1006);
             DialogAnswers.Enqueue("No");
@@ -214,6 +215,8 @@ namespace Melbetra.Tests
             Assert.Equal("Passenger at the side door", saved.Note);
             Assert.Equal(0.2m, Math.Round(saved.TempoAttesa ?? 0, 1));
             Assert.Equal(saved.Data.AddMinutes(12).TimeOfDay, saved.PickupTime?.TimeOfDay);
+            // The card method as the seed names it is sent as a card payment with a receipt.
+            Assert.True(saved.CartaCredito && saved.RicevutaFiscale == true);
             Assert.Contains(DialogAnswers.Log, l => l.StartsWith("[confirm] Do you want to issue a receipt"));
             Assert.Empty(Read(harness, d => d.Receipts));
         }
@@ -283,7 +286,8 @@ namespace Melbetra.Tests
             harness.Run(() =>
             {
                 report.OraFine = start.AddHours(4).TimeOfDay;
-                report.SetOrarioFineSelected();
+                // The end time counts as chosen when its picker leaves the focus.
+                global::Phone.Screen.Touchable(harness.Phone.ShownPage).First(t => t.Handler == "OraFine_Unfocused").Raise();
             });
             harness.Tap(() => report.SalvaCommand);
             Said(harness, "[alert] Please enter the kilometres driven.");
@@ -332,7 +336,7 @@ namespace Melbetra.Tests
             harness.Run(() =>
             {
                 report.PickupTime = new TimeSpan(19, 5, 0);
-                report.SetOrarioPickupSelected();
+                global::Phone.Screen.Touchable(harness.Phone.ShownPage).First(t => t.Handler == "PickupTime_Unfocused").Raise();
                 report.KmFatti = 15;
                 report.Note = "Toll road closed";
             });

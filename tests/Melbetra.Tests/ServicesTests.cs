@@ -170,6 +170,16 @@ namespace Melbetra.Tests
             Assert.Equal(day.AddHours(10), trip.Data);
             Assert.Equal(day.AddDays(2).AddHours(9), trip.DataFine);
 
+            // Saved, the changed rental is priced as the summary showed it: two days at 180, with VAT.
+            var mezzi = harness.ViewModel<BookingSelezioneMezzoPageViewModel>();
+            harness.Until(() => mezzi.TipologiaMezzi.Count > 0, "the priced vehicles");
+            harness.Tap(() => mezzi.SelectMezzoCommand, mezzi.TipologiaMezzi.Single(m => m.Image == "e.png"));
+            harness.Tap(() => mezzi.NavigateNextCommand);
+            harness.WaitFor<BookingConfermaPage>();
+            var summary = harness.ViewModel<BookingConfermaViewModel>();
+            Assert.Equal("€ 396.00", summary.Importo);
+            harness.Tap(() => summary.SaveViaggioCommand);
+            harness.Until(() => harness.Server.Data.Trip(1058).Importo == 360m, "the rental priced again");
         }
 
         [Fact]
