@@ -879,13 +879,14 @@ namespace Server
         /// one vehicle of its category at the company's tariff, with VAT, less the trip's credit; kept without VAT.</summary>
         private static void Reprice(StandInData d, Trip trip)
         {
-            var asked = new List<(string id, int quantity, int seats)> { (trip.Categoria, Math.Max(1, trip.Quantity), trip.NumSeggiolini ?? 0) };
+            int quantity = Math.Max(1, trip.Quantity);
+            var asked = new List<(string id, int quantity, int seats)> { (trip.Categoria, quantity, trip.NumSeggiolini ?? 0) };
             JObject price = Prices(d, d.Company(trip.ID_Azienda), JObject.FromObject(trip, JsonSerializer.Create(Wire.Settings)), asked, 1, trip.NazionePickup)
                 .prices?.OfType<JObject>().FirstOrDefault();
             if (price != null)
             {
                 decimal vat = trip.AliquotaIva ?? price.Value<decimal>("AliquotaIva");
-                decimal withVat = price.Value<decimal>("totale") / Math.Max(1, trip.Quantity) * (100 + vat) / 100 - (trip.Credito ?? 0);
+                decimal withVat = price.Value<decimal>("totale") / quantity * (100 + vat) / 100 - (trip.Credito ?? 0);
                 trip.Importo = Math.Round(Math.Max(0, withVat) * 100 / (100 + vat), 2);
             }
         }

@@ -182,18 +182,11 @@ namespace Melbetra.Tests
         public void TheReportClosesTheTripWithTheKmTheWaitAndTheNote()
         {
             using var harness = Driver();
-            Arrange(harness, d =>
+            var (trip, report) = EndTripInProgress(harness, (d, t) =>
             {
-                Trip t = d.Trip(1006);
-                t.InCorso = true;
                 t.PickupTime = t.Data.AddMinutes(12);
                 t.ModalitaPagamento = d.PaymentMethod("2").Name;
             });
-            var trip = OpenTrip(harness, 1006);
-            DialogAnswers.Enqueue("No");
-            harness.Tap(() => trip.UpdateViaggioStatusCommand);
-            harness.WaitFor<ReportAutistaPage>();
-            var report = harness.ViewModel<ReportAutistaPageViewModel>();
             harness.Until(() => report.OrarioPickupSelected, "the pick-up time filled in");
             Assert.Equal(TimeSpan.FromMinutes(12), harness.Run(() => report.OreAttesa));
 
@@ -225,17 +218,7 @@ namespace Melbetra.Tests
         public void TheTransferReportAsksForTheTimesAndANoteForALongWait()
         {
             using var harness = Driver();
-            Arrange(harness, d =>
-            {
-                Trip t = d.Trip(1006);
-                t.InCorso = true;
-                t.PickupTime = t.Data.AddMinutes(45);
-            });
-            var trip = OpenTrip(harness, 1006);
-            DialogAnswers.Enqueue("No");
-            harness.Tap(() => trip.UpdateViaggioStatusCommand);
-            harness.WaitFor<ReportAutistaPage>();
-            var report = harness.ViewModel<ReportAutistaPageViewModel>();
+            var (_, report) = EndTripInProgress(harness, (d, t) => t.PickupTime = t.Data.AddMinutes(45));
             harness.Until(() => report.OrarioPickupSelected, "the pick-up time filled in");
             harness.Run(() => report.KmFatti = 4);
 
@@ -262,21 +245,14 @@ namespace Melbetra.Tests
         public void TheHourlyServiceReportAsksForTheEndKmAndANoteForTheExtras()
         {
             using var harness = Driver();
-            Arrange(harness, d =>
+            var (_, report) = EndTripInProgress(harness, (d, t) =>
             {
-                Trip t = d.Trip(1006);
                 t.TD = 2;
                 t.ID_Tipo_Servizio = 301;
                 t.Tot_H = 3;
                 t.dtfine = t.Data.AddHours(3);
-                t.InCorso = true;
                 d.Complete(t);
             });
-            var trip = OpenTrip(harness, 1006);
-            DialogAnswers.Enqueue("No");
-            harness.Tap(() => trip.UpdateViaggioStatusCommand);
-            harness.WaitFor<ReportAutistaPage>();
-            var report = harness.ViewModel<ReportAutistaPageViewModel>();
             harness.Until(() => report.OreEffettive == TimeSpan.FromHours(3), "the booked hours");
             DateTime start = Read(harness, d => d.Trip(1006).Data);
 
@@ -601,6 +577,22 @@ namespace Melbetra.Tests
         }
 
         /// <summary>Sets the server stand-in's data up for a test, as another user would have left it.</summary>
+        /// <summary>Trip 1006 in progress, changed as given, ended from its summary (not from an airport): its summary and report.</summary>
+        private static (BookingConfermaViewModel Trip, ReportAutistaPageViewModel Report) EndTripInProgress(Harness harness, Action<StandInData, Trip> change)
+        {
+            Arrange(harness, d =>
+            {
+                Trip t = d.Trip(1006);
+                t.InCorso = true;
+                change(d, t);
+            });
+            var trip = OpenTrip(harness, 1006);
+            DialogAnswers.Enqueue("No");
+            harness.Tap(() => trip.UpdateViaggioStatusCommand);
+            harness.WaitFor<ReportAutistaPage>();
+            return (trip, harness.ViewModel<ReportAutistaPageViewModel>());
+        }
+
         private static void Arrange(Harness harness, Action<StandInData> change)
         {
             lock (harness.Server.Data.Sync)

@@ -65,19 +65,8 @@ namespace Melbetra.Tests
             PickStation(harness, where, where.ArrivalCarRentalAddressFocusedCommand, "Aeroporto di Milano Linate");
             harness.Tap(() => where.NavigateNextCommand);
 
-            harness.WaitFor<BookingWhenPage>();
-            var start = harness.ViewModel<BookingWhenPageViewModel>();
-            harness.Until(() => start.IsCarRental, "the rental's start");
             DateTime day = DateTime.Today.AddDays(7);
-            harness.Run(() =>
-            {
-                start.BookingDate = day;
-                start.BookingHour = new TimeSpan(10, 0, 0);
-            });
-            harness.Tap(() => start.NavigateNextCommand);
-            harness.Until(() => harness.Phone.ShownPage.BindingContext != start, "the return page");
-            var back = harness.ViewModel<BookingWhenPageViewModel>();
-            harness.Until(() => back.IsCarRental, "the rental's return");
+            var back = StartRental(harness, day);
             harness.Run(() =>
             {
                 back.BookingDate = day.AddDays(3);
@@ -85,13 +74,8 @@ namespace Melbetra.Tests
             });
             harness.Tap(() => back.NavigateNextCommand);
 
-            harness.WaitFor<BookingSelezioneMezzoPage>();
-            var mezzi = harness.ViewModel<BookingSelezioneMezzoPageViewModel>();
-            harness.Until(() => mezzi.TipologiaMezzi.Count > 0, "the priced vehicles");
             // Three days of a Business Class car at 180 a day.
-            Assert.Equal(540m, mezzi.TipologiaMezzi.Single(m => m.Image == "e.png").BasePrice);
-            harness.Tap(() => mezzi.SelectMezzoCommand, mezzi.TipologiaMezzi.Single(m => m.Image == "e.png"));
-            harness.Tap(() => mezzi.NavigateNextCommand);
+            Assert.Equal(540m, ChooseBusinessClass(harness));
 
             harness.WaitFor<BookingConfermaPage>();
             var summary = harness.ViewModel<BookingConfermaViewModel>();
@@ -142,20 +126,8 @@ namespace Melbetra.Tests
             OpenRental(harness);
             TapField<ConfermaDateTimeField>(harness, 1);
 
-            harness.WaitFor<BookingWhenPage>();
-            var start = harness.ViewModel<BookingWhenPageViewModel>();
-            harness.Until(() => start.IsCarRental, "the rental's start");
             DateTime day = DateTime.Today.AddDays(7);
-            harness.Run(() =>
-            {
-                start.BookingDate = day;
-                start.BookingHour = new TimeSpan(10, 0, 0);
-            });
-            harness.Tap(() => start.NavigateNextCommand);
-
-            harness.Until(() => harness.Phone.ShownPage.BindingContext != start, "the return page");
-            var back = harness.ViewModel<BookingWhenPageViewModel>();
-            harness.Until(() => back.IsCarRental, "the rental's return");
+            var back = StartRental(harness, day);
             Assert.Equal("do you return the car?", back.SecondPartTitleText);
             harness.Run(() => back.BookingHour = new TimeSpan(9, 0, 0));
             harness.Run(() => back.BookingDate = day);
@@ -171,10 +143,7 @@ namespace Melbetra.Tests
             Assert.Equal(day.AddDays(2).AddHours(9), trip.DataFine);
 
             // Saved, the changed rental is priced as the summary showed it: two days at 180, with VAT.
-            var mezzi = harness.ViewModel<BookingSelezioneMezzoPageViewModel>();
-            harness.Until(() => mezzi.TipologiaMezzi.Count > 0, "the priced vehicles");
-            harness.Tap(() => mezzi.SelectMezzoCommand, mezzi.TipologiaMezzi.Single(m => m.Image == "e.png"));
-            harness.Tap(() => mezzi.NavigateNextCommand);
+            ChooseBusinessClass(harness);
             harness.WaitFor<BookingConfermaPage>();
             var summary = harness.ViewModel<BookingConfermaViewModel>();
             Assert.Equal("€ 396.00", summary.Importo);
@@ -292,6 +261,36 @@ namespace Melbetra.Tests
             harness.Tap(() => where.DropDownItemTappedCommand, where.DropDownMenuItems.Single(s => s.Name == name));
             harness.Until(() => where.DropDownItemTappedCommand.CanExecute(null), "the station's position");
             harness.Tap(() => where.OkButtonClickedCommand);
+        }
+
+        /// <summary>The rental's start on the day at 10:00, on the date page shown; gives back the return page that follows.</summary>
+        private static BookingWhenPageViewModel StartRental(Harness harness, DateTime day)
+        {
+            harness.WaitFor<BookingWhenPage>();
+            var start = harness.ViewModel<BookingWhenPageViewModel>();
+            harness.Until(() => start.IsCarRental, "the rental's start");
+            harness.Run(() =>
+            {
+                start.BookingDate = day;
+                start.BookingHour = new TimeSpan(10, 0, 0);
+            });
+            harness.Tap(() => start.NavigateNextCommand);
+            harness.Until(() => harness.Phone.ShownPage.BindingContext != start, "the return page");
+            var back = harness.ViewModel<BookingWhenPageViewModel>();
+            harness.Until(() => back.IsCarRental, "the rental's return");
+            return back;
+        }
+
+        /// <summary>Picks the Business Class car on the vehicle page and goes on; gives back its price.</summary>
+        private static decimal ChooseBusinessClass(Harness harness)
+        {
+            harness.WaitFor<BookingSelezioneMezzoPage>();
+            var mezzi = harness.ViewModel<BookingSelezioneMezzoPageViewModel>();
+            harness.Until(() => mezzi.TipologiaMezzi.Count > 0, "the priced vehicles");
+            var business = mezzi.TipologiaMezzi.Single(m => m.Image == "e.png");
+            harness.Tap(() => mezzi.SelectMezzoCommand, business);
+            harness.Tap(() => mezzi.NavigateNextCommand);
+            return business.BasePrice;
         }
 
         /// <summary>The menu's trip history.</summary>
