@@ -176,9 +176,8 @@ namespace Melbetra.Droid
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);
-            // Merges the new extras into the stored Intent. Same keys are overwritten by the newer
-            // notification.
-            Intent.PutExtras(intent);
+            // Replaces the stored Intent, so only the newer notification's extras are used.
+            Intent = intent;
             HandleNotificationIntent(Intent);
         }
         void initFontScale() // Set Font Scale
