@@ -16,7 +16,7 @@ namespace Melbetra.Helpers
         /// optional matching double quotes.
         /// </summary>
         private static readonly Regex regex = new Regex(
-            @"^([^;]+);(?:\s*([^=]+)=((?<q>""?)[^""]*\k<q>);?)*$",
+            @"^([^;]+);?(?:\s*([^=]+)=((?<q>""?)[^""]*\k<q>);?)*$",
            RegexOptions.Compiled);
 
         private readonly string fileName;
@@ -50,9 +50,9 @@ namespace Melbetra.Helpers
             {
                 string attr = attributes.Captures[i].Value;
                 string value = values.Captures[i].Value;
-                // Value keeps its surrounding quotes, since group 3 includes the q backreference.
+                // Group 3 includes the q backreference, so a quoted file name loses its quotes here.
                 if (attr.Equals("filename", StringComparison.InvariantCultureIgnoreCase))
-                    fileName = value;
+                    fileName = value.Trim('"');
                 else
                     parameters.Add(attr, value);
             }
