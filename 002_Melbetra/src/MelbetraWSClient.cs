@@ -960,8 +960,9 @@ namespace Melbetra
                 return (ObservableCollection<DropDownModule>)(dicDD["Mezzi"]);
             try
             {
-                // Uses the current base without switching. On a cache miss, the endpoint reached
-                // depends on the previous call.
+                // Switches to the melbetra base on a cache miss, so the endpoint reached does not
+                // depend on the previous call.
+                SetForMelbetra();
                 response = await _httpClient.GetAsync("GetMezziDD").ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
@@ -1189,10 +1190,9 @@ namespace Melbetra
                 {
                     var strResult = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     var ddList = JsonConvert.DeserializeObject<ObservableCollection<DropDownModule>>(strResult);
-                    // This overwrites the shared "ModPagamento" cache entry with a client-specific
-                    // list. After that, GetModPagamentoDD returns this list instead of fetching
-                    // the general one.
-                    dicDD["ModPagamento"] = ddList;
+                    // The client-specific list is stored under its own per-client key, so the
+                    // shared "ModPagamento" entry used by GetModPagamentoDD is left untouched.
+                    dicDD["ModPagamentoCliente_" + idCliente.ToString()] = ddList;
                     return ddList;
                 }
 
