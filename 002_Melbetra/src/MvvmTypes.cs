@@ -612,13 +612,13 @@ namespace Melbetra
         #endregion
 
         /// <summary>
-        /// Casts TD directly to BookingMode, so it throws when TD is null.
+        /// Casts TD to BookingMode; a null TD reads as the enum's default value.
         /// </summary>
         public BookingMode BookingMode
         {
             get
             {
-                return (BookingMode)TD.Value;
+                return (BookingMode)TD.GetValueOrDefault();
             }
 
         }
@@ -996,14 +996,14 @@ namespace Melbetra
         }
 
         /// <summary>
-        /// Orders by start time, latest first, but returns 0 for both the earlier and the equal
-        /// case, so x before y and y before x are not treated symmetrically; sorts that rely on a
-        /// full ordering may give unstable results.
+        /// Orders by start time, latest first; equal start times compare as 0.
         /// </summary>
         public int Compare(RilevamentiPresenzeModel x, RilevamentiPresenzeModel y)
         {
             if (x.DataInizio > y.DataInizio)
                 return -1;
+            else if (x.DataInizio < y.DataInizio)
+                return 1;
             else
                 return 0;
         }
