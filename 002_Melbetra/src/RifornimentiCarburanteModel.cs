@@ -106,14 +106,19 @@ namespace Melbetra
         public string MezzoCompleto { get; set; }
 
         /// <summary>
-        /// Only ever returns -1 or 0, never a positive value: a later Data ranks first, and every
-        /// other pair counts as equal.
+        /// Returns -1 when x has the later Data, 1 when y does, and 0 when both are equal: a later
+        /// Data ranks first.
         /// </summary>
         public int Compare(RifornimentiCarburanteModel x, RifornimentiCarburanteModel y)
         {
             if (x.Data > y.Data)
             {
                 return -1;
+            }
+
+            if (x.Data < y.Data)
+            {
+                return 1;
             }
 
             return 0;
