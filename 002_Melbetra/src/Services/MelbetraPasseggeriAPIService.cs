@@ -47,6 +47,8 @@ namespace Melbetra.Services
                 request.AddJsonBody(req);
 
                 var response = _client.Execute<PasseggeriResponse>(request);
+                if (response.ErrorException != null || response.Data == null)
+                    return new PasseggeriResponse() { success = false, message = response.ErrorMessage ?? response.StatusDescription };
                 var passeggeriResposne = response.Data;
 
                 return passeggeriResposne;
@@ -71,6 +73,8 @@ namespace Melbetra.Services
                 request.AddJsonBody(req);
 
                 var response = _client.Execute<PasseggeriResponse>(request);
+                if (response.ErrorException != null || response.Data == null)
+                    return new PasseggeriResponse() { success = false, message = response.ErrorMessage ?? response.StatusDescription };
                 var passeggeriResposne = response.Data;
 
                 return passeggeriResposne;
@@ -95,6 +99,8 @@ namespace Melbetra.Services
                 request.AddJsonBody(req);
 
                 var response = _client.Execute<PasseggeriResponse>(request);
+                if (response.ErrorException != null || response.Data == null)
+                    return new PasseggeriResponse() { success = false, message = response.ErrorMessage ?? response.StatusDescription };
                 var passeggeriResposne = response.Data;
 
                 return passeggeriResposne;
