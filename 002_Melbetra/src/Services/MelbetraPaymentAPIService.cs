@@ -66,7 +66,7 @@ namespace Melbetra.Services
                 var response = _client.Execute<PaymentResponse>(request);
                 var webServiceResult = response.Data;
 
-                return webServiceResult;
+                return webServiceResult ?? new PaymentResponse() { success = false, message = response.ErrorMessage };
             }
             catch (Exception ex)
             {
@@ -237,7 +237,7 @@ namespace Melbetra.Services
                 var response = _client.Execute<PaymentResponse>(request);
                 var webServiceResult = response.Data;
 
-                return webServiceResult;
+                return webServiceResult ?? new PaymentResponse() { success = false, message = response.ErrorMessage };
             }
             catch (Exception ex)
             {
