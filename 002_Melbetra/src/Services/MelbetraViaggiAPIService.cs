@@ -285,7 +285,7 @@ namespace Melbetra.Services
             {
                 var respContent = await resp.Content.ReadAsStringAsync();
                 var viaggi = JsonConvert.DeserializeObject<IEnumerable<ViaggiModel>>(respContent);
-                viaggiConclusi.AddRange(viaggi);
+                viaggiConclusi.AddRange(viaggi ?? Enumerable.Empty<ViaggiModel>());
             }
 
             return viaggiConclusi;
