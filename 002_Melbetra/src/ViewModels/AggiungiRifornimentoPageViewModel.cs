@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -121,7 +122,7 @@ namespace Melbetra.ViewModels
                     Data = rifornimento.Data;
                     Ora = rifornimento.Ora;
                     // SelectedMezzo stays null if the record's vehicle is not in the dropdown
-                    // list. Saving then throws on SelectedMezzo.Id.
+                    // list. Saving then does nothing until a vehicle is chosen.
                     SelectedMezzo = Mezzi.FirstOrDefault(m => m.Id.Equals(rifornimento.ID_Auto));
                     // Stored values are divided by 100 for display, and "." becomes "," for the
                     // Italian-style entry field. For example, Km 1234567 shows as "12345,67".
@@ -138,6 +139,8 @@ namespace Melbetra.ViewModels
 
         private async Task addRifornimento()
         {
+            if (SelectedMezzo == null)
+                return;
             // Data's time part is dropped and replaced by the chosen Ora, so the record carries a
             // single date and time.
             var dataAndOra = Data.Date.Add(Ora);
@@ -147,8 +150,8 @@ namespace Melbetra.ViewModels
             var rifornimento = new RifornimentiCarburanteModel()
             {
                 Data = dataAndOra,
-                Litri = Convert.ToDecimal(Litri.Replace(",", ".")),
-                Importo = Convert.ToDecimal(Importo.Replace(",", ".")),
+                Litri = Convert.ToDecimal(Litri?.Replace(",", "."), CultureInfo.InvariantCulture),
+                Importo = Convert.ToDecimal(Importo?.Replace(",", "."), CultureInfo.InvariantCulture),
                 ModalitaPagamento = Pagamento,
                 Stazione = Stazione,
                 Indirizzo = Indirizzo,
@@ -156,7 +159,7 @@ namespace Melbetra.ViewModels
                 Autista = autisti.Intestazione,
                 ID_Azienda = autisti.ID_Azienda,
                 Utente = autisti.UserName,
-                Km = Convert.ToDecimal(Kilometri.Replace(",", ".")),
+                Km = Convert.ToDecimal(Kilometri?.Replace(",", "."), CultureInfo.InvariantCulture),
                 ID_Auto = SelectedMezzo.Id
             };
 
