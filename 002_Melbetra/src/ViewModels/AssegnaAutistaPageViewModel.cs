@@ -210,9 +210,12 @@ namespace Melbetra.ViewModels
 				if (autistaid.HasValue)
 				{
                     // FirstOrDefault yields null when the stored driver id is not in the company's
-                    // list, and the next line then dereferences Autista.
+                    // list, so the old selection is recorded only when the driver is found.
                     Autista = Autisti.FirstOrDefault(a => a.IDAutista.Equals(autistaid));
-                    ViaggioViewModel.OldSelectedAutistaItem = new DropDownModule() { ID = Autista.IDAutista.ToString() };
+                    if (Autista != null)
+                    {
+                        ViaggioViewModel.OldSelectedAutistaItem = new DropDownModule() { ID = Autista.IDAutista.ToString() };
+                    }
 				}
 
 				var mezzoid = CurrentViaggio.ID_Mezzo;
