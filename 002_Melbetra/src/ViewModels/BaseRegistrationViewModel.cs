@@ -67,13 +67,13 @@ namespace Melbetra.ViewModels
         }
 
         /// <summary>
-        /// Changing the button text also sets ErrorVisible from it, so any non-empty text makes the
-        /// error visible and empty text hides it.
+        /// Changing the button text also refreshes ErrorVisible from the current error message, so
+        /// the error stays visible only while a message is set.
         /// </summary>
         public string ButtonAvantiText
         {
             get { return buttonAvantiText; }
-            set { ErrorVisible = !String.IsNullOrEmpty(value); this.RaiseAndSetIfChanged(ref buttonAvantiText, value); }
+            set { ErrorVisible = !String.IsNullOrEmpty(errorMessage); this.RaiseAndSetIfChanged(ref buttonAvantiText, value); }
         }
 
         /// <summary>
