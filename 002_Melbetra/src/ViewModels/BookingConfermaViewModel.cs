@@ -1758,7 +1758,7 @@ namespace Melbetra.ViewModels
             await base.Appearing();
 			FirebaseTrackerService.SendEvent("Azione Viaggio - Riepilogo");
             var directpayment = PaymentAPIService.CheckDirect(CurrentViaggio.ModalitaPagamento);
-            isDirectPayment = bool.Parse(directpayment.payload.ToString());
+            isDirectPayment = directpayment?.success == true && directpayment.payload != null && bool.Parse(directpayment.payload.ToString());
             CurrentViaggio = ViaggioPersistence.GetStoredViaggio();
             CheckChanges();
             LoadViaggioInfo();
@@ -1828,7 +1828,7 @@ namespace Melbetra.ViewModels
                 ContactName = CurrentViaggio.Passeggero;
                 Status = ViaggiStatusHelper.GetStatusViaggio(CurrentViaggio);
                 Stato = Catalog.GetValue(CurrentViaggio.Stato);
-                if (directpayment.success)
+                if (directpayment?.success == true)
                 {
                     ShowTotale = isDirectPayment;
                 }
@@ -2040,18 +2040,26 @@ namespace Melbetra.ViewModels
                     if (replyString != null)
                     {
                         var reply = JsonConvert.DeserializeObject<GeocodeResponse>(replyString);
-                        CurrentViaggio.Origin = reply.Results.FirstOrDefault().Geometry.Location;
-                        CurrentViaggio.PuntoPartenzaLat = (decimal)CurrentViaggio.Origin.Latitude;
-                        CurrentViaggio.PuntoPartenzaLong = (decimal)CurrentViaggio.Origin.Longitude;
+                        var firstOriginResult = reply?.Results?.FirstOrDefault();
+                        if (firstOriginResult != null)
+                        {
+                            CurrentViaggio.Origin = firstOriginResult.Geometry.Location;
+                            CurrentViaggio.PuntoPartenzaLat = (decimal)CurrentViaggio.Origin.Latitude;
+                            CurrentViaggio.PuntoPartenzaLong = (decimal)CurrentViaggio.Origin.Longitude;
+                        }
                     }
                     if (CurrentViaggio.TD == 57) { 
                     replyString = await ViaggiAPIService.ReverseGeocoding(Globals.GoogleAPI_to, CurrentViaggio.Destinazione);
                         if (replyString != null)
                         {
                             var reply = JsonConvert.DeserializeObject<GeocodeResponse>(replyString);
-                            CurrentViaggio.Destination = reply.Results.FirstOrDefault().Geometry.Location;
-                            CurrentViaggio.PuntoDestinazioneLat = (decimal)CurrentViaggio.Destination.Latitude;
-                            CurrentViaggio.PuntoDestinazioneLong = (decimal)CurrentViaggio.Destination.Longitude;
+                            var firstDestinationResult = reply?.Results?.FirstOrDefault();
+                            if (firstDestinationResult != null)
+                            {
+                                CurrentViaggio.Destination = firstDestinationResult.Geometry.Location;
+                                CurrentViaggio.PuntoDestinazioneLat = (decimal)CurrentViaggio.Destination.Latitude;
+                                CurrentViaggio.PuntoDestinazioneLong = (decimal)CurrentViaggio.Destination.Longitude;
+                            }
                         }
                     }
                     ViaggioPersistence.SaveViaggio(CurrentViaggio); 
@@ -2246,7 +2254,7 @@ namespace Melbetra.ViewModels
             }
             else 
             {
-                this.CurrentViaggio.DescrizioneViaggio += Note?.Replace(Environment.NewLine, " <br>");
+                this.CurrentViaggio.DescrizioneViaggio = Note?.Replace(Environment.NewLine, " <br>");
             }
             this.CurrentViaggio.Importo = CurrencyHelper.CheckAndExchangeImportoEuro(CurrentViaggio.Importo.Value, CurrentViaggio.ValutaRichiesta, CurrentViaggio.CambioValutaListino, CurrentViaggio.ValutaListino, CurrentViaggio.CambioValutaDaEuro);
             this.CurrentViaggio.NumeroPersone = NumeroPersone;
