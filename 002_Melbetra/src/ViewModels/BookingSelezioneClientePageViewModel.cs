@@ -317,6 +317,7 @@ namespace Melbetra.ViewModels
             if(!selected.IdClienteMaster.HasValue)
 			{
                 SelectedCliente = selected;
+                SelectedAssociato = null;
                 searchAssociati(selected);
             }
 			else
