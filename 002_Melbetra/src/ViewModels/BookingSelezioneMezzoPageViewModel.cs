@@ -173,24 +173,25 @@ namespace Melbetra.ViewModels
             }
 
             await updateItemsPrice();
-            if (!string.IsNullOrWhiteSpace(currentViaggio.Categoria))
+            var selectedCell = string.IsNullOrWhiteSpace(currentViaggio.Categoria) ? null : TipologiaMezzi.FirstOrDefault(m => m.Image.Equals(currentViaggio.Categoria));
+            if (selectedCell != null)
             {
                 BottomButtonVisible = true;
 
                 // This expects the stored Categoria to match the Image of a cell from the price
                 // list. Image names always end in ".png" after the cell is built.
-                TipologiaMezzi.FirstOrDefault(m => m.Image.Equals(currentViaggio.Categoria)).IsSelected = true;
-                TipologiaMezzi.FirstOrDefault(m => m.Image.Equals(currentViaggio.Categoria)).Quantity = currentViaggio.Quantity;
-                TipologiaMezzi.FirstOrDefault(m => m.Image.Equals(currentViaggio.Categoria)).CanModifyQuantity = true;
+                selectedCell.IsSelected = true;
+                selectedCell.Quantity = currentViaggio.Quantity;
+                selectedCell.CanModifyQuantity = true;
                 var price = currentViaggio.Importo * currentViaggio.Quantity;
                 // "#.00" prints no leading zero, so 0.5 shows as ".50". The cell builder uses
                 // "0.00", which shows "0.50".
-                TipologiaMezzi.FirstOrDefault(m => m.Image.Equals(currentViaggio.Categoria)).Price = $"{CurrencyHelper.GetCurrencySymbol(SettingsPersistence.GetCurrency())} {string.Format("{0:#.00}", (isCompanyUser || isAdmin ? price : applyPriceIva(price, currentViaggio.AliquotaIva)))}";
-                TipologiaMezzi.FirstOrDefault(m => m.Image.Equals(currentViaggio.Categoria)).ShowPrice = price > 0;
+                selectedCell.Price = $"{CurrencyHelper.GetCurrencySymbol(SettingsPersistence.GetCurrency())} {string.Format("{0:#.00}", (isCompanyUser || isAdmin ? price : applyPriceIva(price, currentViaggio.AliquotaIva)))}";
+                selectedCell.ShowPrice = price > 0;
 
                 var numSeggiolini = currentViaggio.NumSeggiolini.GetValueOrDefault();
-                TipologiaMezzi.FirstOrDefault(m => m.Image.Equals(currentViaggio.Categoria)).ChildSeats = numSeggiolini;
-                TipologiaMezzi.FirstOrDefault(m => m.Image.Equals(currentViaggio.Categoria)).HasChildSeats = numSeggiolini > 0;
+                selectedCell.ChildSeats = numSeggiolini;
+                selectedCell.HasChildSeats = numSeggiolini > 0;
             }
 
             if (!isAdmin)
@@ -516,9 +517,9 @@ namespace Melbetra.ViewModels
 
                 if (selectedMezzo.HasChildSeats)
                 {
-                    // Seats picked here are added to the trip's existing count, not written over
-                    // it.
-                    currentViaggio.NumSeggiolini = (currentViaggio.NumSeggiolini.GetValueOrDefault() + selectedMezzo.ChildSeats);
+                    // Seats picked here replace the trip's stored count, since the cell already
+                    // starts from it.
+                    currentViaggio.NumSeggiolini = selectedMezzo.ChildSeats;
                 }
 
                 currentViaggio.Descrizione = selectedMezzo.Summary ?? "";
