@@ -456,7 +456,6 @@ namespace Melbetra.ViewModels
                     Tempo = $"{CurrentViaggio.Durata.TotalMinutes} Min";
                 }
             }
-            IsFirst = false;
             IsTransfer = CurrentViaggio.IsTransfer;
             IsTour = CurrentViaggio.IsTour;
             IsCarRental = CurrentViaggio.IsCarRental;
@@ -467,8 +466,12 @@ namespace Melbetra.ViewModels
                 DescrizioneTour = CurrentViaggio.Descrizione;
                 // A tour starts no earlier than the next day. This runs after checkDataOra has set
                 // the default date.
-                BookingDate = BookingDate.Date.AddDays(1);
+                if (IsFirst)
+                {
+                    BookingDate = BookingDate.Date.AddDays(1);
+                }
             }
+            IsFirst = false;
             if (IsCarRental)
             {
                 if (rentalReturnDateTime)
@@ -514,11 +517,14 @@ namespace Melbetra.ViewModels
         // The default start is the earliest allowed moment plus two more minutes. With Minutes at
         // 65 and the time now 10:00, the picker opens on 11:07, so a user who confirms straight
         // away is not rejected when a minute or so has passed.
-        DateTime unify = DateTime.Now.AddMinutes(Minutes);
-        DateTime booking = unify.AddMinutes(2);
-        BookingHour = booking.TimeOfDay;
-        BookingDate = booking.Date;
-        TimeStamp = DateTimeToTimestamp(booking);
+        if (IsFirst)
+        {
+            DateTime unify = DateTime.Now.AddMinutes(Minutes);
+            DateTime booking = unify.AddMinutes(2);
+            BookingHour = booking.TimeOfDay;
+            BookingDate = booking.Date;
+            TimeStamp = DateTimeToTimestamp(booking);
+        }
 
             // These subscriptions are created on every Appearing and released in Disappearing.
             // Without that release, each time the page came back an extra handler would reload the
