@@ -49,7 +49,7 @@ namespace GoogleApi
 
             private static GeocodeResult ToResult(Place place)
             {
-                return new GeocodeResult(place.AddressComponents, new Geometry { Location = place.Location });
+                return new GeocodeResult(place.AddressComponents, new Geometry { Location = place.Location }, place.PlaceId);
             }
         }
     }

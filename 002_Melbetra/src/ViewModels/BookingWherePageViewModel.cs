@@ -940,8 +940,11 @@ namespace Melbetra.ViewModels
 						else
 						{
 							var thelocation = await Geolocation.GetLocationAsync();
-							Globals.UserLastLocation = thelocation;
-							location = new GoogleApi.Entities.Common.Coordinate(Globals.UserLastLocation.Latitude, Globals.UserLastLocation.Longitude);
+							if (thelocation != null)
+							{
+								Globals.UserLastLocation = thelocation;
+								location = new GoogleApi.Entities.Common.Coordinate(Globals.UserLastLocation.Latitude, Globals.UserLastLocation.Longitude);
+							}
 						}
 						preventPermissionRequest = false;
 					}
@@ -1257,12 +1260,23 @@ namespace Melbetra.ViewModels
 						}
 					}
 
-					// Tour bookings must also start in the tour's province: StartPlaceId is
-					// compared against ComuneTour, which the constructor set from
-					// tourSelected.Provincia.
+					// Tour bookings must also start in the tour's province: StartPlaceId, or the
+					// place found at Origin when it is not set, is compared against ComuneTour,
+					// which the constructor set from tourSelected.Provincia.
 					if (BookingMode == BookingMode.Tour)
 					{
-						bool sameCity = await IsInSameCity(StartPlaceId, ComuneTour);
+						string startPlaceId = StartPlaceId;
+						if (string.IsNullOrEmpty(startPlaceId))
+						{
+							var geoRequest = new LocationGeocodeRequest
+							{
+								Location = new GoogleApi.Entities.Common.Coordinate(Origin.Latitude, Origin.Longitude),
+								Key = Globals.GoogleAPI_geocode
+							};
+							var geoResult = await GoogleApi.GoogleMaps.Geocode.LocationGeocode.QueryAsync(geoRequest);
+							startPlaceId = geoResult?.Results?.FirstOrDefault()?.PlaceId;
+						}
+						bool sameCity = await IsInSameCity(startPlaceId, ComuneTour);
 						if (!sameCity)
 						{
 							await Navigator.PushAsync(Build.ViewModel(() => new OopsPageViewModel(Catalog.GetValue("NotInTourInterestAreaErrorTitle"), Catalog.GetValue("NotInItalyErrorText"), Catalog.GetValue("ButtonContattaciText"), MakeCallToMelbetra, false)));

@@ -1,8 +1,9 @@
 // Stand-in for GoogleApi's geocoding entities (assembly GoogleApi), written from this app's callers:
 // new AddressGeocodeRequest { Address, Key } (GeoUtils), new LocationGeocodeRequest { Location, Key }
-// (BookingWherePageViewModel), and GeocodeResponse with Results[].Geometry.Location and
-// Results[].AddressComponents, which BookingConfermaViewModel also deserializes with Newtonsoft from
-// Google's geocode JSON ("results", "geometry", "location", "address_components", "status").
+// (BookingWherePageViewModel), and GeocodeResponse with Results[].Geometry.Location,
+// Results[].AddressComponents and Results[].PlaceId (BookingWherePageViewModel), which
+// BookingConfermaViewModel also deserializes with Newtonsoft from Google's geocode JSON ("results",
+// "geometry", "location", "address_components", "status").
 using System.Collections.Generic;
 using GoogleApi.Entities.Common;
 using GoogleApi.Entities.Common.Enums;
@@ -37,10 +38,11 @@ namespace GoogleApi.Entities.Maps.Geocoding
         {
         }
 
-        internal GeocodeResult(IEnumerable<AddressComponent> addressComponents, Geometry geometry)
+        internal GeocodeResult(IEnumerable<AddressComponent> addressComponents, Geometry geometry, string placeId)
         {
             AddressComponents = addressComponents;
             Geometry = geometry;
+            PlaceId = placeId;
         }
 
         [JsonProperty("address_components")]
@@ -48,6 +50,9 @@ namespace GoogleApi.Entities.Maps.Geocoding
 
         [JsonProperty("geometry")]
         public Geometry Geometry { get; internal set; }
+
+        [JsonProperty("place_id")]
+        public string PlaceId { get; internal set; }
     }
 }
 
