@@ -315,13 +315,21 @@ namespace Melbetra.ViewModels
                 BindStatuses();
                 ViaggioPersistence.SaveViaggio(CurrentViaggio);
                 // usiamo prezzo scorporato IVA
-                if (CurrentViaggio.Importo != null)
+                var _importoLordo = CurrentViaggio.Importo;
+                try
                 {
-                    var _importoRounded = this.scorporoIva(CurrentViaggio.Importo.Value, CurrentViaggio.AliquotaIva);
-                    CurrentViaggio.Importo = Helpers.CurrencyHelper.CheckAndExchangeImportoEuro(_importoRounded, CurrentViaggio.ValutaRichiesta, CurrentViaggio.CambioValutaListino, CurrentViaggio.ValutaListino, CurrentViaggio.CambioValutaDaEuro);
+                    if (CurrentViaggio.Importo != null)
+                    {
+                        var _importoRounded = this.scorporoIva(CurrentViaggio.Importo.Value, CurrentViaggio.AliquotaIva);
+                        CurrentViaggio.Importo = Helpers.CurrencyHelper.CheckAndExchangeImportoEuro(_importoRounded, CurrentViaggio.ValutaRichiesta, CurrentViaggio.CambioValutaListino, CurrentViaggio.ValutaListino, CurrentViaggio.CambioValutaDaEuro);
+                    }
+                    ViaggioViewModel.ViaggioItem = CurrentViaggio;
+                    await ViaggioViewModel.SaveViaggioAdmin();
                 }
-                ViaggioViewModel.ViaggioItem = CurrentViaggio;
-                await ViaggioViewModel.SaveViaggioAdmin();
+                finally
+                {
+                    CurrentViaggio.Importo = _importoLordo;
+                }
 
                 Acr.UserDialogs.UserDialogs.Instance.Toast(new Acr.UserDialogs.ToastConfig(Catalog.GetValue("CambioStatusSaved")));
                 // Called while still inside the using block, so the loading dialog stays open
