@@ -159,8 +159,8 @@ namespace Melbetra.ViewModels
                 //DATA
                 if (CurrentViaggio.Data.Year!=1)
                 {
-                    // Exact DateTime equality, so the time of day must match too.
-                    if (c.DataOra.Equals(CurrentViaggio.Data))
+                    // Compares the calendar day only, so any departure time on that day matches.
+                    if (c.DataOra.Date.Equals(CurrentViaggio.Data.Date))
                     {
                         dataOra = true;
                     }
