@@ -34,9 +34,10 @@ namespace Melbetra.ViewModels
                 var contents = await reader.ReadToEndAsync();
                 Countries = JsonConvert.DeserializeObject<List<Country>>(contents);
                 var countryCode = GetCountryCode();
-                // With no matching code, FirstOrDefault returns null and the SelectedCountry
-                // setter throws while reading value.code.
-                SelectedCountry = Countries.FirstOrDefault(c => c.code.Equals(countryCode, StringComparison.InvariantCultureIgnoreCase));
+                // With no matching code, FirstOrDefault returns null and no country is selected.
+                var country = Countries.FirstOrDefault(c => c.code.Equals(countryCode, StringComparison.InvariantCultureIgnoreCase));
+                if (country != null)
+                    SelectedCountry = country;
             }).Wait();
 
             ButtonAvantiText = Catalog.GetValue("DatiFatturazioneSalva");
@@ -187,7 +188,9 @@ namespace Melbetra.ViewModels
                     var countryCode = GetCountryCode();
                     // Re-selects the country after mapping, because Nazione now holds the server
                     // value and GetCountryCode returns it first.
-                    SelectedCountry = Countries.FirstOrDefault(c => c.code.Equals(countryCode, StringComparison.InvariantCultureIgnoreCase));
+                    var country = Countries.FirstOrDefault(c => c.code.Equals(countryCode, StringComparison.InvariantCultureIgnoreCase));
+                    if (country != null)
+                        SelectedCountry = country;
                 }
                 else
                 {
@@ -220,6 +223,7 @@ namespace Melbetra.ViewModels
         /// </summary>
         public void MapFromModelToDati()
         {
+            Dati ??= new PA_CessionarioCommittente();
             Dati.Denominazione = RagioneSociale;
             Dati.CodiceFiscale = CodiceFiscale ?? "";
             Dati.IdCodice      = PartitaIva ?? "";
@@ -233,8 +237,8 @@ namespace Melbetra.ViewModels
         }
 
         /// <summary>
-        /// Writes the form back into Dati before sending, so Dati must already have been loaded by
-        /// Appearing.
+        /// Writes the form back into Dati before sending, creating it when Appearing did not load
+        /// it.
         /// </summary>
         async Task SendDatiCommand()
         {
@@ -293,9 +297,8 @@ namespace Melbetra.ViewModels
 
             var parts = currentCulture.Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
 
-            // A culture name with no region part, such as the invariant culture, leaves a single
-            // part and this index throws.
-            return parts[1];
+            // A culture name with no region part, such as the invariant culture, gives no code.
+            return parts.Length > 1 ? parts[1] : null;
         }
 
         public bool CheckData()
