@@ -418,7 +418,7 @@ namespace Melbetra.ViewModels
 
         /// <summary>
         /// Stores whatever the service returns for the current company id; SearchAutista reads this
-        /// list, so it needs the first Appearing to have finished.
+        /// list and loads it again when it is still missing.
         /// </summary>
         private async Task loadAutisti()
         {
@@ -481,6 +481,10 @@ namespace Melbetra.ViewModels
         /// </summary>
         public async Task SearchAutista()
         {
+            if (this.autisti == null)
+            {
+                await this.loadAutisti();
+            }
             await Navigator.PushModalAsync(Build.ViewModel<SearchListPageViewModel>(() => new SearchListPageViewModel(typeof(AutistiModel), Catalog.GetValue("AutistiSearchTitle"), this.autisti.Cast<object>().ToList(), SelectionMode.Single, this.ConfirmAutista, new List<string> { nameof(AutistiModel.Intestazione) }, nameof(AutistiModel.IDAutista), nameof(AutistiModel.Intestazione), true)), true);
         }
 
