@@ -83,8 +83,8 @@ namespace Melbetra.ViewModels
         /// </summary>
         string flyingBlueCodeTemp;
         /// <summary>
-        /// Code as loaded from configuration at construction; saving only calls the API when the
-        /// edited code differs from it.
+        /// Code as loaded from configuration at construction or last saved; saving only calls the
+        /// API when the edited code differs from it.
         /// </summary>
         string flyingBlueCodeOriginal;
         decimal total;
@@ -96,8 +96,8 @@ namespace Melbetra.ViewModels
             EditCodeCommand = ReactiveCommand.Create(UpdateEditMode);
             UpdateFlyingBlueCodeCommand = ReactiveCommand.CreateFromTask(InsertCodePage);
             FlyingBlueCode = ConfigurationPersistence.GetConfigurationValue("FlyingBlueCode");
-            // The original is captured once here and never reassigned afterwards, so even after a
-            // successful save a later save is compared against this first value.
+            // The original is captured here and reassigned after each successful save, so a later
+            // save is compared against the code last stored.
             flyingBlueCodeOriginal = FlyingBlueCode;
         }
 
@@ -193,6 +193,7 @@ namespace Melbetra.ViewModels
 
                     if (storedResponse.success)
                     {
+                        flyingBlueCodeOriginal = FlyingBlueCode;
                         UserDialogs.Instance.Toast(new ToastConfig(Catalog.GetValue("SuccessUpdateFlyingBlueCode")));
 
                         // After a successful save the client configuration is fetched and stored
