@@ -124,9 +124,9 @@ namespace Melbetra.ViewModels
 
 
 
-            // The add-on is offered only to companies whose country is exactly "Italia". Equals is
-            // case-sensitive, and a null Nazione throws here.
-            ShowBilly = azienda.Nazione.Equals("Italia");
+            // The add-on is offered only to companies whose country is exactly "Italia"; a
+            // missing Nazione hides it.
+            ShowBilly = "Italia".Equals(azienda.Nazione);
 
 
 
