@@ -64,14 +64,16 @@ namespace Melbetra.ViewModels
             // The group section is shown only when at least one group remains after filtering.
             ShowGroups = gruppiNotifiche != null && gruppiNotifiche.Any();
 
+            Gruppi.Clear();
+
             if (gruppiNotifiche != null && gruppiNotifiche.Any())
             {
                 foreach (var gruppo in gruppiNotifiche)
                 {
                     try
                     {
-                        // Each call adds onto the existing collection, so appearing again lists
-                        // the same groups twice.
+                        // The collection is emptied before each appearance refills it, so no
+                        // group is listed twice.
                         Gruppi.Add(gruppo);
                     }
                     catch(Exception)
