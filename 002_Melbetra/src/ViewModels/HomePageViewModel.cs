@@ -705,7 +705,7 @@ namespace Melbetra.ViewModels
             }
 
             //Controllo visualizzazione reminder per fotografie nel caso non siano state caricate
-            if (!ConfigurationPersistence.IsPhotoReminderVisualized())
+            if (!ConfigurationPersistence.IsPhotoReminderVisualized() && CurrentAzienda != null && (!IsAutista || autistaSelf != null))
             {
                 var mezzi = await MezziAPIService.GetAllMezziByAzienda(CurrentAzienda.IDAzienda.ToString());
                 var text = IsAutista ? Catalog.GetValue("ReminderPhotoAutista") : IsAdmin ? Catalog.GetValue("ReminderPhotoAdmin") : "";
