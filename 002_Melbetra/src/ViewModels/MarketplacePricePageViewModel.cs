@@ -235,9 +235,9 @@ namespace Melbetra.ViewModels
                 Dare = CurrentViaggio.DareAvere;
             }
 
-            // MarketplaceNext is called without being awaited and its task becomes the command
-            // result, so errors from it are not raised by this command.
-            MarketplaceCommand = ReactiveCommand.CreateFromTask<Task>(async () => MarketplaceNext(MarketplaceChoice.Marketplace));
+            // The task of MarketplaceNext is the command's own task; MarketplaceNext shows its own
+            // errors.
+            MarketplaceCommand = ReactiveCommand.CreateFromTask(() => MarketplaceNext(MarketplaceChoice.Marketplace));
             AssegnaCommand = ReactiveCommand.CreateFromTask(() => MarketplaceNext(MarketplaceChoice.Direct));
 
             BottomButtonVisible = false;
@@ -325,36 +325,43 @@ namespace Melbetra.ViewModels
 
         public async Task MarketplaceNext(MarketplaceChoice choice)
         {
-            using(UserDialogs.Instance.Loading("", null, null, true, null))
+            try
             {
-                await Task.Delay(500);
-                if (!DirectPayment)
+                using(UserDialogs.Instance.Loading("", null, null, true, null))
                 {
-                    // Commas are treated as decimal points so "12,5" parses as 12.5; an empty or
-                    // null Commissione throws here.
-                    CurrentViaggio.Commissione = Decimal.Parse(Commissione.Replace(",","."), CultureInfo.InvariantCulture);
-                    if (ShowDare)
+                    await Task.Delay(500);
+                    if (!DirectPayment)
                     {
-                        // An empty field is stored as null instead of an empty string.
+                        // Commas are treated as decimal points so "12,5" parses as 12.5; an empty or
+                        // null Commissione throws here, and the catch below tells the user.
+                        CurrentViaggio.Commissione = Decimal.Parse(Commissione.Replace(",","."), CultureInfo.InvariantCulture);
+                        if (ShowDare)
+                        {
+                            // An empty field is stored as null instead of an empty string.
+                            CurrentViaggio.DareAvere = string.IsNullOrEmpty(Dare) ? null : Dare;
+                        }
+                    }
+                    else
+                    {
+                        CurrentViaggio.Avere = string.IsNullOrEmpty(Avere) ? null : Avere;
                         CurrentViaggio.DareAvere = string.IsNullOrEmpty(Dare) ? null : Dare;
                     }
+                    // The ride must be saved before navigating, because the next pages read it back
+                    // from persistence.
+                    ViaggioPersistence.SaveViaggio(CurrentViaggio);
+                    if (choice == MarketplaceChoice.Direct)
+                    {
+                        await SearchAziendeDirect();
+                    }
+                    else
+                    {
+                        await Navigator.PushAsync(Build.ViewModel<MarketplaceFilterPageViewModel>(() => new MarketplaceFilterPageViewModel()));
+                    }
                 }
-                else
-                {
-                    CurrentViaggio.Avere = string.IsNullOrEmpty(Avere) ? null : Avere;
-                    CurrentViaggio.DareAvere = string.IsNullOrEmpty(Dare) ? null : Dare;
-                }
-                // The ride must be saved before navigating, because the next pages read it back
-                // from persistence.
-                ViaggioPersistence.SaveViaggio(CurrentViaggio);
-                if (choice == MarketplaceChoice.Direct)
-                {
-                    await SearchAziendeDirect();
-                }
-                else
-                {
-                    await Navigator.PushAsync(Build.ViewModel<MarketplaceFilterPageViewModel>(() => new MarketplaceFilterPageViewModel()));
-                }
+            }
+            catch (Exception)
+            {
+                await UserDialogs.Instance.AlertAsync(Catalog.GetValue("MarketplaceErrorSecondlineText"), Catalog.GetValue("MarketplaceErrorText"));
             }
         }
     }
