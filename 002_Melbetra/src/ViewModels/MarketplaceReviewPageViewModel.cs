@@ -273,7 +273,7 @@ namespace Melbetra.ViewModels
                 ViaggioPersistence.SaveViaggio(CurrentViaggio);
 
                 //Scorporo IVA
-                var vatImport = scorporoIva(CurrentViaggio.Importo.Value);
+                var vatImport = ImportoTotale;
                 CurrentViaggio.Importo = CurrencyHelper.CheckAndExchangeImportoEuro(vatImport, CurrentViaggio.ValutaRichiesta, 
                     CurrentViaggio.CambioValutaListino, CurrentViaggio.ValutaListino, CurrentViaggio.CambioValutaDaEuro);
 
