@@ -36,7 +36,7 @@ namespace Melbetra.ViewModels
 		/// </summary>
 		private string MilleMigliaCodeTemp;
 		/// <summary>
-		/// Code as stored when the page opened. A save is only sent when the entered code differs
+		/// Code as last stored. A save is only sent when the entered code differs
 		/// from it.
 		/// </summary>
 		private string MilleMigliaCodeOriginal;
@@ -183,6 +183,7 @@ namespace Melbetra.ViewModels
 					if (result.success)
 					{
 						UserDialogs.Instance.Toast(new ToastConfig(Catalog.GetValue("SuccessUpdateMilleMigliaCode")));
+						MilleMigliaCodeOriginal = MilleMigliaCode;
 						// Reloads the customer configuration so the stored code matches the
 						// server. The points are then requeried for the new code.
 						var config = await MelbetraWS.GetConfigurazioneCliente(currentUser.cliente.IDCliente, currentUser.idazienda);
