@@ -71,8 +71,8 @@ namespace Melbetra.ViewModels
 
             this.IsLogin = loginmode;
 
-            // Next is enabled only while the phone number has a non-blank character.
-            this.NavigateNextCommand = ReactiveCommand.CreateFromTask(NavigateToOTPPageCommand, this.WhenAnyValue(vm => vm.PhoneNumber, (phonenumber) => !string.IsNullOrWhiteSpace(phonenumber)));
+            // Next is enabled only while the phone number has a non-blank character and a country is selected.
+            this.NavigateNextCommand = ReactiveCommand.CreateFromTask(NavigateToOTPPageCommand, this.WhenAnyValue(vm => vm.PhoneNumber, vm => vm.SelectedCountry, (phonenumber, country) => !string.IsNullOrWhiteSpace(phonenumber) && country != null));
 
             Countries = countries;
         }
