@@ -20,6 +20,7 @@ namespace Melbetra.ViewModels
     public class PaymentPageViewModel : BaseRegistrationViewModel
     {
         private string cCNumbers;
+        private string serverErrorMessage;
         public IMelbetraPaymentAPI PaymentAPIService { get; set; }
         public string CCNumbers { get => cCNumbers; set => this.RaiseAndSetIfChanged(ref cCNumbers, value); }
         public override async Task Appearing()
@@ -103,6 +104,15 @@ namespace Melbetra.ViewModels
         public override void Load()
         {
             base.Load();
+
+            this.WhenAnyValue(vm => vm.Intestatario, vm => vm.Numero, vm => vm.Ccv).Subscribe(_ =>
+            {
+                if (!string.IsNullOrEmpty(serverErrorMessage) && ErrorMessage == serverErrorMessage)
+                {
+                    ErrorMessage = "";
+                    serverErrorMessage = null;
+                }
+            });
             
             // Each change of Scadenza sets ErrorMessage, which is one of the inputs that enables
             // NavigateNextCommand.
@@ -218,8 +228,9 @@ namespace Melbetra.ViewModels
                 }
                 else
                 {
-                    // A server message here also disables sending until the expiry field is edited
+                    // A server message here also disables sending until a card field is edited
                     // and ErrorMessage is cleared.
+                    serverErrorMessage = paymentResponse.message;
                     ErrorMessage = paymentResponse.message;
                     
                 }
@@ -228,7 +239,7 @@ namespace Melbetra.ViewModels
             }
             catch (Exception ex)
             {
-
+                await UserDialogs.Instance.AlertAsync(ex.Message);
 
             }
         }
