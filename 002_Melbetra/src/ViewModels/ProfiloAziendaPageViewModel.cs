@@ -735,28 +735,37 @@ namespace Melbetra.ViewModels
 
             // If the sheet is cancelled, both comparisons fail and photo stays null, so only the
             // loader is shown.
-            if (choice.Equals(Catalog.GetValue("CameraOptions")))
-
+            try
             {
-
-                photo = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                if (choice.Equals(Catalog.GetValue("CameraOptions")))
 
                 {
 
-                    DefaultCamera = CameraDevice.Rear,
+                    photo = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
 
-                    PhotoSize = PhotoSize.Medium                    
+                    {
 
-                });
+                        DefaultCamera = CameraDevice.Rear,
 
+                        PhotoSize = PhotoSize.Medium                    
+
+                    });
+
+                }
+
+                else if (choice.Equals(Catalog.GetValue("LibraryOptions")))
+
+                {
+
+                    photo = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions() { PhotoSize = PhotoSize.Medium });
+
+                }
             }
-
-            else if (choice.Equals(Catalog.GetValue("LibraryOptions")))
-
+            catch (Exception)
             {
-
-                photo = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions() { PhotoSize = PhotoSize.Medium });
-
+                isTakingPhoto = false;
+                await UserDialogs.Instance.AlertAsync(Catalog.GetValue("PermissionNotAllowedAlertText"));
+                return;
             }
 
 
@@ -974,8 +983,8 @@ namespace Melbetra.ViewModels
 
 
 
-                // Reset only on the success path; if an exception occurs, isTakingPhoto stays true
-                // and Appearing will no longer reload the logo.
+                // Reset here on success and in the catch below on failure, so Appearing reloads the
+                // logo again.
                 isTakingPhoto = false;
 
             }
@@ -985,6 +994,7 @@ namespace Melbetra.ViewModels
             {
 
                 // Any failure here, not only a denied permission, shows the permission alert.
+                isTakingPhoto = false;
                 await UserDialogs.Instance.AlertAsync(Catalog.GetValue("PermissionNotAllowedAlertText"));
 
             }
@@ -1025,8 +1035,8 @@ namespace Melbetra.ViewModels
 
         /// <summary>
         /// Saves the profile and then, only when a username is entered, the e-invoicing
-        /// credentials. With an empty username, a successful profile update shows no message and
-        /// stays in edit mode.
+        /// credentials. With an empty username, a successful profile update shows the success
+        /// message and leaves edit mode.
         /// </summary>
         public async Task SaveAzienda()
 
@@ -1126,6 +1136,12 @@ namespace Melbetra.ViewModels
 
                         }
 
+                    }
+                    else
+                    {
+                        loader.Dispose();
+                        await UserDialogs.Instance.AlertAsync(Catalog.GetValue("UpdateAziendaSuccess"));
+                        EditMode = false;
                     }
 
                 }
