@@ -502,7 +502,7 @@ namespace Melbetra.ViewModels
             // completes.
             System.Threading.Tasks.Task.Run(async () =>
             {
-                InitialsName = $"{Name.First()} {Surname.First()}";
+                InitialsName = $"{(string.IsNullOrEmpty(Name) ? "" : Name.Substring(0, 1))} {(string.IsNullOrEmpty(Surname) ? "" : Surname.Substring(0, 1))}";
 
                 var updateUserResponse = APIService.UpdateUser(Name,
                                                                Surname,
