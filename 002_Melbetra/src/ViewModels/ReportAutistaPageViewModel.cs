@@ -633,7 +633,13 @@ namespace Melbetra.ViewModels
             }
             else
             {
-                CurrentViaggio.PickupTime = CurrentViaggio.Data.Date + PickupTime;
+                var pickUp = pickupTimeDate.Date.Add(PickupTime.Value);
+                // As in the PickupTime setter, a pickup before the start moves to the next day, but
+                // only when that gives a wait under 12 hours; an early pickup stays on its day.
+                var beginTime = TripFromAirport && ScheduledTime.HasValue ? bookingDate.Date.Add(ScheduledTime.Value) : bookingDate;
+                if (beginTime > pickUp && pickUp.AddDays(1) - beginTime < TimeSpan.FromHours(12))
+                    pickUp = pickUp.AddDays(1);
+                CurrentViaggio.PickupTime = pickUp;
                 // For transfers, the end time is pickup plus the booked hours. Tot_H.Value throws
                 // if Tot_H is null.
                 CurrentViaggio.DataFine = CurrentViaggio.PickupTime + TimeSpan.FromHours((double)CurrentViaggio.Tot_H.Value);
@@ -660,6 +666,7 @@ namespace Melbetra.ViewModels
 
             // VAT is removed from the amount, then the result is converted to the required
             // currency.
+            var importoLordo = CurrentViaggio.Importo;
             var afterIvaScorporoPrice = scorporoIva(CurrentViaggio.Importo.Value, CurrentViaggio.AliquotaIva);
             CurrentViaggio.Importo = CurrencyHelper.CheckAndExchangeImportoEuro(afterIvaScorporoPrice, CurrentViaggio.ValutaRichiesta, CurrentViaggio.CambioValutaListino, CurrentViaggio.ValutaListino, CurrentViaggio.CambioValutaDaEuro);
 
@@ -690,6 +697,7 @@ namespace Melbetra.ViewModels
                     {
                         var t = Catalog.GetValue("OfflineTitle");
                         var s = Catalog.GetValue("OfflineSubtitle");
+                        CurrentViaggio.Importo = importoLordo;
                         await Navigator.PushAsync(Build.ViewModel(() => new ViewModels.OopsPageViewModel(t, s, "", null, false)));
                         return;
                     }
