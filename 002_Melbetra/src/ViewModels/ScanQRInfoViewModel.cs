@@ -225,6 +225,10 @@ namespace Melbetra.ViewModels
                     BoldText = Catalog.GetValue("VoucherSuccessBoldText") + ImportoText;
                     PostBoldText = Catalog.GetValue("VoucherSuccessPostBoldText");
                 }
+                else
+                {
+                    PostBoldText = Catalog.GetValue("VoucherFailedPostBoldText");
+                }
             }
             else
             {
