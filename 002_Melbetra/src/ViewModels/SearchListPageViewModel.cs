@@ -163,13 +163,13 @@ namespace Melbetra.ViewModels
         }
         public void SelezionaTutto()
         {
-            foreach (SearchListCellModel item in ListItemCells)
+            foreach (SearchListCellModel item in sourceItemCells)
             {
                 item.IsSelected = true;
             }
-            // SelectedList becomes the same list instance as baseList, not a copy. ItemSelected
+            // SelectedList becomes a copy of baseList, not the same list instance. ItemSelected
             // and the title are not updated here.
-            SelectedList = baseList;
+            SelectedList = new List<object>(baseList);
             IsSaveButtonVisible = SelectedList.Count > 0;
 
         }
@@ -177,7 +177,7 @@ namespace Melbetra.ViewModels
         public void DeselezionaTutto()
         {
             SelectedList = new List<object>();
-            foreach (SearchListCellModel item in ListItemCells)
+            foreach (SearchListCellModel item in sourceItemCells)
             {
                 item.IsSelected = false;
             }
