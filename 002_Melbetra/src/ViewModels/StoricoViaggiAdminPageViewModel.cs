@@ -114,13 +114,17 @@ public class StoricoViaggiAdminPageViewModel : BaseViewModel
 
                 RegistrationResponse response = APIService.GetAziende();
                     
-                // If this call fails, Aziende stays null and the trip mapping throws on it.
-                // RefreshData then swallows that, so the list stays empty.
+                // If this call fails, Aziende is set to an empty list, so the trip mapping still
+                // runs and shows no partner company names.
                 if (response.success == true)
                 {
                     List<AziendaModel> aziende = JsonConvert.DeserializeObject<List<AziendaModel>>(response.payload.ToString());
 
                     Aziende = aziende.ToList();
+                }
+                else
+                {
+                    Aziende = new List<AziendaModel>();
                 }
                     
                 await RefreshData();
