@@ -106,6 +106,7 @@ namespace Melbetra.ViewModels
                     }
                     else
                     {
+                        loader?.Hide();
                         await UserDialogs.Instance.AlertAsync(Catalog.GetValue("ViaggioNonFatturato"));
                     }
                 }
