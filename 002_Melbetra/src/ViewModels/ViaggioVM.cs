@@ -1191,7 +1191,10 @@ namespace Melbetra.ViewModels
                     values.Add("Version", Globals.AppVersion);
                     values.Add("Platform", Globals.DeviceOs);
 
-                    await InsertViaggio(values);
+                    if (!await InsertViaggio(values))
+                    {
+                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                    }
                 }
                 else
                 {
@@ -1216,15 +1219,24 @@ namespace Melbetra.ViewModels
                     if (OldAutistaId != "-1" && !newAutistaId.Equals(OldAutistaId) && ViaggioItem.notifica)
                     {
                         //update
-                        await UpdateViaggio(values, Convert.ToInt32(OldAutistaId), Convert.ToInt32(newAutistaId));
-                        // Once the change has been sent, the new driver becomes the baseline, so
-                        // saving again with no further change sends -1, -1.
-                        this.OldAutistaId = newAutistaId;
+                        if (await UpdateViaggio(values, Convert.ToInt32(OldAutistaId), Convert.ToInt32(newAutistaId)))
+                        {
+                            // Once the change has been sent, the new driver becomes the baseline, so
+                            // saving again with no further change sends -1, -1.
+                            this.OldAutistaId = newAutistaId;
+                        }
+                        else
+                        {
+                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                        }
                     }
                     else
                     {
                         //update
-                        await UpdateViaggio(values, -1, -1);
+                        if (!await UpdateViaggio(values, -1, -1))
+                        {
+                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                        }
                     }
                 }
             }
@@ -1412,7 +1424,10 @@ namespace Melbetra.ViewModels
                     values.Add("Version", Globals.AppVersion);
                     values.Add("Platform", Globals.DeviceOs);
 
-                    await InsertInviaViaggio(values);
+                    if (!await InsertInviaViaggio(values))
+                    {
+                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                    }
                 }
                 else
                 {
@@ -1435,13 +1450,22 @@ namespace Melbetra.ViewModels
                     if (OldAutistaId != "-1" && !newAutistaId.Equals(OldAutistaId) && ViaggioItem.notifica)
                     {
                         //update
-                        await UpdateViaggio(values, Convert.ToInt32(OldAutistaId), Convert.ToInt32(newAutistaId));
-                        this.OldAutistaId = newAutistaId;
+                        if (await UpdateViaggio(values, Convert.ToInt32(OldAutistaId), Convert.ToInt32(newAutistaId)))
+                        {
+                            this.OldAutistaId = newAutistaId;
+                        }
+                        else
+                        {
+                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                        }
                     }
                     else
                     {
                         //update
-                        await UpdateInviaViaggio(values, -1, -1);
+                        if (!await UpdateInviaViaggio(values, -1, -1))
+                        {
+                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                        }
                     }
                 }
 
@@ -2223,8 +2247,8 @@ namespace Melbetra.ViewModels
                         // non-null and not yet hold these keys, because Dictionary.Add throws on a
                         // repeated key.
                         Params.Add("InizioViaggio", 9);
-                        Params.Add("InizioNotte", 7);
-                        Params.Add("FineNotte", 21);
+                        Params.Add("InizioNotte", 21);
+                        Params.Add("FineNotte", 7);
                     }
                     else
                     {
@@ -2236,15 +2260,15 @@ namespace Melbetra.ViewModels
                 else
                 {
                     Params.Add("InizioViaggio", 9);
-                    Params.Add("InizioNotte", 7);
-                    Params.Add("FineNotte", 21);
+                    Params.Add("InizioNotte", 21);
+                    Params.Add("FineNotte", 7);
                 }
             }
             catch (Exception ex)
             {
                 Params.Add("InizioViaggio", 9);
-                Params.Add("InizioNotte", 7);
-                Params.Add("FineNotte", 21);
+                Params.Add("InizioNotte", 21);
+                Params.Add("FineNotte", 7);
             }
         }
     }
