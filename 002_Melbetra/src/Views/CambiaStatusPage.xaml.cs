@@ -38,16 +38,15 @@ namespace Melbetra.Views
             this.stepAssegnato.Status = Syncfusion.XForms.ProgressBar.StepStatus.NotStarted;
             this.stepPrenotato.Status = Syncfusion.XForms.ProgressBar.StepStatus.NotStarted;
 
-            // Every step ends up Completed whatever status was picked, so the NotStarted pass
-            // above has no visible effect; to mark only the steps up to the chosen status, both
-            // passes must change together.
-            this.stepFatturato.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
-            this.stepDaFatturare.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
-            this.stepConcluso.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
-            this.stepInCorso.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
-            this.stepAutistaConfermato.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
-            this.stepAssegnato.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
-            this.stepPrenotato.Status = Syncfusion.XForms.ProgressBar.StepStatus.Completed;
+            // Each step then takes the state the view model holds for the picked status, so only
+            // the steps up to the chosen status are marked.
+            this.stepFatturato.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.Fatturato;
+            this.stepDaFatturare.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.DaFatturare;
+            this.stepConcluso.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.Concluso;
+            this.stepInCorso.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.InCorso;
+            this.stepAutistaConfermato.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.AutistaConfermato;
+            this.stepAssegnato.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.Assegnato;
+            this.stepPrenotato.Status = (Syncfusion.XForms.ProgressBar.StepStatus)vm.Prenotato;
         }
 
         private void StatusStepTapped(object sender, Syncfusion.XForms.ProgressBar.StepTappedEventArgs e)
