@@ -102,12 +102,12 @@ namespace Melbetra.Views
 
         private void cbCdc_SelectionChanged(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
         {
-            MetodiDiPagamentoPageViewModel.CentroDiCosto = e.Value.ToString();
+            MetodiDiPagamentoPageViewModel.CentroDiCosto = e.Value?.ToString();
         }
 
         private void cbCommessa_SelectionChanged(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
         {
-            MetodiDiPagamentoPageViewModel.CodiceCommessa = e.Value.ToString();
+            MetodiDiPagamentoPageViewModel.CodiceCommessa = e.Value?.ToString();
         }
 
         private void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
