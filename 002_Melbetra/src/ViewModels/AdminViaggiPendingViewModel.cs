@@ -140,7 +140,7 @@ namespace Melbetra.ViewModels
 
         public void LoadAziende()
         {
-            // This call is synchronous, and a failed result leaves Aziende unset.
+            // This call is synchronous, and a failed result leaves Aziende empty.
             var result = APIService.GetAziende();
 
             if (result.success)
@@ -149,6 +149,10 @@ namespace Melbetra.ViewModels
                     .ToString());
                 
                 Aziende = aziende.ToList();
+            }
+            else
+            {
+                Aziende = new List<AziendaModel>();
             }
         }
 
