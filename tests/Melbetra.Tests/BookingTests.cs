@@ -107,6 +107,7 @@ namespace Melbetra.Tests
                 when.BookingDate = DateTime.Today;
                 when.BookingHour = DateTime.Now.AddMinutes(60).TimeOfDay;
             });
+            var chosen = harness.Run(() => when.BookingHour);
             harness.Tap(() => when.NavigateNextCommand);
             harness.WaitFor<OopsPage>();
             Assert.Equal(Text("WrongDataOraTitleText"), harness.ViewModel<OopsPageViewModel>().TitleFirstLine);
@@ -114,6 +115,8 @@ namespace Melbetra.Tests
             harness.Server.Data.Company(1).Tariffs.Clear();
             harness.Phone.Back();
             harness.WaitFor<BookingWhenPage>();
+            // Back on the page, the chosen time stays as it was.
+            Assert.Equal(chosen, harness.Run(() => when.BookingHour));
             harness.Run(() =>
             {
                 when.BookingDate = DateTime.Today.AddDays(1);
@@ -123,6 +126,35 @@ namespace Melbetra.Tests
             harness.Until(() => harness.Phone.History.Count(p => p is OopsPage) == 2, "the second error page");
             var shown = harness.Run(() => harness.Phone.History.Select(p => p.GetType()).ToList());
             Assert.Contains(typeof(BookingSelezioneMezzoPage), shown.Skip(shown.IndexOf(typeof(OopsPage))));
+        }
+
+        [Fact]
+        public void AChildSeatIsCountedOnceWhenTheVehicleIsChosenAgain()
+        {
+            using var harness = Harness.SignedIn(Mario);
+            var when = ToWhen(harness, "Linate");
+            harness.Run(() =>
+            {
+                when.BookingDate = DateTime.Today.AddDays(1);
+                when.BookingHour = new TimeSpan(12, 0, 0);
+            });
+            harness.Tap(() => when.NavigateNextCommand);
+            harness.WaitFor<BookingSelezioneMezzoPage>();
+            var vehicles = harness.ViewModel<BookingSelezioneMezzoPageViewModel>();
+            harness.Until(() => vehicles.TipologiaMezzi.Any(), "the priced vehicles");
+            harness.Tap(() => vehicles.SelectMezzoCommand, harness.Run(() => vehicles.TipologiaMezzi.First()));
+            harness.Tap(() => harness.Run(() => vehicles.TipologiaMezzi.First().AddChildSeatCommand));
+            harness.Tap(() => vehicles.NavigateNextCommand);
+            harness.WaitFor<BookingConfermaPage>();
+
+            // The vehicles opened again from the summary show the seat chosen; going on keeps one seat.
+            harness.Tap(() => harness.ViewModel<BookingConfermaViewModel>().EditViaggioCommand, "2");
+            harness.WaitFor<BookingSelezioneMezzoPage>();
+            vehicles = harness.ViewModel<BookingSelezioneMezzoPageViewModel>();
+            harness.Until(() => vehicles.TipologiaMezzi.Any(m => m.IsSelected && m.ChildSeats == 1), "the vehicle with its seat");
+            harness.Tap(() => vehicles.NavigateNextCommand);
+            harness.WaitFor<BookingConfermaPage>();
+            Assert.Equal(1, Container.Default.Resolve<IViaggioPersistence>().GetStoredViaggio().NumSeggiolini);
         }
 
         [Fact]
