@@ -215,6 +215,25 @@ namespace Melbetra.Tests
         }
 
         [Fact]
+        public void APickupAfterMidnightIsSavedOnItsOwnDay()
+        {
+            using var harness = Driver();
+            DateTime pickup = DateTime.Today.AddDays(1).AddMinutes(10);
+            var (_, report) = EndTripInProgress(harness, (d, t) =>
+            {
+                t.Data = DateTime.Today.AddHours(23).AddMinutes(50);
+                t.PickupTime = pickup;
+            });
+            harness.Until(() => report.OrarioPickupSelected, "the pick-up time filled in");
+            harness.Run(() => report.KmFatti = 4);
+            DialogAnswers.Enqueue("ok");
+            DialogAnswers.Enqueue("No");
+            harness.Tap(() => report.SalvaCommand);
+            harness.WaitFor<BookingConfermaPage>();
+            Assert.Equal(pickup, Read(harness, d => d.Trip(1006).PickupTime));
+        }
+
+        [Fact]
         public void TheTransferReportAsksForTheTimesAndANoteForALongWait()
         {
             using var harness = Driver();
@@ -494,9 +513,17 @@ namespace Melbetra.Tests
             harness.Run(() => page.FindByName<Syncfusion.XForms.ComboBox.SfComboBox>("cbStatus").RaiseSelectionChanged("In progress"));
             Assert.Equal(CambiaStatusPageViewModel.StepStatus.Completed, status.InCorso);
             Assert.Equal(CambiaStatusPageViewModel.StepStatus.NotStarted, status.Concluso);
+            Assert.Equal(Syncfusion.XForms.ProgressBar.StepStatus.NotStarted, harness.Run(() => page.FindByName<Syncfusion.XForms.ProgressBar.StepView>("stepConcluso").Status));
             harness.Tap(() => status.NavigateNextCommand);
             harness.Until(() => done, "the status saved");
             Assert.True(Read(harness, d => d.Trip(1006).InCorso && !d.Trip(1006).Concluso));
+
+            // Saved again from the same page, the amount loses its VAT once only.
+            var saved = Read(harness, d => d.Trip(1006).Importo);
+            done = false;
+            harness.Tap(() => status.NavigateNextCommand);
+            harness.Until(() => done, "the status saved again");
+            Assert.Equal(saved, Read(harness, d => d.Trip(1006).Importo));
         }
 
         /// <summary>The seeded driver signed in, on his home with his trips loaded.</summary>
