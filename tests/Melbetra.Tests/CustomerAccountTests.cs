@@ -320,6 +320,15 @@ namespace Melbetra.Tests
             var update = harness.ViewModel<MilleMigliaUpdateCodePageViewModel>();
             harness.Until(() => update.HasPoints, "the points");
             Assert.Equal(2, update.PointLogs.Count);
+            // A new code saved, then the first one again: the server holds the first one.
+            foreach (string code in new[] { "MM7788990", "MM4455667" })
+            {
+                harness.Tap(() => update.EditCodeCommand);
+                harness.Run(() => update.MilleMigliaCode = code);
+                harness.Tap(() => update.UpdateMilleMigliaCodeCommand);
+                harness.Until(() => !update.EditMode, "the code saved");
+                Assert.Equal(code, harness.Server.Data.Customer(102).Config["MilleMigliaCode"].ToString());
+            }
 
             Push(harness, () => new VolareInsertCodePageViewModel());
             harness.WaitFor<VolareInsertCodePageView>();
