@@ -88,6 +88,15 @@ namespace Melbetra.Tests
             Touch(harness, "TapGestureRecognizer_Tapped_1");
             Choose(harness, "102");
             harness.WaitFor<BookingSelezioneClientePage>();
+            // Another customer chosen after a sub-customer leaves no sub-customer chosen.
+            Touch(harness, "TapGestureRecognizer_Tapped_1");
+            Choose(harness, "101");
+            harness.WaitFor<BookingSelezioneClientePage>();
+            Assert.Equal(101, customer.SelectedCliente.IdCliente);
+            Assert.Null(customer.SelectedAssociato);
+            Touch(harness, "TapGestureRecognizer_Tapped_1");
+            Choose(harness, "102");
+            harness.WaitFor<BookingSelezioneClientePage>();
             Assert.Equal(100, customer.SelectedCliente.IdCliente);
             Assert.Equal(102, customer.SelectedAssociato.IdCliente);
             harness.Tap(() => customer.NavigateNextCommand);
