@@ -45,6 +45,14 @@ namespace Melbetra.Tests
         }
 
         [Fact]
+        public void TheInvoiceFileNameIsReadFromItsHeaderQuotedOrNot()
+        {
+            Assert.Equal("FT-0001.pdf", new ContentDisposition("attachment; filename=\"FT-0001.pdf\"").FileName);
+            Assert.Equal("FT-0001.pdf", new ContentDisposition("attachment; filename=FT-0001.pdf").FileName);
+            Assert.Equal("inline", new ContentDisposition("inline").Type);
+        }
+
+        [Fact]
         public void UnknownCurrenciesFallBackToTheEuro()
         {
             Assert.Equal("£", CurrencyHelper.GetCurrencySymbol("gbp"));
