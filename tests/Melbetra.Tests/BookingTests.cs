@@ -13,8 +13,7 @@ using Xunit;
 namespace Melbetra.Tests
 {
     /// <summary>
-    /// A customer books a ride (J4) with its passengers, manages it (J7), pays (J8) and uses credit
-    /// (J12).
+    /// A customer books a ride with its passengers, manages it, pays and uses credit.
     /// </summary>
     public class BookingTests
     {
@@ -22,7 +21,7 @@ namespace Melbetra.Tests
         private const string Giulia = "giulia.bianchi@acme.example";
 
         [Fact]
-        public void J4_ACustomerBooksATransferWithCreditAndACardAndTheTripIsStored()
+        public void ACustomerBooksATransferWithCreditAndACardAndTheTripIsStored()
         {
             using var harness = Harness.SignedIn(Mario);
             harness.Server.Data.NexiCards.Add(new global::Server.NexiCard { ID = 702, IdCliente = 101, IdAzienda = 1, NumeriCartaDiCredito = "************5555", Scadenza = "01/29", Circuito = "mastercard" });
@@ -204,7 +203,7 @@ namespace Melbetra.Tests
         }
 
         [Fact]
-        public void J7_ACustomerEditsHisBookingAskedBeforeLeavingUnsavedAndDeletesIt()
+        public void ACustomerEditsHisBookingAskedBeforeLeavingUnsavedAndDeletesIt()
         {
             using var harness = Harness.SignedIn(Mario);
             var summary = OpenOwnTrip(harness, 1003);
@@ -277,7 +276,7 @@ namespace Melbetra.Tests
         }
 
         [Fact]
-        public void J8_ACustomerAddsAndDeletesCardsFromThePaymentsMenu()
+        public void ACustomerAddsAndDeletesCardsFromThePaymentsMenu()
         {
             using var harness = Harness.SignedIn(Mario);
             OpenMenu(harness, Models.MenuItem.Pagamento);
@@ -319,7 +318,7 @@ namespace Melbetra.Tests
         }
 
         [Fact]
-        public void J8_ACompanyUserPaysOnTheCompanyAccountWithCostCentreAndJobCode()
+        public void ACompanyUserPaysOnTheCompanyAccountWithCostCentreAndJobCode()
         {
             using var harness = Harness.SignedIn(Giulia);
             var summary = ToSummary(harness, ToWhen(harness, "Linate"));
@@ -368,7 +367,7 @@ namespace Melbetra.Tests
         }
 
         [Fact]
-        public void J12_AScannedVoucherAddsCreditShownFromTheMenu()
+        public void AScannedVoucherAddsCreditShownFromTheMenu()
         {
             using var harness = Harness.SignedIn(Mario);
             var scan = OpenScanner(harness);

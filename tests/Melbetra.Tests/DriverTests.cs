@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Melbetra.Tests
 {
-    /// <summary>A driver's day (J15 to J21): the working day, running a trip, the report, receipts,
+    /// <summary>A driver's day: the working day, running a trip, the report, receipts,
     /// refuelling, the vehicle's trips and the document photos.</summary>
     public class DriverTests
     {

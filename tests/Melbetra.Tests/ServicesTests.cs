@@ -12,8 +12,7 @@ using Xunit;
 namespace Melbetra.Tests
 {
     /// <summary>
-    /// The company's extra services on the customer's home: tours (J4b), car rental (J4c) and car
-    /// pooling (J5).
+    /// The company's extra services on the customer's home: tours, car rental and car pooling.
     /// </summary>
     public class ServicesTests
     {

@@ -15,7 +15,7 @@ namespace Melbetra.Tests
     public class SignInTests
     {
         [Fact]
-        public void J1_ACompanyCodeOpensItsLoginWithItsFeaturesAndAnUnknownOneIsReported()
+        public void ACompanyCodeOpensItsLoginWithItsFeaturesAndAnUnknownOneIsReported()
         {
             using var harness = new Harness();
             harness.WaitFor<ScegliAziendaPage>();
@@ -35,7 +35,7 @@ namespace Melbetra.Tests
         }
 
         [Fact]
-        public void J2_AnExistingUserSignsInByEmailWithTheOneTimeCode()
+        public void AnExistingUserSignsInByEmailWithTheOneTimeCode()
         {
             using var harness = new Harness();
             var email = OpenEmailPage(harness, login => login.CmdNavToLogin);
@@ -65,7 +65,7 @@ namespace Melbetra.Tests
         }
 
         [Fact]
-        public void J3_ANewUserRegistersByEmailCompletesTheProfileAndReachesHome()
+        public void ANewUserRegistersByEmailCompletesTheProfileAndReachesHome()
         {
             using var harness = new Harness();
             var email = OpenEmailPage(harness, login => login.CmdNavToRegister);
@@ -99,7 +99,7 @@ namespace Melbetra.Tests
         }
 
         [Fact]
-        public void J31_AnAdminDriverSwitchesHomeKeepsTheChoiceAndLogsOutLeavingStaging()
+        public void AnAdminDriverSwitchesHomeKeepsTheChoiceAndLogsOutLeavingStaging()
         {
             using var harness = new Harness();
             harness.WaitFor<ScegliAziendaPage>();
