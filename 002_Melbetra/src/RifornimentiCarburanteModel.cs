@@ -77,9 +77,8 @@ namespace Melbetra
         {
             get
             {
-                var d4 = CultureInfo.CurrentCulture.TextInfo;
-                var dt = Data;
-                return d4.ToTitleCase($"{_Data.Value.ToString("ddd d MMM yyyy HH:mm")}");
+                var textInfo = CultureInfo.CurrentCulture.TextInfo;
+                return textInfo.ToTitleCase($"{_Data.Value.ToString("ddd d MMM yyyy HH:mm")}");
             }
         }
 

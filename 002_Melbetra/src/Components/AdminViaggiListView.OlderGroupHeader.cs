@@ -7,7 +7,7 @@ namespace Melbetra.Components {
     
     
     public partial class AdminViaggiListView : global::Xamarin.Forms.ContentView {
-        private sealed partial class aiv {
+        private sealed partial class GroupHeaderTemplate {
             /// <summary>
             /// Builds the group header cell: a bordered count badge, the group title and an arrow
             /// icon, laid out left to right in that order.

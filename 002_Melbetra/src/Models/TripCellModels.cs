@@ -276,7 +276,7 @@ namespace Melbetra.Models
         private string fotoMezzo;
         private string bottomButtonText;
         private bool showProgressBar;
-        private ICommand takePhotoCommad;
+        private ICommand takePhotoCommand;
 
         public int IdMezzo { get; set; }
         /// <summary>
@@ -306,8 +306,8 @@ namespace Melbetra.Models
         [JsonIgnore]
         public ICommand TakePhotoCommad
         {
-            get => takePhotoCommad;
-            set => this.RaiseAndSetIfChanged(ref takePhotoCommad, value);
+            get => takePhotoCommand;
+            set => this.RaiseAndSetIfChanged(ref takePhotoCommand, value);
         }
     }
 

@@ -14,7 +14,7 @@ namespace Melbetra.ViewModels
 {
     public class ViaggioVM : INotifyPropertyChanged
     {
-        public IMelbetraWS LWSm { get; set; }
+        public IMelbetraWS MelbetraWS { get; set; }
         public IUserPersistence UserPersistence { get; set; }
         public event PropertyChangedEventHandler PropertyChanged;
         public event EventHandler ViaggioInsertedSuccess;
@@ -562,7 +562,7 @@ namespace Melbetra.ViewModels
         /// </summary>
         public ViaggioVM(int ID_Viaggio = 0)
         {
-            LWSm = (IMelbetraWS)Nostromo.Container.Default.Resolve(typeof(IMelbetraWS));
+            MelbetraWS = (IMelbetraWS)Nostromo.Container.Default.Resolve(typeof(IMelbetraWS));
             UserPersistence = (IUserPersistence)Nostromo.Container.Default.Resolve(typeof(IUserPersistence));
             IDViaggio = ID_Viaggio;
         }
@@ -612,7 +612,7 @@ namespace Melbetra.ViewModels
 
         public async void LoadDDModPagamentoCliente(int IDCliente)
         {
-            this.ModPagamento = await LWSm.GetModPagamentoClienteDD(IDCliente);
+            this.ModPagamento = await MelbetraWS.GetModPagamentoClienteDD(IDCliente);
 
             if (this.ModPagamento != null)
             {
@@ -638,7 +638,7 @@ namespace Melbetra.ViewModels
 
         public async void LoadDDModPagamento()
         {
-            this.ModPagamento = await LWSm.GetModPagamentoDD();
+            this.ModPagamento = await MelbetraWS.GetModPagamentoDD();
 
 
             if (this.ModPagamento != null)
@@ -661,7 +661,7 @@ namespace Melbetra.ViewModels
 
         public async void LoadDDMezzi()
         {
-            Mezzi = await LWSm.GetMezziDD();
+            Mezzi = await MelbetraWS.GetMezziDD();
             DropDownModule a = new DropDownModule() { ID = "-1", Desc = "Seleziona Mezzo" };
 
             // A null or empty list leaves SelectedMezzoItem untouched, and SaveViaggioRicevuto
@@ -706,7 +706,7 @@ namespace Melbetra.ViewModels
             this.CatMezziCliente.Clear();
             // If the service returns null, the four built-in classes are used. Their IDs are the
             // icon file names that SetCatMezzoIcon recognises.
-            var catMezzi = await LWSm.GetCategorieMezziDD()
+            var catMezzi = await MelbetraWS.GetCategorieMezziDD()
                 ?? new DropDownModule[]
                 {
                     new DropDownModule { Desc="Classe E", ID="e.png"},
@@ -842,7 +842,7 @@ namespace Melbetra.ViewModels
 
         public async void LoadDDAutisti()
         {
-            this.Autisti = await LWSm.GetAutistiDD();
+            this.Autisti = await MelbetraWS.GetAutistiDD();
             if (Autisti != null)
             {
                 var a = new DropDownModule() { ID = "-1", Desc = "Seleziona autista" };
@@ -881,7 +881,7 @@ namespace Melbetra.ViewModels
 
         public async void LoadDDAutistiCollaboratori()
         {
-            this.AutistiCollaboratori = await LWSm.GetAutistiCollaboratoriDD();
+            this.AutistiCollaboratori = await MelbetraWS.GetAutistiCollaboratoriDD();
 
             DropDownModule a = new DropDownModule() { ID = "-1", Desc = "Seleziona collaboratore" };
 
@@ -916,7 +916,7 @@ namespace Melbetra.ViewModels
         {
             // Awaitable, unlike the other loaders, so the caller can wait for the list and its
             // selection.
-            this.Commesse = await LWSm.GetCommesseClienteDD(cm);
+            this.Commesse = await MelbetraWS.GetCommesseClienteDD(cm);
 
             if (this.Commesse != null)
             {
@@ -938,7 +938,7 @@ namespace Melbetra.ViewModels
 
         public async Task LoadDDCdc(ClientiModel cm)
         {
-            this.Cdc = await LWSm.GetCdcClienteDD(cm);
+            this.Cdc = await MelbetraWS.GetCdcClienteDD(cm);
 
             if (this.Cdc != null)
             {
@@ -960,7 +960,7 @@ namespace Melbetra.ViewModels
 
         public async void LoadDDAziende()
         {
-            this.Aziende = await LWSm.GetAziendeDD();
+            this.Aziende = await MelbetraWS.GetAziendeDD();
             DropDownModule a = new DropDownModule() { ID = "-1", Desc = "Seleziona aziende" };
             if (this.Aziende != null)
             {
@@ -2025,7 +2025,7 @@ namespace Melbetra.ViewModels
                 Role = "cliente",
             };
 
-            var response = await this.LWSm.InsertViaggio(viaggioModel);
+            var response = await this.MelbetraWS.InsertViaggio(viaggioModel);
             if (!response.IsSuccessStatusCode)
             {
                 return false;
@@ -2052,7 +2052,7 @@ namespace Melbetra.ViewModels
                 Role = "cliente",
             };
 
-            var response = await this.LWSm.InsertInviaViaggio(viaggioModel);
+            var response = await this.MelbetraWS.InsertInviaViaggio(viaggioModel);
             if (!response.IsSuccessStatusCode)
             {
                 return false;
@@ -2078,7 +2078,7 @@ namespace Melbetra.ViewModels
                 NewSelectedAutistaID = newSelectedAutistaID
             };
 
-            var response = await this.LWSm.UpdateViaggio(viaggioModel);
+            var response = await this.MelbetraWS.UpdateViaggio(viaggioModel);
             if (!response.IsSuccessStatusCode)
             {
                 return false;
@@ -2106,7 +2106,7 @@ namespace Melbetra.ViewModels
                 NewSelectedAutistaID = newSelectedAutistaID
             };
 
-            var response = await this.LWSm.UpdateInviaViaggio(viaggioModel);
+            var response = await this.MelbetraWS.UpdateInviaViaggio(viaggioModel);
             if (!response.IsSuccessStatusCode)
             {
                 return false;
@@ -2130,7 +2130,7 @@ namespace Melbetra.ViewModels
             {
                 // On failure the alert is shown and null is returned, which makes
                 // SaveViaggioCliente skip its time checks.
-                configurazione = await this.LWSm.GetConfigurazioneCliente(idCliente, idAzienda);
+                configurazione = await this.MelbetraWS.GetConfigurazioneCliente(idCliente, idAzienda);
             }
             catch (Exception ex)
             {
@@ -2149,7 +2149,7 @@ namespace Melbetra.ViewModels
                 IDAzienda = Convert.ToInt32(SelectedAziendaItem.ID),
 
             };
-            var response = await this.LWSm.AssegnaViaggioCollabora(assegnaModel);
+            var response = await this.MelbetraWS.AssegnaViaggioCollabora(assegnaModel);
             if (!response.IsSuccessStatusCode)
             {
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore!", "L'assegnazione non è avvenuta correttamente", "OK");
@@ -2178,7 +2178,7 @@ namespace Melbetra.ViewModels
                 CatMezzo = ViaggioItem.Categoria,
             };
 
-            var response = await this.LWSm.AssegnaViaggioCollInterno(assegnaModel);
+            var response = await this.MelbetraWS.AssegnaViaggioCollInterno(assegnaModel);
             if (!response.IsSuccessStatusCode)
             {
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore!", "L'assegnazione non è avvenuta correttamente", "OK");
@@ -2204,7 +2204,7 @@ namespace Melbetra.ViewModels
                 IDViaggio = ViaggioItem.IDViaggio,
             };
 
-            var response = await this.LWSm.RiprendiViaggioCondiviso(ripresaModel);
+            var response = await this.MelbetraWS.RiprendiViaggioCondiviso(ripresaModel);
             if (!response.IsSuccessStatusCode)
             {
                 // The outcome is reported through events, not alerts. The page must subscribe to
@@ -2234,7 +2234,7 @@ namespace Melbetra.ViewModels
             var response = new Dictionary<string, object>();
             try
             {
-                var awaiterResponse = await this.LWSm.GetInserimentoViaggiParameters();
+                var awaiterResponse = await this.MelbetraWS.GetInserimentoViaggiParameters();
                 if (awaiterResponse.IsSuccessStatusCode)
                 {
                     string responseContent = await awaiterResponse.Content.ReadAsStringAsync();

@@ -9,7 +9,7 @@ namespace Melbetra.Views
 {
 	public partial class MetodiDiPagamentoPage : ViewPage
 	{
-		private sealed partial class fv
+		private sealed partial class CardRowTemplate
 		{
 			internal object[] parentValues;
 

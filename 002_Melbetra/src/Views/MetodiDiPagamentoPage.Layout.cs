@@ -145,7 +145,7 @@ namespace Melbetra.Views
                 HasUnevenRows = true,
                 SelectionMode = ListViewSelectionMode.Single,
                 SeparatorVisibility = SeparatorVisibility.None,
-                ItemTemplate = new DataTemplate(() => new fv { parentValues = new object[] { this } }.LoadDataTemplate())
+                ItemTemplate = new DataTemplate(() => new CardRowTemplate { parentValues = new object[] { this } }.LoadDataTemplate())
             };
             nexiList.SetBinding(ListView.ItemsSourceProperty, "PagamentiNexi");
             nexiList.ItemTapped += ListView_ItemTapped;
