@@ -133,9 +133,9 @@ namespace Phone
         private void Type(string fieldName, string text)
         {
             var field = phone.ShownPage.FindByName(fieldName) as InputView ?? throw new InvalidOperationException($"no field {fieldName}");
-            ((IElementController)field).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            field.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             field.Text = text;
-            ((IElementController)field).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            field.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
         }
 
         /// <summary>Taps the item at that index of the list with that name in the shown page, of the list (shown ones
@@ -144,7 +144,7 @@ namespace Phone
         private void Pick(string listName, int index)
         {
             Page page = phone.ShownPage;
-            IEnumerable<Element> elements = ((IElementController)page).Descendants().OfType<Element>();
+            IEnumerable<Element> elements = page.Descendants();
             object shown = page.BindingContext?.GetType().GetProperty(listName)?.GetValue(page.BindingContext);
             object list = page.FindByName(listName) ?? elements.FirstOrDefault(e => e.StyleId == listName || e.GetType().Name == listName)
                 ?? elements.Where(e => shown != null && Source(e) == shown).OrderBy(e => !IsShown(e)).FirstOrDefault() ?? throw new InvalidOperationException($"no list {listName}");
@@ -176,7 +176,7 @@ namespace Phone
             FieldInfo[] focus = { typeof(VisualElement).GetField("Focused", BindingFlags.Instance | BindingFlags.NonPublic),
                 typeof(VisualElement).GetField("Unfocused", BindingFlags.Instance | BindingFlags.NonPublic) };
             var focusKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey").GetValue(null);
-            IEnumerable<Element> elements = page == null ? Enumerable.Empty<Element>() : ((IElementController)page).Descendants().OfType<Element>();
+            IEnumerable<Element> elements = page == null ? Enumerable.Empty<Element>() : page.Descendants();
             foreach (View view in elements.OfType<View>().Where(IsShown))
             {
                 foreach (TapGestureRecognizer tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
@@ -188,11 +188,10 @@ namespace Phone
                 }
                 foreach (Delegate handler in focus.SelectMany(f => (f.GetValue(view) as Delegate)?.GetInvocationList() ?? Array.Empty<Delegate>()))
                 {
-                    IElementController field = view;
                     yield return (handler.Method.Name, () =>
                     {
-                        field.SetValueFromRenderer(focusKey, true);
-                        field.SetValueFromRenderer(focusKey, false);
+                        view.SetValueFromRenderer(focusKey, true);
+                        view.SetValueFromRenderer(focusKey, false);
                     });
                 }
             }

@@ -26,7 +26,7 @@ namespace Phone
 
         public static void Load(Page page)
         {
-            foreach (WebView view in ((IElementController)page).Descendants().OfType<WebView>())
+            foreach (WebView view in page.Descendants().OfType<WebView>())
             {
                 if (hooked.TryGetValue(view, out _))
                 {

@@ -26,7 +26,7 @@ namespace Melbetra.Tests
             harness.Until(() => vm.ViaggiNonConclusiAdmin.Count > 0, "the board");
 
             // The received trip waits on the to-accept tab, which opens first.
-            var board = harness.Run(() => Descendants(home).OfType<AdminViaggiListView>().Single());
+            var board = harness.Run(() => home.Descendants().OfType<AdminViaggiListView>().Single());
             Assert.True(vm.ViaggiDaAccettareSelected);
             Assert.Equal(new[] { 1009 }, harness.Run(() => board.FindByName<SfListView>("adminListDaAccettare").ItemsSource.Cast<AdminViaggioModel>().Select(v => v.Id)));
 
@@ -396,7 +396,7 @@ namespace Melbetra.Tests
             {
                 harness.Tap(() => vm.ViaggiTuttiDaAccettareCommand);
             }
-            var board = harness.Run(() => Descendants(harness.Phone.ShownPage).OfType<AdminViaggiListView>().Single());
+            var board = harness.Run(() => harness.Phone.ShownPage.Descendants().OfType<AdminViaggiListView>().Single());
             string list = id == 1009 ? "adminListDaAccettare" : "adminList";
             harness.Run(() => board.FindByName<SfListView>(list).RaiseItemTapped(board.FindByName<SfListView>(list).ItemsSource.Cast<AdminViaggioModel>().Single(v => v.Id == id)));
             harness.Until(() => harness.Phone.ShownPage?.BindingContext is BookingConfermaViewModel, $"the summary of {id}");
@@ -419,7 +419,7 @@ namespace Melbetra.Tests
         private static void Press(Harness harness, string key)
         {
             static bool Shown(Element e) => e == null || ((e as VisualElement)?.IsVisible != false && Shown(e.Parent));
-            harness.Run(() => ((IButtonController)Descendants(harness.Phone.ShownPage).OfType<Button>().Single(b => b.Text == Catalog(key) && Shown(b))).SendClicked());
+            harness.Run(() => harness.Phone.ShownPage.Descendants().OfType<Button>().Single(b => b.Text == Catalog(key) && Shown(b)).SendClicked());
         }
 
         /// <summary>Picks the row with that key on the search list and confirms it.</summary>
@@ -448,7 +448,5 @@ namespace Melbetra.Tests
         }
 
         private static string Catalog(string key) => Nostromo.Container.Default.Resolve<Interfaces.IAppCatalog>().GetValue(key);
-
-        private static System.Collections.Generic.IEnumerable<Element> Descendants(Page page) => ((IElementController)page).Descendants().OfType<Element>();
     }
 }

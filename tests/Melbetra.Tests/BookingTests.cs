@@ -472,7 +472,7 @@ namespace Melbetra.Tests
             harness.Until(() => history.ViaggiNonConclusi?.Any(v => v.Id == id) == true, "the trip in the history");
             harness.Run(() =>
             {
-                var list = ((IElementController)harness.Phone.ShownPage).Descendants().OfType<ListView>().Single(l => l.ItemsSource == history.ViaggiNonConclusi);
+                var list = harness.Phone.ShownPage.Descendants().OfType<ListView>().Single(l => l.ItemsSource == history.ViaggiNonConclusi);
                 list.NotifyRowTapped(history.ViaggiNonConclusi.FindIndex(v => v.Id == id), null);
             });
             harness.WaitFor<BookingConfermaPage>();
@@ -484,8 +484,8 @@ namespace Melbetra.Tests
         {
             harness.Run(() =>
             {
-                var button = ((IElementController)harness.Phone.ShownPage).Descendants().OfType<Button>().Single(b => b.Text == Text(textKey) && IsShown(b));
-                ((IButtonController)button).SendClicked();
+                var button = harness.Phone.ShownPage.Descendants().OfType<Button>().Single(b => b.Text == Text(textKey) && IsShown(b));
+                button.SendClicked();
             });
         }
 
@@ -506,7 +506,7 @@ namespace Melbetra.Tests
         {
             harness.Run(() =>
             {
-                var field = ((IElementController)harness.Phone.ShownPage).Descendants().OfType<ConfermaDateTimeField>().First();
+                var field = harness.Phone.ShownPage.Descendants().OfType<ConfermaDateTimeField>().First();
                 field.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(field);
             });
         }

@@ -390,9 +390,9 @@ namespace Melbetra.Tests
         /// <summary>Types into a field: it takes the focus, gets the text and leaves the focus.</summary>
         private static void Type(InputView field, string text)
         {
-            ((IElementController)field).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            field.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             field.Text = text;
-            ((IElementController)field).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            field.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
         }
 
         /// <summary>A photo in the app's storage, removed if there.</summary>

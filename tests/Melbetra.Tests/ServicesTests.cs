@@ -318,7 +318,7 @@ namespace Melbetra.Tests
         {
             harness.Run(() =>
             {
-                var list = ((IElementController)harness.Phone.ShownPage).Descendants().OfType<ListView>().Single(l => l.ItemsSource == items);
+                var list = harness.Phone.ShownPage.Descendants().OfType<ListView>().Single(l => l.ItemsSource == items);
                 list.NotifyRowTapped(items.Cast<object>().ToList().IndexOf(item), null);
             });
         }
@@ -328,7 +328,7 @@ namespace Melbetra.Tests
         {
             harness.Run(() =>
             {
-                var form = ((IElementController)harness.Phone.ShownPage).Descendants().OfType<ConfermaCarRentalForm>().Single();
+                var form = harness.Phone.ShownPage.Descendants().OfType<ConfermaCarRentalForm>().Single();
                 TField field = form.Children.OfType<TField>().ElementAt(index);
                 field.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(field);
             });
@@ -337,7 +337,7 @@ namespace Melbetra.Tests
         /// <summary>Picks an item from the page's auto-complete that offers those items.</summary>
         private static void Choose(Harness harness, Page page, System.Collections.IEnumerable items, object item)
         {
-            harness.Run(() => ((IElementController)page).Descendants().OfType<SfAutoComplete>().Single(a => a.DataSource == items).RaiseSelectionChanged(item));
+            harness.Run(() => page.Descendants().OfType<SfAutoComplete>().Single(a => a.DataSource == items).RaiseSelectionChanged(item));
         }
 
         private static ViaggiModel StoredTrip() => Container.Default.Resolve<IViaggioPersistence>().GetStoredViaggio();
