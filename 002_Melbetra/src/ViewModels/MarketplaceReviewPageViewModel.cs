@@ -272,9 +272,8 @@ namespace Melbetra.ViewModels
                 CurrentViaggio.Mezzo = null;
                 ViaggioPersistence.SaveViaggio(CurrentViaggio);
 
-                //Scorporo IVA
-                var vatImport = ImportoTotale;
-                CurrentViaggio.Importo = CurrencyHelper.CheckAndExchangeImportoEuro(vatImport, CurrentViaggio.ValutaRichiesta, 
+                // ImportoTotale is the amount without VAT, worked out once when the page opened.
+                CurrentViaggio.Importo = CurrencyHelper.CheckAndExchangeImportoEuro(ImportoTotale, CurrentViaggio.ValutaRichiesta, 
                     CurrentViaggio.CambioValutaListino, CurrentViaggio.ValutaListino, CurrentViaggio.CambioValutaDaEuro);
 
                 ViaggioViewModel.ViaggioItem = CurrentViaggio;
