@@ -232,8 +232,8 @@ namespace Melbetra.Tests
             Assert.True(received.DaAccettare);
             harness.Tap(() => received.AccettaCommand);
             harness.WaitFor<ConfermaPage>();
-            Assert.Equal(0, Stored(harness, 1009).StatoCondiviso);
-            Assert.Equal(0, Stored(harness, 2001).StatoCondiviso);
+            Assert.Equal((int)StatoConDiviso.Nessuno, Stored(harness, 1009).StatoCondiviso);
+            Assert.Equal((int)StatoConDiviso.Nessuno, Stored(harness, 2001).StatoCondiviso);
         }
 
         [Fact]

@@ -56,7 +56,7 @@ namespace Melbetra.Tests
             harness.WaitFor<ViaggioConfermatoPage>();
 
             var trip = harness.Server.Data.Trips.Single(t => t.ID_Cliente == 101 && t.IDViaggio > 3000);
-            Assert.Equal(57, trip.TD);
+            Assert.Equal((int)BookingMode.Transfer, trip.TD);
             Assert.Contains("Linate", trip.Destinazione);
             Assert.Equal("2", trip.NumeroPersone);
             Assert.Equal("Carta Di Credito", trip.ModalitaPagamento);

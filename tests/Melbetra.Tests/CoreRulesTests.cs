@@ -23,10 +23,10 @@ namespace Melbetra.Tests
         [Fact]
         public void ForTheAdminAReceivedTripWaitingForAcceptanceIsToAccept()
         {
-            var received = new ViaggiModel { StatoCondiviso = 2, Ricevuto = true, Concluso = true };
+            var received = new ViaggiModel { StatoCondiviso = (int)StatoConDiviso.Inviato, Ricevuto = true, Concluso = true };
             Assert.Equal(ViaggiStatus.DaAccettare, ViaggiStatusHelper.GetStatusViaggioAdmin(received));
             Assert.Equal(ViaggiStatus.Terminato, ViaggiStatusHelper.GetStatusViaggio(received));
-            Assert.Equal(ViaggiStatus.Terminato, ViaggiStatusHelper.GetStatusViaggioAdmin(new ViaggiModel { StatoCondiviso = 2, Concluso = true }));
+            Assert.Equal(ViaggiStatus.Terminato, ViaggiStatusHelper.GetStatusViaggioAdmin(new ViaggiModel { StatoCondiviso = (int)StatoConDiviso.Inviato, Concluso = true }));
         }
 
         [Fact]

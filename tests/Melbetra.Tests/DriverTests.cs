@@ -266,7 +266,7 @@ namespace Melbetra.Tests
             using var harness = Driver();
             var (_, report) = EndTripInProgress(harness, (d, t) =>
             {
-                t.TD = 2;
+                t.TD = (int)Interfaces.BookingMode.Disposizione;
                 t.ID_Tipo_Servizio = 301;
                 t.Tot_H = 3;
                 t.dtfine = t.Data.AddHours(3);

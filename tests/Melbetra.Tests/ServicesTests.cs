@@ -88,7 +88,7 @@ namespace Melbetra.Tests
 
             harness.WaitFor<ViaggioConfermatoPage>();
             var trip = harness.Run(() => harness.Server.Data.Trips.Single(t => t.IDViaggio > 3000));
-            Assert.Equal((58, "Stazione di Milano Centrale", "Aeroporto di Milano Linate"), (trip.TD, trip.Partenza, trip.Destinazione));
+            Assert.Equal(((int)BookingMode.CarRental, "Stazione di Milano Centrale", "Aeroporto di Milano Linate"), (trip.TD, trip.Partenza, trip.Destinazione));
             Assert.Equal((day.AddHours(10), day.AddDays(3).AddHours(10)), (trip.Data, trip.dtfine));
             harness.Tap(() => harness.ViewModel<ViaggioConfermatoPageViewModel>().ReturnToHomeCommand);
             harness.WaitFor<HomePage>();
