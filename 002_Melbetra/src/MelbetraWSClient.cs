@@ -1751,7 +1751,7 @@ namespace Melbetra
                         var fileDipositionStr = h.Value.FirstOrDefault();
                         try
                         {
-                            // System.Net.Mime.ContentDisposition throws on a value it cannot
+                            // Helpers.ContentDisposition throws on a value it cannot
                             // parse, and also on null. That happens when the header is present but
                             // has no values.
                             cd = new ContentDisposition(fileDipositionStr);
