@@ -131,22 +131,15 @@ namespace Melbetra.Tests
         public void AChildSeatIsCountedOnceWhenTheVehicleIsChosenAgain()
         {
             using var harness = Harness.SignedIn(Mario);
-            var when = ToWhen(harness, "Linate");
-            harness.Run(() =>
-            {
-                when.BookingDate = DateTime.Today.AddDays(1);
-                when.BookingHour = new TimeSpan(12, 0, 0);
-            });
-            harness.Tap(() => when.NavigateNextCommand);
+            var summary = ToSummary(harness, ToWhen(harness, "Linate"));
+            // A seat added to the chosen vehicle from the summary, then the vehicles opened again: one seat.
+            harness.Tap(() => summary.EditViaggioCommand, "2");
             harness.WaitFor<BookingSelezioneMezzoPage>();
             var vehicles = harness.ViewModel<BookingSelezioneMezzoPageViewModel>();
-            harness.Until(() => vehicles.TipologiaMezzi.Any(), "the priced vehicles");
-            harness.Tap(() => vehicles.SelectMezzoCommand, harness.Run(() => vehicles.TipologiaMezzi.First()));
-            harness.Tap(() => harness.Run(() => vehicles.TipologiaMezzi.First().AddChildSeatCommand));
+            harness.Until(() => vehicles.TipologiaMezzi.Any(m => m.IsSelected), "the chosen vehicle");
+            harness.Tap(() => harness.Run(() => vehicles.TipologiaMezzi.Single(m => m.IsSelected).AddChildSeatCommand));
             harness.Tap(() => vehicles.NavigateNextCommand);
             harness.WaitFor<BookingConfermaPage>();
-
-            // The vehicles opened again from the summary show the seat chosen; going on keeps one seat.
             harness.Tap(() => harness.ViewModel<BookingConfermaViewModel>().EditViaggioCommand, "2");
             harness.WaitFor<BookingSelezioneMezzoPage>();
             vehicles = harness.ViewModel<BookingSelezioneMezzoPageViewModel>();
