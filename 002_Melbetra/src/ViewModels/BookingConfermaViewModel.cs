@@ -2383,7 +2383,7 @@ namespace Melbetra.ViewModels
             this.ModalitaPagamento = metodo.Description;
             CurrentViaggio.ModalitaPagamento = this.ModalitaPagamento;
             var pymtResponse = PaymentAPIService.CheckDirect(CurrentViaggio.ModalitaPagamento);
-            isDirectPayment = bool.Parse(pymtResponse.payload.ToString());
+            isDirectPayment = pymtResponse?.success == true && pymtResponse.payload != null && bool.Parse(pymtResponse.payload.ToString());
             this.ShowPrezzoCollaboratore = !isDirectPayment;
             ShowAvere = !isDirectPayment && CurrentViaggio.TD == 2;
             ShowDare = CurrentViaggio.TD == 2;
