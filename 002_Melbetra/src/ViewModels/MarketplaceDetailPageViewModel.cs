@@ -361,7 +361,7 @@ namespace Melbetra.ViewModels
                 // bool.Parse throws unless the payload reads "True" or "False", ignoring case.
                 // Appearing has no catch, so a different payload ends it before the map and the
                 // company command are set.
-                DirectPayment = bool.Parse(result.payload.ToString());
+                DirectPayment = result?.success == true && result.payload != null && bool.Parse(result.payload.ToString());
                 if (DirectPayment)
                 {
                     // For direct payment with TD equal to 2, the collaborator price shows the
