@@ -343,7 +343,7 @@ namespace Melbetra.ViewModels
             canEmitReceipt = config?.Billy ?? false;
             Melbetra.Models.PaymentResponse directRes = PaymentAPIService.CheckDirect(CurrentViaggio.ModalitaPagamento);
             // bool.Parse throws if the payload text is not "True" or "False".
-            isDirectPayment = bool.Parse(directRes.payload.ToString());
+            isDirectPayment = directRes?.success == true && directRes.payload != null && bool.Parse(directRes.payload.ToString());
             // The booking setup and dialogs run only on the first appearance. The receipt and
             // payment checks above run on every appearance.
             if (firstAppear)
