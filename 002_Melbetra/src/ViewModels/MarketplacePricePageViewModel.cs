@@ -196,7 +196,7 @@ namespace Melbetra.ViewModels
 
             // payload must be "True" or "False", otherwise Boolean.Parse throws inside the
             // constructor.
-            DirectPayment = Boolean.Parse(res.payload.ToString());
+            DirectPayment = res?.success == true && res.payload != null && Boolean.Parse(res.payload.ToString());
 
             //Scorporo iva
             ImportoTotale = scorporoIva(CurrentViaggio.Importo.Value);
