@@ -200,7 +200,7 @@ namespace Melbetra.ViewModels
             // "False", otherwise Boolean.Parse throws and the page is never built.
             PaymentAPIService = (IMelbetraPaymentAPI)Container.Default.Resolve(typeof(IMelbetraPaymentAPI));
             var res = PaymentAPIService.CheckDirect(CurrentViaggio.ModalitaPagamento);
-            DirectPayment = Boolean.Parse(res.payload.ToString());
+            DirectPayment = res?.success == true && res.payload != null && Boolean.Parse(res.payload.ToString());
 
             // Importo must have a value here; a null amount throws before the page is shown.
             ImportoTotale = scorporoIva(CurrentViaggio.Importo.Value);
