@@ -987,6 +987,13 @@ namespace Melbetra.ViewModels
         }
 
         /// <summary>
+        /// Tells the user that the trip could not be saved; every admin save and the received-trip
+        /// saves use it.
+        /// </summary>
+        private Task AlertSaveFailed() =>
+            Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+
+        /// <summary>
         /// Builds the full admin payload from ViaggioItem and inserts when IDViaggio is 0,
         /// otherwise updates. Every key is added once per path, because Dictionary.Add throws on a
         /// duplicate. An exception, such as a Disposizione with no Tot_H, shows a generic alert.
@@ -1193,7 +1200,7 @@ namespace Melbetra.ViewModels
 
                     if (!await InsertViaggio(values))
                     {
-                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                        await AlertSaveFailed();
                     }
                 }
                 else
@@ -1227,7 +1234,7 @@ namespace Melbetra.ViewModels
                         }
                         else
                         {
-                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                            await AlertSaveFailed();
                         }
                     }
                     else
@@ -1235,14 +1242,14 @@ namespace Melbetra.ViewModels
                         //update
                         if (!await UpdateViaggio(values, -1, -1))
                         {
-                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                            await AlertSaveFailed();
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                await AlertSaveFailed();
             }
         }
 
@@ -1426,7 +1433,7 @@ namespace Melbetra.ViewModels
 
                     if (!await InsertInviaViaggio(values))
                     {
-                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                        await AlertSaveFailed();
                     }
                 }
                 else
@@ -1456,7 +1463,7 @@ namespace Melbetra.ViewModels
                         }
                         else
                         {
-                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                            await AlertSaveFailed();
                         }
                     }
                     else
@@ -1464,7 +1471,7 @@ namespace Melbetra.ViewModels
                         //update
                         if (!await UpdateInviaViaggio(values, -1, -1))
                         {
-                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                            await AlertSaveFailed();
                         }
                     }
                 }
@@ -1472,7 +1479,7 @@ namespace Melbetra.ViewModels
             }
             catch (Exception ex)
             {
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                await AlertSaveFailed();
             }
         }
 
@@ -1947,7 +1954,7 @@ namespace Melbetra.ViewModels
             }
             catch (Exception ex)
             {
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                await AlertSaveFailed();
             }
         }
 
@@ -2008,7 +2015,7 @@ namespace Melbetra.ViewModels
             }
             catch (Exception ex)
             {
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Errore", "Si è verificato un errore durante l'inserimento del viaggio", "OK");
+                await AlertSaveFailed();
             }
         }
 
