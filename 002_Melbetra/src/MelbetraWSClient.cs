@@ -1190,9 +1190,8 @@ namespace Melbetra
                 {
                     var strResult = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     var ddList = JsonConvert.DeserializeObject<ObservableCollection<DropDownModule>>(strResult);
-                    // The client-specific list is stored under its own per-client key, so the
-                    // shared "ModPagamento" entry used by GetModPagamentoDD is left untouched.
-                    dicDD["ModPagamentoCliente_" + idCliente.ToString()] = ddList;
+                    // The client-specific list is not cached, so the shared "ModPagamento" entry
+                    // used by GetModPagamentoDD is left untouched.
                     return ddList;
                 }
 
