@@ -182,7 +182,7 @@ namespace Melbetra.Droid
         }
         void initFontScale() // Set Font Scale
         {
-            Configuration configuration = Resources.Configuration;
+            Android.Content.Res.Configuration configuration = Resources.Configuration;
             configuration.FontScale = 1; //0.85 small size, 1 normal size,1,15 big size
             DisplayMetrics metrics = new DisplayMetrics();
             WindowManager.DefaultDisplay.GetMetrics(metrics);

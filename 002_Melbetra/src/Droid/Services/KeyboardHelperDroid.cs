@@ -9,12 +9,12 @@ namespace Melbetra.Droid.Services
     public class KeyboardHelperDroid : IKeyboardHelper
     {
         /// <summary>
-        /// Acts only when Application.Context is an Activity. Otherwise nothing is hidden and focus
-        /// stays where it is.
+        /// Acts on the activity shown now, which Xamarin.Essentials tracks. Without one, nothing is
+        /// hidden and focus stays where it is.
         /// </summary>
         public void DismissKeyboard()
         {
-            var context = Application.Context;
+            Context context = Xamarin.Essentials.Platform.CurrentActivity ?? Application.Context;
             var inputMethodManager = context.GetSystemService(Context.InputMethodService) as InputMethodManager;
             if (inputMethodManager != null && context is Activity)
             {
