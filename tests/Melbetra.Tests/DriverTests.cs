@@ -443,14 +443,17 @@ namespace Melbetra.Tests
                 var media = harness.ViewModel<CaricamentoMediaAutistaPageViewModel>();
                 harness.Until(() => media.FotoPatenteSource != null, "the driver's documents");
 
+                DialogAnswers.Clear();
                 DialogAnswers.Enqueue("Cancel");
                 harness.Tap(() => media.TakeFotoPatenteCommand);
-                Said(harness, "[toast] Photo uploaded");
+                Said(harness, "[action sheet] chose: Cancel");
+                Assert.DoesNotContain("[toast] Photo uploaded", DialogAnswers.Log);
                 Assert.Null(Read(harness, d => d.Driver(IdAutista).FotoPatente));
 
                 MediaAnswers.Enqueue(photo);
                 DialogAnswers.Enqueue("Camera");
                 harness.Tap(() => media.TakeFotoPatenteCommand);
+                Said(harness, "[toast] Photo uploaded");
                 harness.Until(() => Read(harness, d => d.Driver(IdAutista).FotoPatente) != null, "the driver updated");
                 string url = Read(harness, d => d.Driver(IdAutista).FotoPatente);
                 Assert.StartsWith("http://127.0.0.1:10000/devstoreaccount1/appdata/patente_8b0c2f3e-3c2e-4d1b-9a55-1f0e6a2b1101.jpg?time=", url);

@@ -175,8 +175,8 @@ namespace Melbetra.ViewModels
 
         /// <summary>
         /// Same sequence for all four documents: set the busy flag, pick a photo, upload as
-        /// "&lt;prefix&gt;_&lt;guid&gt;.jpg", then store the URL and update the driver only if the
-        /// upload returned one.
+        /// "&lt;prefix&gt;_&lt;guid&gt;.jpg", then store the URL, update the driver and tell the user
+        /// only if the upload returned one.
         /// </summary>
         private async Task takeFotoCqc()
         {
@@ -190,14 +190,14 @@ namespace Melbetra.ViewModels
                 // upload for the same document uses the same name each time.
                 var fileUrl = await AzureStorageService.UploadFile(photo.GetStream(), $"cqc_{this.autistaSelf.Guid}.jpg");
 
-                // A blank URL skips both the profile update and the image change, yet the success
-                // toast below is still shown.
+                // A blank URL skips the profile update, the image change and the success toast.
                 if (!string.IsNullOrWhiteSpace(fileUrl))
                 {
                     this.FotoCqcSource = fileUrl;
                     this.autistaSelf.FotoCQC = fileUrl;
                     await AutistiAPIService
                         .UpdateAutista(aziendaId, this.autistaSelf);
+                    UserDialogs.Instance.Toast(Catalog.GetValue("FotoCaricataToastMessage"));
                 }
 
                 // The busy flag stays on for three more seconds after the upload, only when a
@@ -206,9 +206,6 @@ namespace Melbetra.ViewModels
             }
 
             IsFotoCqcLoading = false;
-            // Shown even when the user cancelled the picker, because it sits outside the photo
-            // check.
-            UserDialogs.Instance.Toast(Catalog.GetValue("FotoCaricataToastMessage"));
         }
 
         private async Task takeFotoKb()
@@ -227,13 +224,13 @@ namespace Melbetra.ViewModels
                     this.autistaSelf.FotoKB = fileUrl;
                     await AutistiAPIService
                         .UpdateAutista(aziendaId, this.autistaSelf);
+                    UserDialogs.Instance.Toast(Catalog.GetValue("FotoCaricataToastMessage"));
                 }
 
                 await Task.Delay(3000);
             }
 
             IsFotoKbLoading = false;
-            UserDialogs.Instance.Toast(Catalog.GetValue("FotoCaricataToastMessage"));
         }
 
         private async Task takeFotoPatente()
@@ -252,13 +249,13 @@ namespace Melbetra.ViewModels
                     this.autistaSelf.FotoPatente = fileUrl;
                     await AutistiAPIService
                         .UpdateAutista(aziendaId, this.autistaSelf);
+                    UserDialogs.Instance.Toast(Catalog.GetValue("FotoCaricataToastMessage"));
                 }
 
                 await Task.Delay(3000);
             }
 
             IsFotoPatenteLoading = false;
-            UserDialogs.Instance.Toast(Catalog.GetValue("FotoCaricataToastMessage"));
         }
 
         private async Task takeFotoIscrizione()
@@ -277,13 +274,13 @@ namespace Melbetra.ViewModels
                     this.autistaSelf.FotoIscrizioneRuolo = fileUrl;
                     await AutistiAPIService
                         .UpdateAutista(aziendaId, this.autistaSelf);
+                    UserDialogs.Instance.Toast(Catalog.GetValue("FotoCaricataToastMessage"));
                 }
 
                 await Task.Delay(3000);
             }
 
             IsFotoIscrizioneLoading = false;
-            UserDialogs.Instance.Toast(Catalog.GetValue("FotoCaricataToastMessage"));
         }
 
         /// <summary>
