@@ -374,6 +374,14 @@ namespace Melbetra.Tests
             harness.WaitFor<DettagliFatturazioneAdminPage>();
             var billing = harness.ViewModel<DettagliFatturazioneAdminPageViewModel>();
             harness.Until(() => billing.AliquotaIVA != null, "the VAT rate");
+            // A cleared amount is not saved: the error page tells the user, and back on the billing page the save goes on.
+            string imponibile = harness.Run(() => billing.Imponibile);
+            harness.Run(() => billing.Imponibile = "");
+            harness.Tap(() => billing.SalvaViaggioCommand);
+            harness.WaitFor<OopsPage>();
+            harness.Phone.Back();
+            harness.WaitFor<DettagliFatturazioneAdminPage>();
+            harness.Run(() => billing.Imponibile = imponibile);
             harness.Tap(() => billing.SalvaViaggioCommand);
 
             harness.WaitFor<ViaggioConfermatoPage>();

@@ -202,11 +202,6 @@ namespace Melbetra.ViewModels
 		async Task saveViaggio(bool invia)
 		{
 			currentViaggio.Preventivo = Preventivo;
-			// The taxable amount, not the computed total, is stored as Importo; Convert.ToDecimal
-			// throws on text that does not parse and returns 0 on null, and this happens before
-			// the try block.
-			currentViaggio.Importo = Convert.ToDecimal(Imponibile);
-			currentViaggio.Commissione = Convert.ToDecimal(PrezzoCollaboratore);
 			currentViaggio.Avere = Avere;
             // An unparsable rate keeps the trip's previous AliquotaIva.
             if (decimal.TryParse(AliquotaIVA, out decimal parsedValue))
@@ -219,6 +214,11 @@ namespace Melbetra.ViewModels
 			IProgressDialog loader = null;
 			try
 			{
+				// The taxable amount, not the computed total, is stored as Importo; Convert.ToDecimal
+				// throws on text that does not parse and returns 0 on null, and the catch below tells
+				// the user.
+				currentViaggio.Importo = Convert.ToDecimal(Imponibile);
+				currentViaggio.Commissione = Convert.ToDecimal(PrezzoCollaboratore);
 				using (loader = Acr.UserDialogs.UserDialogs.Instance.Loading(""))
 				{
 					if (invia)
