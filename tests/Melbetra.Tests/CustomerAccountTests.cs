@@ -115,6 +115,8 @@ namespace Melbetra.Tests
             Assert.IsType<DettagliCodiceFiscalePage>(harness.Run(() => harness.Phone.ShownPage));
             Assert.Equal("RSSMRA80A01F205X", TaxCode(harness));
 
+            // The field holds the loaded code again: the non-EU choice still sends X.
+            harness.Run(() => details.CodiceFiscale = "RSSMRA80A01F205X");
             harness.Tap(() => details.NavigateExtraCommand);
             harness.WaitFor<HomePage>();
             Assert.True(tripSaved);

@@ -100,14 +100,14 @@ namespace Melbetra.ViewModels
         }
 
         /// <summary>
-        /// Compares the field, not cf, against the loaded value. When unchanged, nothing is sent
-        /// and the trip is saved directly after popping.
+        /// Compares cf against the loaded value. When unchanged, nothing is sent and the trip is
+        /// saved directly after popping.
         /// </summary>
         private async Task SendCF(string cf)
         {
             using (UserDialogs.Instance.Loading())
             {
-                if (CodiceFiscale == _originalCF)
+                if (cf == _originalCF)
                 {
                     await Navigator.PopAsync(true);
                     await SaveViaggioDelegateAsync();
