@@ -141,8 +141,10 @@ namespace Melbetra.ViewModels
         private ViaggiModel CurrentViaggio;
         public CarPoolingFiltersViewModel(List<CarPooling_Viaggio> viaggi)
         {
-            // Set before CurrentCultureInfo exists, so these first texts format with a null
-            // culture; the value is set again below.
+            // Picks the first culture whose name ends with the catalog language, falling back to
+            // the device culture.
+            CurrentCultureInfo = System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.AllCultures)
+                        .FirstOrDefault(c => c.Name.EndsWith(Catalog.GetLanguage())) ?? System.Globalization.CultureInfo.CurrentCulture;
             BookingDate = DateTime.Now;
             this.Viaggi = viaggi;
             this.BookingDateTimes = this.Viaggi.Select(viaggio => viaggio.DataOra).ToList();
@@ -162,10 +164,6 @@ namespace Melbetra.ViewModels
             OnOkButtonClickedCommand = ReactiveCommand.Create(() => {
                 closeCalendarPicker(true);
             });
-            // Picks the first culture whose name ends with the catalog language, falling back to
-            // the device culture.
-            CurrentCultureInfo = System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.AllCultures)
-                        .FirstOrDefault(c => c.Name.EndsWith(Catalog.GetLanguage())) ?? System.Globalization.CultureInfo.CurrentCulture;
             IsCalendarBackgroundLayerVisible = false;
             IsCalendarLayerVisible = false;
         }
