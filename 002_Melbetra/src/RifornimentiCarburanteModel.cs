@@ -17,7 +17,8 @@ namespace Melbetra
         public string Autista { get; set; }
 
         /// <summary>
-        /// Backing value for Data, Dt and Ora. While unset, Data and Dt read as DateTime.MinValue.
+        /// Backing value for Data, Dt and Ora. While unset, Data and Dt read as DateTime.MinValue, and
+        /// Ora and DateFormat show that value.
         /// </summary>
         DateTime? _Data { get; set; }
 
@@ -61,7 +62,7 @@ namespace Melbetra
             get
             {
                 var a = Data.TimeOfDay;
-                return this._Data.Value.TimeOfDay;
+                return a;
             }
             set
             {
@@ -78,7 +79,7 @@ namespace Melbetra
             get
             {
                 var textInfo = CultureInfo.CurrentCulture.TextInfo;
-                return textInfo.ToTitleCase($"{_Data.Value.ToString("ddd d MMM yyyy HH:mm")}");
+                return textInfo.ToTitleCase($"{Data.ToString("ddd d MMM yyyy HH:mm")}");
             }
         }
 
